@@ -1,0 +1,17 @@
+using ELRIBEX.Components.Helpers;
+using Newtonsoft.Json;
+
+namespace ELRIBEX.Components.Data
+{
+    public class StringStream
+    {
+        /// <summary>
+        /// Serializes the runtime object, so subclasses expose all of their public data through the
+        /// stream.
+        /// </summary>
+        public Stream GetStream()
+        {
+            return Extensions.GetStreamFromString(JsonConvert.SerializeObject(this));
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace ELRIBEX.Components.Enums
+{
+    /// <summary>
+    /// Transition used when switching pages.
+    /// </summary>
+    public enum PageAnimationType
+    {
+        None,
+        Fade,
+        Slide,
+        FadeAndSlide,
+        Scale
+    }
+}

@@ -1,0 +1,27 @@
+using System.ComponentModel;
+using JadShazamAPI.Components.New;
+using MRA_API.HttpResponses;
+using ELRIBEX.Components.Scripts;
+using ELRIBEX.New;
+using ELRIBEX.Pages.ListenerPages.New;
+
+namespace ELRIBEX.Components.Listener;
+
+public static class DiscordListenerHandler
+{
+    public static void Initialize()
+    {
+        ListenerNew.OnBeforeListening += OnBeforeListening;
+        ListenerNew.OnListeningEnd += OnListeningEnd;
+    }
+
+    private static void OnBeforeListening(object sender, CancelEventArgs e)
+    {
+        Discord.SetStatus_Searching();
+    }
+    
+    private static void OnListeningEnd(object sender, ListenerNew.MusicSearchResultEventArgs e)
+    {
+        Discord.SetStatus_Idle();
+    }
+}

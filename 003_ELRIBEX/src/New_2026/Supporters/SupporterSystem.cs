@@ -1,0 +1,231 @@
+using System;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Media;
+using ELRIBEX.Components.Data;
+using static ELRIBEX.Components.StartDataGetter;
+using Brush = System.Windows.Media.Brush;
+using Color = System.Windows.Media.Color;
+
+namespace ELRIBEX.New_2026.Supporters
+{
+    /// <summary>
+    /// Caches the user's subscription pushed by the start data loader and tells listeners of
+    /// changes.
+    /// </summary>
+    public static class SupporterSystem
+    {
+        public enum SupporterTiers
+        {
+            None = 0,
+            Supporter = 1,
+        }
+
+        public class UserSupporterInfo
+        {
+            public string plan { get; set; } = string.Empty;
+
+            public string supporter_type { get; set; }
+
+            public string plan_expires_at { get; set; } = string.Empty;
+
+            public string polar_customer_id { get; set; }
+
+            public string patreon_customer_id { get; set; }
+
+            public string next_invoice_type { get; set; }
+
+            /// <summary>
+            /// Expiry shifted one minute earlier; an unparsable or empty date gives MinValue, which
+            /// makes IsExpired true.
+            /// </summary>
+            public DateTime RenewDate
+            {
+                get
+                {
+                    if (DateTime.TryParse(plan_expires_at, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var result))
+                        return result - TimeSpan.FromMinutes(1);
+                    else
+                        return DateTime.MinValue;
+                }
+            }
+
+            /// <summary>
+            /// The tier argument is ignored; any unexpired plan counts.
+            /// </summary>
+            public bool IsSupporter(SupporterTiers tier = SupporterTiers.Supporter)
+            {
+                return !IsExpired();
+            }
+
+            public bool IsExpired() => DateTime.UtcNow > RenewDate;
+
+            // true if Patreon: either the plan string explicitly says Patreon or the patreon customer id is set
+            public bool IsPatreonPlan =>
+                (plan ?? string.Empty).StartsWith("patreon", StringComparison.OrdinalIgnoreCase)
+                || !string.IsNullOrEmpty(patreon_customer_id);
+
+            // Polar whenever the plan is not Patreon
+            public bool IsPolarPlan => !IsPatreonPlan;
+
+            // numeric tier, defaults to 1
+            public int TierNumber
+            {
+                // supporter_type like "x_2" gives 2; a missing or non-numeric second part gives 1.
+                get
+                {
+                    if (supporter_type == null) return 1;
+
+                    var parts = supporter_type.Split('_', StringSplitOptions.None);
+                    if (parts.Length >= 2 && int.TryParse(parts[1], out var n)) return n;
+                    return 1;
+                }
+            }
+
+            // user-friendly label for platform
+            public string PlatformLabel => IsPatreonPlan ? "Patreon" : "Polar";
+
+            // user-friendly tier label (MRA Supporter / MRA Supporter Plus / MRA Sponsor)
+            public string TierLabel
+            {
+                get
+                {
+                    switch (TierNumber)
+                    {
+                        case 2: return "MRA Supporter Plus";
+                        case 3: return "MRA Sponsor";
+                        default: return "MRA Supporter";
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Exact, case-sensitive match on the invoice type.
+            /// </summary>
+            public bool IsCancelling => next_invoice_type == "cancellation";
+            public bool IsDeclined => next_invoice_type == "declined";
+        }
+
+        private static UserSupporterInfo lastInfo;
+        /// <summary>
+        /// Completed by the first subscription push; replaced in InvalidateCache so later waits
+        /// block again.
+        /// </summary>
+        private static TaskCompletionSource _dataReady = new();
+
+        private static event Action<UserSupporterInfo> onUserSupporterInfoChanged;
+
+        /// <summary>
+        /// A new subscriber is immediately sent the current lastInfo, which may be null before the
+        /// first push.
+        /// </summary>
+        public static event Action<UserSupporterInfo> OnUserSupporterInfoChanged
+        {
+            add
+            {
+                onUserSupporterInfoChanged += value;
+                InvokeOnUserSupporterInfoChanged(lastInfo, false);
+            }
+            remove
+            {
+                onUserSupporterInfoChanged -= value;
+            }
+        }
+
+        /// <summary>
+        /// fillIfNull swaps null for an empty info, which counts as expired and so not a supporter.
+        /// </summary>
+        private static void InvokeOnUserSupporterInfoChanged(UserSupporterInfo info, bool fillIfNull)
+        {
+            if (fillIfNull && info == null)
+            {
+                info = new();
+            }
+
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+
+            if (dispatcher != null)
+            {
+                // Listeners run on the UI thread when an application dispatcher exists.
+                dispatcher.BeginInvoke(() => onUserSupporterInfoChanged?.Invoke(info));
+            }
+            else
+            {
+                onUserSupporterInfoChanged?.Invoke(info);
+            }
+        }
+
+        static SupporterSystem()
+        {
+            // Runs on every subscription push: cache first, then release waiters, then notify.
+            Instance.Register(DataType.Subscription, (_, root) =>
+            {
+                lastInfo = root.subscription;
+
+                _dataReady.TrySetResult();
+
+                InvokeOnUserSupporterInfoChanged(lastInfo, true);
+            });
+        }
+
+        /// <summary>
+        /// Get the user's supporter information, including tier and expiration.
+        /// <para>Waits for the data to be ready, times out after 15 seconds.</para>
+        /// </summary>
+        /// <returns></returns>
+        public static async Task<UserSupporterInfo> GetSupporterInfo()
+        {
+            if (lastInfo != null)
+            {
+                return lastInfo;
+            }
+
+
+            // Waits at most 15 seconds for the first push; on timeout lastInfo may still be null.
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(15));
+
+            try
+            {
+                await _dataReady.Task.WaitAsync(cts.Token);
+
+                return lastInfo;
+            }
+            catch (OperationCanceledException)
+            {
+                return lastInfo;
+            }
+        }
+
+        public static async Task<bool> IsSupporter(SupporterTiers tier = SupporterTiers.Supporter)
+        {
+            UserSupporterInfo data = await GetSupporterInfo();
+            // Null info, for example after a timeout, counts as not a supporter.
+            return data?.IsSupporter(tier) ?? false;
+        }
+
+        /// <summary>
+        /// Returned the cached value of IsSupporter.
+        /// <para>Wait for the data to be synced by using IsSupporter() instead.</para>
+        /// </summary>
+        /// <param name="tier"></param>
+        /// <returns></returns>
+        public static bool IsSupporterCached(SupporterTiers tier = SupporterTiers.Supporter)
+        {
+            // Does not wait; returns false until the data has arrived.
+            return lastInfo?.IsSupporter(tier) ?? false;
+        }
+
+        /// <summary>
+        /// Invalidates the cached data, so the next GetSupporterInfo call waits for fresh data.
+        /// </summary>
+        public static void InvalidateCache()
+        {
+            lastInfo = null;
+            _dataReady = new(); // reset so GetSupporterInfo waits again after an explicit sync
+            // Listeners receive an empty info, not null, so they show a non-supporter until fresh
+            // data arrives.
+            InvokeOnUserSupporterInfoChanged(lastInfo, true);
+        }
+    }
+}
