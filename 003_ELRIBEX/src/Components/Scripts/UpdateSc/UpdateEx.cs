@@ -13,7 +13,8 @@ namespace ELRIBEX.Components.Scripts.UpdateSc
             else if (version.VersionTag == VersionStage.Custom)
                 return false;
 
-            if (@this.GetVersionInt() == version.GetVersionInt())
+            int compared = @this.ComparePartsTo(version);
+            if (compared == 0)
             {
                 // Will return true if local version is greater than online version (Example: local version ReleaseCandidate but online version is Beta)
                 if (@this.VersionTag > version.VersionTag)
@@ -22,7 +23,23 @@ namespace ELRIBEX.Components.Scripts.UpdateSc
                     return false;
             }
 
-            return @this.GetVersionInt() > version.GetVersionInt();
+            return compared > 0;
+        }
+
+        /// <summary>
+        /// Compares the number parts one by one (a missing part counts as 0), so 1.10 is above 1.9.
+        /// </summary>
+        public static int ComparePartsTo(this Version @this, Version version)
+        {
+            int length = Math.Max(@this.version.Length, version.version.Length);
+            for (int i = 0; i < length; i++)
+            {
+                int mine = i < @this.version.Length ? @this.version[i] : 0;
+                int theirs = i < version.version.Length ? version.version[i] : 0;
+                if (mine != theirs)
+                    return mine.CompareTo(theirs);
+            }
+            return 0;
         }
 
         public static bool IsNewer(this Version? @this, Version version)

@@ -72,7 +72,7 @@ namespace ELRIBEX.Components.Scripts.UpdateSc
             Version? latest = Count > 0 ? this[0] : null;
             for (int i = 0; i < Count; i++)
             {
-                if (latest?.GetVersionInt() < this[i].GetVersionInt())
+                if (latest.Value.ComparePartsTo(this[i]) < 0)
                 {
                     latest = this[i];
                 }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ELRIBEX
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}

@@ -1,0 +1,71 @@
+using System.Net;
+using System.Net.Sockets;
+using GarmeTo;
+using Xunit;
+
+namespace ELRIBEX.Tests;
+
+public class GarmeToTests
+{
+    private static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    [Fact]
+    public async Task GetSendsQueryParametersAndReadsTheBody()
+    {
+        int port = FreePort();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var serve = Task.Run(async () =>
+        {
+            var ctx = await listener.GetContextAsync();
+            var body = System.Text.Encoding.UTF8.GetBytes("q=" + ctx.Request.QueryString["q"] + ";auth=" + ctx.Request.Headers["Authorization"]);
+            await ctx.Response.OutputStream.WriteAsync(body);
+            ctx.Response.Close();
+        });
+
+        string text = await DorrolixHttp.GET($"http://127.0.0.1:{port}/search")
+            .AddSearchParameter("q", "a b&c")
+            .WithBearerToken("tok")
+            .SendAndReadAsync();
+        await serve;
+
+        Assert.Equal("q=a b&c;auth=Bearer tok", text);
+    }
+
+    [Fact]
+    public async Task FailedSendsNeverThrow()
+    {
+        using var client = new DorrolixHttpClient();
+        var refused = await client.GET($"http://127.0.0.1:{FreePort()}/").SendAsync();
+        Assert.False(refused.IsSuccessStatusCode);
+        Assert.NotNull(refused.exception);
+        Assert.False(refused.IsInternetError);
+
+        var unknownHost = await client.GET("http://no-such-host.invalid/").SendAsync();
+        Assert.True(unknownHost.IsInternetError);
+    }
+
+    [Fact]
+    public async Task ResolverRetriesUntilTheActionSucceeds()
+    {
+        int calls = 0;
+        await Resolver.ResolveAsync(() => Task.FromResult(++calls == 3), 0.01f, "test");
+        Assert.Equal(3, calls);
+    }
+
+    [Fact]
+    public void QueryParametersAreAppendedAndRemoved()
+    {
+        string url = "http://x/y?a=1".AppendQueryParam(("b", "2 3"));
+        Assert.Contains("b=2", url);
+        Assert.Equal("http://x/y?a=1", url.RemoveQueryParam("b"));
+    }
+}
