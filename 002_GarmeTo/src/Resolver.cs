@@ -12,7 +12,7 @@ namespace GarmeTo
             ResolveBG(action, interval, taskName);
         }
 
-        public static Task ResolveBG(Func<Task<bool>> action, float interval, string taskName)
+        public static Task ResolveBG(Func<Task<bool>> action, float interval, string taskName = "")
         {
             // dispatch to new thread
             return Task.Run(() =>
@@ -31,7 +31,7 @@ namespace GarmeTo
             ResolveBG(() => action, interval, taskName);
         }
 
-        public static Task ResolveBG(Task<bool> action, float interval, string taskName)
+        public static Task ResolveBG(Task<bool> action, float interval, string taskName = "")
         {
             // dispatch to new thread
             return Task.Run(() =>

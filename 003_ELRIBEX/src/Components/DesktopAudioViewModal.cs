@@ -29,10 +29,10 @@ namespace ELRIBEX.Components
 
 
         // Icons
-        private const HugeIconSymbol HeadphoneIcon = HugeIconSymbol.Headphone;
-        private const HugeIconSymbol HeadsetIcon = HugeIconSymbol.Headset02;
-        private const HugeIconSymbol SpeakerIcon = HugeIconSymbol.VolumeHigh;
-        private const HugeIconSymbol MicIcon = HugeIconSymbol.Mic02;
+        private const HugeIconSymbol HeadphoneIcon = HugeIconSymbol.HeadphonesIcon;
+        private const HugeIconSymbol HeadsetIcon = HugeIconSymbol.HeadsetIcon;
+        private const HugeIconSymbol SpeakerIcon = HugeIconSymbol.VolumeHighIcon;
+        private const HugeIconSymbol MicIcon = HugeIconSymbol.Mic02Icon;
 
 
 
@@ -96,18 +96,18 @@ namespace ELRIBEX.Components
             // speaker icon.
             return value switch
             {
-                0 => HugeIconSymbol.RemoteControl, // RemoteNetworkDevice
-                1 => HugeIconSymbol.VolumeHigh, // Speakers,
-                2 => HugeIconSymbol.VolumeHigh, // LineLevel,
-                3 => HugeIconSymbol.Headphone, // Headphones,
+                0 => HugeIconSymbol.RemoteControlIcon, // RemoteNetworkDevice
+                1 => HugeIconSymbol.VolumeHighIcon, // Speakers,
+                2 => HugeIconSymbol.VolumeHighIcon, // LineLevel,
+                3 => HugeIconSymbol.HeadphonesIcon, // Headphones,
                 4 => MicIcon, // Microphone
-                5 => HugeIconSymbol.Headset02, // Headset
-                6 => HugeIconSymbol.Headset02, // Handset = "5d53372f-cfb0-11ce-adc1-08002b30f0ed" + 0x00000006,
-                7 => HugeIconSymbol.VolumeHigh, // UnknownDigitalPassthrough
-                8 => HugeIconSymbol.VolumeHigh, // SPDIF
-                9 => HugeIconSymbol.VolumeHigh, // DigitalAudioDisplayDevice
-                10 => HugeIconSymbol.VolumeHigh, // UnknownFormFactor
-                _ => HugeIconSymbol.VolumeHigh // Default
+                5 => HugeIconSymbol.HeadsetIcon, // Headset
+                6 => HugeIconSymbol.HeadsetIcon, // Handset = "5d53372f-cfb0-11ce-adc1-08002b30f0ed" + 0x00000006,
+                7 => HugeIconSymbol.VolumeHighIcon, // UnknownDigitalPassthrough
+                8 => HugeIconSymbol.VolumeHighIcon, // SPDIF
+                9 => HugeIconSymbol.VolumeHighIcon, // DigitalAudioDisplayDevice
+                10 => HugeIconSymbol.VolumeHighIcon, // UnknownFormFactor
+                _ => HugeIconSymbol.VolumeHighIcon // Default
             };
         }
 

@@ -252,9 +252,23 @@ namespace ELRIBEX.Components
     /// Shared shower instances. MessageBox opens a separate window; ContentDialog uses the main
     /// window's dialog service.
     /// </summary>
-    public static class Dialog
+    namespace Dialog
     {
-        public static IDialogShower MessageBox = new MessageBoxDialog();
-        public static IDialogShower ContentDialog = new ContentDialogShower();
+        public sealed class MessageBox : DialogShowerStatics<MessageBoxDialog> { }
+        public sealed class ContentDialog : DialogShowerStatics<ContentDialogShower> { }
+    }
+
+    /// <summary>
+    /// The shared shower instance of one kind, reached through static calls such as
+    /// Dialog.MessageBox.ShowOkAsync.
+    /// </summary>
+    public abstract class DialogShowerStatics<TShower> where TShower : IDialogShower, new()
+    {
+        private static readonly IDialogShower shower = new TShower();
+
+        public static Task ShowAsync(DialogParameters parameters) => shower.ShowAsync(parameters);
+        public static void ShowYesNo(object content, Action? OnYesClicked = null, Action? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => shower.ShowYesNo(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner);
+        public static Task ShowYesNoAsync(object content, Action? OnYesClicked = null, Action? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => shower.ShowYesNoAsync(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner);
+        public static Task ShowOkAsync(object content, string? title = null, Window? owner = null) => shower.ShowOkAsync(content, title, owner);
     }
 }

@@ -207,12 +207,12 @@ public class StartDataGetter
         var lang = Settings.Instance?.Language ?? "en";
 
         var currentLanguageCode = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-        var resp = await (await GarmeTo.JadHttp
+        var resp = await (await GarmeTo.DorrolixHttp
                 .GET(ServerLinksNew.LaunchData(type, lang, currentLanguageCode))
                 .AttachMRAAuth())
                 .SendAsync();
 
-        if (((GarmeTo.JadHttpResponseMessage)resp).IsInternetError)
+        if (((GarmeTo.DorrolixHttpResponseMessage)resp).IsInternetError)
         {
             // Throttles the offline prompt to the 1st, 9th, 17th… failure (count % 8 == 0). The
             // counter is static and shared by all sections.

@@ -109,7 +109,7 @@ namespace ELRIBEX.New
                 // The tray icon only changes while the window is in tray mode. A count of 0 or
                 // less sets the icon to null.
                 if(Main.IsTray())
-                    Main.notifyIcon.Icon = CreateNotifyIcon(notificationNumber);
+                    Main.notifyIcon.IconSource = CreateNotifyIcon(notificationNumber);
             }
             catch (Exception ex)
             {
@@ -299,7 +299,7 @@ namespace ELRIBEX.New
             // The desktop button uses the icon for the selected output device, taken from the view
             // model.
             var audio = CreateButton(Translator.String("listen.desktop"), DesktopAudioViewModal.Instance.AudioIcon, FocusListen(DeviceType.Output));
-            var microphone = CreateButton(Translator.String("listen.microphone"), HugeIconSymbol.Mic01, FocusListen(DeviceType.Input));
+            var microphone = CreateButton(Translator.String("listen.microphone"), HugeIconSymbol.Mic01Icon, FocusListen(DeviceType.Input));
 
             ThumbButtonInfoCollection collection = new ThumbButtonInfoCollection();
             collection.Add(microphone);

@@ -101,7 +101,7 @@ namespace ELRIBEX.Support
                 MainWindow.Instance.ShowSnackBar(
                     "Enjoying MRA? Support its development and unlock exclusive features!",
                     "MRA",
-                    HugeIconsWPF.HugeIconSymbol.HelpCircle,
+                    HugeIconsWPF.HugeIconSymbol.HelpCircleIcon,
                     6500,
                     Wpf.Ui.Controls.ControlAppearance.Secondary
                 );

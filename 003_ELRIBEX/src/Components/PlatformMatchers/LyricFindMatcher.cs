@@ -20,12 +20,12 @@ public class LyricFindMatcher
     private static readonly string UserAgent = UserAgents.GetUserAgentForKey(Random.Shared.Next().ToString());
     private const int ResultsPerQuery = 25;
     private const string BaseUrl = "https://lyrics.lyricfind.com/api/v1/search";
-    private readonly JadHttpClient _http;
+    private readonly DorrolixHttpClient _http;
     public static LyricFindMatcher Instance { get; private set; }
 
     public LyricFindMatcher()
     {
-        _http = new JadHttpClient();
+        _http = new DorrolixHttpClient();
         _http.GetHttpClient().DefaultRequestHeaders.UserAgent.ParseAdd(UserAgent);
         // Instance always points to the most recently constructed matcher.
         Instance = this;

@@ -127,7 +127,7 @@ namespace ELRIBEX.Components.PlatformMatchers
         {
             try
             {
-                var result = await GarmeTo.JadHttp
+                var result = await GarmeTo.DorrolixHttp
                     .GET("https://isrcfinder.beatboostmedia.com/get_isrc.php")
                     .AddSearchParameter("isrc", isrc)
                     .SendAndReadAsync();
@@ -189,7 +189,7 @@ namespace ELRIBEX.Components.PlatformMatchers
         {
             try
             {
-                var result = await GarmeTo.JadHttp
+                var result = await GarmeTo.DorrolixHttp
                     .GET("https://spotify.checkleaked.cc/api/spotify/isrc_lookup")
                     .AddSearchParameter("isrc", isrc)
                     .SendAndReadAsync();

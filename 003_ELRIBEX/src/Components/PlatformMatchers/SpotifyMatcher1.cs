@@ -14,7 +14,7 @@ namespace ELRIBEX.Components.PlatformMatchers
     {
         private const string SpotifySearchUrl = "https://api.spotify.com/v1/search";
 
-        private readonly JadHttpClient _http;
+        private readonly DorrolixHttpClient _http;
         private const int ResultsPerQuery = 10;
 
         /// <summary>
@@ -28,14 +28,14 @@ namespace ELRIBEX.Components.PlatformMatchers
 
         public SpotifyMatcher1()
         {
-            _http = new JadHttpClient();
+            _http = new DorrolixHttpClient();
         }
 
         /// <summary>
         /// Returns null when no token can be had, so callers never get the client without an
         /// Authorization header set.
         /// </summary>
-        public async Task<JadHttpClient?> GetClient()
+        public async Task<DorrolixHttpClient?> GetClient()
         {
             var token = await GetOrRefreshTokenAsync();
             if (token == null) return null;

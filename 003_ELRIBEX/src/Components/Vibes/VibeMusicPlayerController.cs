@@ -166,8 +166,8 @@ public partial class VibeMusicPlayerController : UserControl, INotifyPropertyCha
     /// </summary>
     private static readonly Dictionary<bool, IconElement> Icons = new()
     {
-        { false, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.BigPauseSquareeeIn24X24) },
-        { true, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PlayIn24X24) },
+        { false, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PauseIcon) },
+        { true, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PlayIcon) },
     };
 
     #endregion

@@ -62,8 +62,8 @@ public partial class VibeUI : UserControl
     private void SyncPlayState()
     {
         PlayPauseIcon.Symbol = VibePlayState.Instance.IsPlaying
-            ? HugeIconSymbol.PauseCircle
-            : HugeIconSymbol.PlayCircle;
+            ? HugeIconSymbol.PauseCircleIcon
+            : HugeIconSymbol.PlayCircleIcon;
 
         // Setting the slider raises its ValueChanged, so this volume is also written back to
         // VibePlayState and the settings.

@@ -11,10 +11,10 @@ public partial class VibeVolumeControl : UserControl
 {
     private static readonly Dictionary<SymbolRegular, IconElement> pairs = new() 
     { 
-        { SymbolRegular.Speaker320, new HugeIcon(HugeIconSymbol.SpeakerFull) },
-        { SymbolRegular.Speaker220, new HugeIcon(HugeIconSymbol.SpeakerHigh) },
-        { SymbolRegular.Speaker120, new HugeIcon(HugeIconSymbol.VolumeMute) },
-        { SymbolRegular.SpeakerMute20, new HugeIcon(HugeIconSymbol.VolumeOff) }
+        { SymbolRegular.Speaker320, new HugeIcon(HugeIconSymbol.Speaker01Icon) },
+        { SymbolRegular.Speaker220, new HugeIcon(HugeIconSymbol.SpeakerIcon) },
+        { SymbolRegular.Speaker120, new HugeIcon(HugeIconSymbol.VolumeMute01Icon) },
+        { SymbolRegular.SpeakerMute20, new HugeIcon(HugeIconSymbol.VolumeOffIcon) }
     };
     public event EventHandler<VolumeEventArgs> OnVolumeChanged;
     public VibeVolumeControl()
@@ -45,7 +45,7 @@ public partial class VibeVolumeControl : UserControl
     {
         var volume = (float)volumeSlider.Value;
         // Thresholds: 71 gives SpeakerFull, 70 SpeakerHigh, 30 VolumeMute, 0 VolumeOff.
-        var icon = volume > 70 ? HugeIconSymbol.SpeakerFull : volume > 30 ? HugeIconSymbol.SpeakerHigh : volume > 0 ? HugeIconSymbol.VolumeMute : HugeIconSymbol.VolumeOff;
+        var icon = volume > 70 ? HugeIconSymbol.Speaker01Icon : volume > 30 ? HugeIconSymbol.SpeakerIcon : volume > 0 ? HugeIconSymbol.VolumeMute01Icon : HugeIconSymbol.VolumeOffIcon;
 
         OnVolumeChanged?.Invoke(this, new VolumeEventArgs { SoundIcon = icon, Volume = volume });
     }

@@ -474,7 +474,7 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
         App.RunOnUIAction(() => MainWindow.Instance.ShowSnackBar(
             Lepo.i18n.Translator.String("vibez.end.message"),
             Lepo.i18n.Translator.String("vibez.reachedEnd"),
-            HugeIconsWPF.HugeIconSymbol.Recommend,
+            HugeIconsWPF.HugeIconSymbol.ThumbsUpIcon,
             4200,
             Wpf.Ui.Controls.ControlAppearance.Secondary));
     }

@@ -82,10 +82,10 @@ public static class Analytics
 
     private static async Task<bool> _PostAsync(PostData postData)
     {
-        JadHttpClient? client = null;
+        DorrolixHttpClient? client = null;
         try
         {
-            client = new JadHttpClient();
+            client = new DorrolixHttpClient();
 
             var json = JsonConvert.SerializeObject(postData);
             // StringContent with no media type, so the body is sent as plain text rather than

@@ -48,7 +48,7 @@ namespace ELRIBEX.Components.firebase
                 if (string.IsNullOrEmpty(url))
                     return null;
 
-                var client = GarmeTo.JadHttp.GetClient();
+                var client = GarmeTo.DorrolixHttp.GetClient();
                 var infoJson = await client.GetHttpClient().GetStringAsync(url);
 
                 if (string.IsNullOrEmpty(infoJson))
@@ -212,7 +212,7 @@ namespace ELRIBEX.Components.firebase
                 var download = GetDbPath(path);
                 var url = await download.GetDownloadUrlAsync();
 
-                var client = GarmeTo.JadHttp.GetClient();
+                var client = GarmeTo.DorrolixHttp.GetClient();
                 var json = await client.GetHttpClient().GetStringAsync(url);
 
                 if (string.IsNullOrEmpty(json))

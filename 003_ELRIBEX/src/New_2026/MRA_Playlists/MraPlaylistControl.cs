@@ -190,7 +190,7 @@ public class MraPlaylistControl
 
             await global::ELRIBEX.Components.StartDataGetter.Instance.GetUserPlaylists(false);
             var playlistUrl = await GetPlaylistStoragePath().GetDownloadUrlAsync();
-            var response = await JadHttp.GetClient().GetHttpClient().GetStringAsync(playlistUrl);
+            var response = await DorrolixHttp.GetClient().GetHttpClient().GetStringAsync(playlistUrl);
             if (string.IsNullOrEmpty(response)) { _fetchFailed = true; return; }
 
             var cloudData = JsonConvert.DeserializeObject<List<MraPlaylistData>>(response);

@@ -114,8 +114,8 @@ namespace ELRIBEX.Views.Pages
 
                 string title = Translator.String("searchUntil.found.title");
                 // show notify
-                TrayPageNew.Instance?.ShowSnackBar(textDefault, title, HugeIconSymbol.Volume, 4000, Wpf.Ui.Controls.ControlAppearance.Info);
-                MainWindow.Instance.ShowSnackBar(textDefault, title, HugeIconSymbol.Volume, 4000, Wpf.Ui.Controls.ControlAppearance.Info);
+                TrayPageNew.Instance?.ShowSnackBar(textDefault, title, HugeIconSymbol.VolumeMute01Icon, 4000, Wpf.Ui.Controls.ControlAppearance.Info);
+                MainWindow.Instance.ShowSnackBar(textDefault, title, HugeIconSymbol.VolumeMute01Icon, 4000, Wpf.Ui.Controls.ControlAppearance.Info);
                 ListenerNew.Listen(ListenerNew.GetLastSearchedDeviceType());
                 return;
             }
@@ -165,7 +165,7 @@ namespace ELRIBEX.Views.Pages
                     MainWindow.Instance.ShowSnackBar(
                         txt_errorMessage,
                         txt_sorry,
-                        HugeIcons.Icons.Flash01SolidRounded,
+                        HugeIconSymbol.FlashIcon,
                         4000,
                         Wpf.Ui.Controls.ControlAppearance.Danger);
 
@@ -173,7 +173,7 @@ namespace ELRIBEX.Views.Pages
                         TrayPageNew.Instance.ShowSnackBar(
                             txt_errorMessage,
                             txt_sorry,
-                            HugeIcons.Icons.Flash01SolidRounded,
+                            HugeIconSymbol.FlashIcon,
                             4000,
                             Wpf.Ui.Controls.ControlAppearance.Danger);
 
@@ -337,7 +337,7 @@ namespace ELRIBEX.Views.Pages
         /// Runs on navigating away, through ILoadingPage and from the finalizer. It stops both
         /// timers and then stops and disposes the shared volume view model.
         /// </summary>
-        internal void Clear()
+        public void Clear()
         {
             TextAnimation?.Stop();
             TextAnimation = null;

@@ -14,7 +14,7 @@ namespace ELRIBEX.Components.Downloaders.Base
             _httpClient = httpClient;
         }
 
-        public DownloadClient() : this(JadHttp.NewHttpClient())
+        public DownloadClient() : this(DorrolixHttp.NewHttpClient())
         {
 
         }

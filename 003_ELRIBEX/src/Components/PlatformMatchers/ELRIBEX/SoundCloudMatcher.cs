@@ -30,7 +30,7 @@ namespace ELRIBEX.Components.PlatformMatchers.ELRIBEX
         public SoundCloudMatcher()
         {
             _client = new SoundCloudClient();
-            _http = GarmeTo.JadHttp.NewHttpClient();
+            _http = GarmeTo.DorrolixHttp.NewHttpClient();
             Instance = this;
         }
 

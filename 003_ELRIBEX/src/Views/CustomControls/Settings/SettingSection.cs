@@ -16,7 +16,7 @@ public class SettingSection : ContentControl
     /// </summary>
     public static readonly DependencyProperty IconProperty =
         DependencyProperty.Register(nameof(Icon), typeof(HugeIconSymbol), typeof(SettingSection),
-            new PropertyMetadata(HugeIconSymbol.Setting07));
+            new PropertyMetadata(HugeIconSymbol.Setting07Icon));
 
     /// <summary>
     /// Title and Description default to empty strings, not null.

@@ -31,8 +31,8 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
         /// </summary>
         static readonly Dictionary<bool, Wpf.Ui.Controls.IconElement> _playPauseIcons = 
         new() {
-            { false, new HugeIcon(HugeIconSymbol.AudioLines, 14, false) },
-            { true, new HugeIcon(HugeIconSymbol.Pause, 14, false) }
+            { false, new HugeIcon(HugeIconSymbol.AudioLinesIcon, 14, false) },
+            { true, new HugeIcon(HugeIconSymbol.PauseIcon, 14, false) }
         };
         
         /// <summary>
@@ -40,10 +40,10 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
         /// key.
         /// </summary>
         static readonly Dictionary<Wpf.Ui.Controls.SymbolRegular, Wpf.Ui.Controls.IconElement> _volumeIcons = new() {
-            { Wpf.Ui.Controls.SymbolRegular.SpeakerOff24, new HugeIcon(HugeIconSymbol.VolumeOff, 14, false) },
-            { Wpf.Ui.Controls.SymbolRegular.SpeakerMute24, new HugeIcon(HugeIconSymbol.Volume, 14, false) },
-            { Wpf.Ui.Controls.SymbolRegular.Speaker124, new HugeIcon(HugeIconSymbol.Volume1, 14, false) },
-            { Wpf.Ui.Controls.SymbolRegular.Speaker224, new HugeIcon(HugeIconSymbol.Volume2, 14, false) }
+            { Wpf.Ui.Controls.SymbolRegular.SpeakerOff24, new HugeIcon(HugeIconSymbol.VolumeOffIcon, 14, false) },
+            { Wpf.Ui.Controls.SymbolRegular.SpeakerMute24, new HugeIcon(HugeIconSymbol.VolumeMute01Icon, 14, false) },
+            { Wpf.Ui.Controls.SymbolRegular.Speaker124, new HugeIcon(HugeIconSymbol.VolumeLowIcon, 14, false) },
+            { Wpf.Ui.Controls.SymbolRegular.Speaker224, new HugeIcon(HugeIconSymbol.VolumeHighIcon, 14, false) }
         };
         #endregion
 

@@ -29,9 +29,9 @@ namespace ELRIBEX.Views.Pages.MusicListPage
 			get => (MusicDataContext?)GetValue(MusicDataContextProperty);
 			set => SetValue(MusicDataContextProperty, value);
 		}
-		static readonly HugeIconSymbol IdleIcon = HugeIconSymbol.Tick01;
-		static readonly HugeIconSymbol SelectedIcon = HugeIconSymbol.CheckmarkCircle01;
-		static readonly HugeIconSymbol UnselectedIcon = HugeIconSymbol.CircleEmpty;
+		static readonly HugeIconSymbol IdleIcon = HugeIconSymbol.Tick01Icon;
+		static readonly HugeIconSymbol SelectedIcon = HugeIconSymbol.CheckmarkCircle01Icon;
+		static readonly HugeIconSymbol UnselectedIcon = HugeIconSymbol.CircleIcon;
 		public HugeIconSymbol Icon
 		{
 			get => ActionIcon.Symbol;

@@ -371,11 +371,11 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
 
         AddPlatform("youtube", "YouTube", links.youtube);
         AddPlatform("appleMusic", "Apple Music", links.appleMusic);
-        AddPlatformIcon(HugeIconSymbol.InstagramOldSquare, "Instagram", links.instagram);
-        AddPlatformIcon(HugeIconSymbol.TiktokOldSquare, "TikTok", links.tiktok);
-        AddPlatformIcon(HugeIconSymbol.Twitter, "X (Twitter)", links.twitter);
-        AddPlatformIcon(HugeIconSymbol.FacebookSquareOld, "Facebook", links.facebook);
-        AddPlatformIcon(HugeIconSymbol.Globe02, "Website", links.website);
+        AddPlatformIcon(HugeIconSymbol.InstagramIcon, "Instagram", links.instagram);
+        AddPlatformIcon(HugeIconSymbol.TiktokIcon, "TikTok", links.tiktok);
+        AddPlatformIcon(HugeIconSymbol.TwitterIcon, "X (Twitter)", links.twitter);
+        AddPlatformIcon(HugeIconSymbol.Facebook01Icon, "Facebook", links.facebook);
+        AddPlatformIcon(HugeIconSymbol.Globe02Icon, "Website", links.website);
         AddPlatform("shazam", "Shazam", links.shazamUrl);
     }
 
