@@ -3,7 +3,6 @@ using System.Windows.Data;
 
 using System.Windows.Media;
 using ELRIBEX.Components.Helpers;
-using Wpf.Ui.Extensions;
 
 namespace ELRIBEX.Components
 {

@@ -15,7 +15,6 @@ using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.CustomControls;
 using ELRIBEX.Views.Music;
-using Wpf.Ui.Extensions;
 
 namespace ELRIBEX.Components.Vibes;
 

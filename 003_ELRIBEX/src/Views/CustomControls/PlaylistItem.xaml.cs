@@ -15,7 +15,6 @@ using System.Windows.Media;
 using Brush = System.Windows.Media.Brush;
 using Color = System.Windows.Media.Color;
 using SystemColors = System.Windows.SystemColors;
-using ThemeManager = Wpf.Ui.Appearance.ThemeManager;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace ELRIBEX.Views.CustomControls
