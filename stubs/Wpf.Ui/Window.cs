@@ -23,6 +23,9 @@ namespace Wpf.Ui.Controls
             nameof(WindowBackdropType), typeof(WindowBackdropType), typeof(FluentWindow),
             new PropertyMetadata(WindowBackdropType.None, (d, _) => ((FluentWindow)d).ApplyBackdrop()));
 
+        private bool _cleared;
+        private object _background;
+
         public FluentWindow()
         {
             SetResourceReference(BackgroundProperty, "ApplicationBackgroundBrush");
@@ -53,8 +56,16 @@ namespace Wpf.Ui.Controls
                 Win32.Utilities.DwmSetWindowAttribute(hwnd, 38, ref kind, sizeof(int));
                 if (HwndSource.FromHwnd(hwnd)?.CompositionTarget is { } target)
                     target.BackgroundColor = on ? Colors.Transparent : SystemColors.WindowColor;
+                // Only the background this method cleared is given back; one the app set stays.
+                if (on && !_cleared) (_cleared, _background) = (true, ReadLocalValue(BackgroundProperty));
+                else if (!on && _cleared)
+                {
+                    _cleared = false;
+                    if (_background == DependencyProperty.UnsetValue) ClearValue(BackgroundProperty);
+                    else if (_background is Expression) SetResourceReference(BackgroundProperty, "ApplicationBackgroundBrush");
+                    else SetValue(BackgroundProperty, _background);
+                }
                 if (on) Background = Brushes.Transparent;
-                else SetResourceReference(BackgroundProperty, "ApplicationBackgroundBrush");
             }
             catch (Exception e) when (e is DllNotFoundException or EntryPointNotFoundException)
             {
