@@ -84,12 +84,6 @@ namespace Wpf.Ui.Controls
 
         static ContentDialog() => DefaultStyleKeyProperty.OverrideMetadata(typeof(ContentDialog), new FrameworkPropertyMetadata(typeof(ContentDialog)));
 
-        public ContentDialog()
-        {
-        }
-
-        public ContentDialog(ContentPresenter dialogHost) => DialogHost = dialogHost;
-
         /// <summary>The presenter the dialog is put into while shown.</summary>
         public ContentPresenter DialogHost { get; set; }
 
