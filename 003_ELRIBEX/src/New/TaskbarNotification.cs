@@ -298,8 +298,8 @@ namespace ELRIBEX.New
 
             // The desktop button uses the icon for the selected output device, taken from the view
             // model.
-            var audio = CreateButton(Translator.String("listen.desktop"), DesktopAudioViewModal.Instance.AudioIcon, FocusListen(DeviceType.Output));
-            var microphone = CreateButton(Translator.String("listen.microphone"), HugeIconSymbol.Mic01, FocusListen(DeviceType.Input));
+            var audio = CreateButton(Translator.String("listen.desktop"), DesktopAudioViewModal.Instance.AudioIcon, FocusListen(DeviceType.Desktop));
+            var microphone = CreateButton(Translator.String("listen.microphone"), HugeIconSymbol.Mic01, FocusListen(DeviceType.Microphone));
 
             ThumbButtonInfoCollection collection = new ThumbButtonInfoCollection();
             collection.Add(microphone);

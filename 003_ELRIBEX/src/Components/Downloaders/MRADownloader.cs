@@ -1,5 +1,5 @@
-using DorrolixShazamAPI.Components.New;
-using DorrolixShazamAPI.Components.Other;
+using JadShazamAPI.Components.New;
+using JadShazamAPI.Components.Other;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.Pages.New_2026.Settings;

@@ -1,4 +1,4 @@
-using DorrolixShazamAPI.Components.New;
+using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Downloaders.Base;
 using ELRIBEX.Components.Downloaders.Youtube;
 using ELRIBEX.Components.Helpers;

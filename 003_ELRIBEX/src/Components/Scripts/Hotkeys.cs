@@ -1,5 +1,5 @@
 using GlobalHotKey;
-using DorrolixShazamAPI.Components.Enums;
+using JadShazamAPI.Components.Enums;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.New;

@@ -1,6 +1,6 @@
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
-using DorrolixShazamAPI.NewDevice;
+using JadShazamAPI.NewDevice;
 using Debugg = GarmeTo.Debugg;
 
 namespace ELRIBEX.Components.Scripts;

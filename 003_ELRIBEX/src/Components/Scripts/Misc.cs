@@ -1,6 +1,6 @@
 using GarmeTo;
 using Newtonsoft.Json;
-using DorrolixShazamAPI.Components;
+using JadShazamAPI.Components;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Runtime.InteropServices;

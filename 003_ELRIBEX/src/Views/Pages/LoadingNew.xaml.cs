@@ -310,8 +310,8 @@ namespace ELRIBEX.Views.Pages
             string key = deviceType switch
             {
                 DeviceType.File => "file",
-                DeviceType.Capture => "microphone",
-                DeviceType.Loopback => "desktop",
+                DeviceType.Microphone => "microphone",
+                DeviceType.Desktop => "desktop",
                 _ => "",
             };
 

@@ -1,6 +1,5 @@
-using DorrolixShazamAPI.Components.Multi.App;
-using DorrolixShazamAPI.Components.New;
-using DorrolixShazamAPI.Components.Other;
+using JadShazamAPI.Components.New;
+using JadShazamAPI.Components.Other;
 using ELRIBEX.Components.Downloaders.Base;
 using ELRIBEX.Components.Downloaders.Youtube;
 using ELRIBEX.Components.Helpers;
