@@ -1,5 +1,7 @@
 // Stands in for JadShazamAPI.MusicFinderNew: identifies a file or a few seconds of a device through the recognition service.
+using GarmeTo;
 using JadShazamAPI.Components.New;
+using JadShazamAPI.NewDevice;
 using JadShazamAPI.Recognition;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
@@ -71,6 +73,10 @@ namespace JadShazamAPI
             return result;
         }
 
+        /// <summary>Records from the chosen microphone or desktop device (NewDeviceManager) and identifies it.</summary>
+        public static Task<ShazamResult> FindMusicFromDeviceAsync(Device device, CancellationToken cancellationToken, Action<ShazamProgressEvent> progress = null, double seconds = 6)
+            => FindMusicFromDeviceAsync(NewDeviceUtils.GetMMDevice(device), cancellationToken, progress, seconds);
+
         /// <summary>Records <paramref name="seconds"/> from the device (WASAPI; loopback for output devices) and identifies it. Windows only.</summary>
         public static async Task<ShazamResult> FindMusicFromDeviceAsync(MMDevice device, CancellationToken cancellationToken, Action<ShazamProgressEvent> progress = null, double seconds = 6)
         {
@@ -134,15 +140,11 @@ namespace JadShazamAPI
             }
             catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
             {
+                Debugg.WriteLine("Recognition service unreachable: " + e.Message);
                 return Fail(ShazamError.InternetError, e.Message);
             }
         }
 
         static ShazamResult Fail(ShazamError error, string message) => new() { Error = error, ErrorMessage = message };
-    }
-
-    public static class Strings
-    {
-        public const string DeviceNotFoundError = "The audio device was not found";
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for the Shazam library's event-style listener (MusicArgs/ErrorArgs handlers of ContinuousRecognitionService).
 using JadShazamAPI.Components.New;
+using JadShazamAPI.NewDevice;
 using NAudio.CoreAudioApi;
 using static JadShazamAPI.MusicFinderNew;
 
@@ -32,6 +33,9 @@ namespace JadShazamAPI.Components.Other
         public event Action<ShazamProgressEvent> OnProgress;
 
         public bool IsListening => cts != null;
+
+        public Task ListenAsync(Device device, double seconds = 6) =>
+            Run(ct => FindMusicFromDeviceAsync(device, ct, Progress, seconds));
 
         public Task ListenAsync(MMDevice device, double seconds = 6) =>
             Run(ct => FindMusicFromDeviceAsync(device, ct, Progress, seconds));
