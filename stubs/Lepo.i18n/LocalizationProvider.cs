@@ -22,13 +22,14 @@ namespace Lepo.i18n
 
         public string Get(string key)
         {
-            // An exact culture first, then its neutral parent ("pt-BR" finds "pt").
-            for (CultureInfo c = culture; c != null && !Equals(c, CultureInfo.InvariantCulture); c = c.Parent)
+            // An exact culture first, then its parents ("pt-BR" finds "pt", then the invariant set).
+            for (CultureInfo c = culture; ; c = c.Parent)
             {
                 if (sets.TryGetValue(c.Name, out var set) && set.TryGetValue(key, out string text))
                     return text;
+                if (c.Name.Length == 0)
+                    return null;
             }
-            return null;
         }
     }
 
