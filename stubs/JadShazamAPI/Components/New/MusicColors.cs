@@ -2,27 +2,42 @@
 using System.Drawing;
 using JadShazamAPI.Components.Classes;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace JadShazamAPI.Components.New
 {
+    [JsonConverter(typeof(MusicColorsConverter))]
     public class MusicColors
     {
-        [JsonIgnore] public Color textColor1 { get; set; }
-        [JsonIgnore] public Color textColor2 { get; set; }
-        [JsonIgnore] public Color textColor3 { get; set; }
-        [JsonIgnore] public Color background { get; set; }
+        public Color textColor1 { get; set; }
+        public Color textColor2 { get; set; }
+        public Color textColor3 { get; set; }
+        public Color background { get; set; }
 
-        [JsonIgnore] public virtual Color Background => background;
-        [JsonIgnore] public virtual Color TextColor1 => textColor1;
-        [JsonIgnore] public virtual Color TextColor2 => textColor2;
-        [JsonIgnore] public virtual Color TextColor3 => textColor3;
+        public virtual Color Background => background;
+        public virtual Color TextColor1 => textColor1;
+        public virtual Color TextColor2 => textColor2;
+        public virtual Color TextColor3 => textColor3;
+    }
 
-        // Saved as hex so the history files stay plain JSON.
-        [JsonProperty("textColor1")] private string Text1Hex { get => JoeColorConverter.ToHex(textColor1); set => textColor1 = JoeColorConverter.GetColorFromHex(value); }
-        [JsonProperty("textColor2")] private string Text2Hex { get => JoeColorConverter.ToHex(textColor2); set => textColor2 = JoeColorConverter.GetColorFromHex(value); }
-        [JsonProperty("textColor3")] private string Text3Hex { get => JoeColorConverter.ToHex(textColor3); set => textColor3 = JoeColorConverter.GetColorFromHex(value); }
-        [JsonProperty("background")] private string BackgroundHex { get => JoeColorConverter.ToHex(background); set => background = JoeColorConverter.GetColorFromHex(value); }
+    /// <summary>Saves only the four artwork colours, as hex, whatever subclass holds them; reads them back as <see cref="MusicColors"/>.</summary>
+    internal class MusicColorsConverter : JsonConverter<MusicColors>
+    {
+        public override void WriteJson(JsonWriter writer, MusicColors value, JsonSerializer serializer) =>
+            new JObject
+            {
+                ["textColor1"] = JoeColorConverter.ToHex(value.textColor1),
+                ["textColor2"] = JoeColorConverter.ToHex(value.textColor2),
+                ["textColor3"] = JoeColorConverter.ToHex(value.textColor3),
+                ["background"] = JoeColorConverter.ToHex(value.background),
+            }.WriteTo(writer);
 
-        public bool IsEmpty() => background.IsEmpty && textColor1.IsEmpty && textColor2.IsEmpty && textColor3.IsEmpty;
+        public override MusicColors ReadJson(JsonReader reader, Type objectType, MusicColors existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            if (JToken.Load(reader) is not JObject o)
+                return null;
+            Color Read(string key) => JoeColorConverter.GetColorFromHex(o[key]?.Type == JTokenType.String ? (string)o[key] : null);
+            return new MusicColors { textColor1 = Read("textColor1"), textColor2 = Read("textColor2"), textColor3 = Read("textColor3"), background = Read("background") };
+        }
     }
 }
