@@ -1,7 +1,7 @@
 using HugeIconsWPF;
 using JadShazamAPI;
 using JadShazamAPI.Components.Enums;
-using JadShazamAPI.MusicFinderNew.ShazamEvents;
+using static JadShazamAPI.MusicFinderNew;
 using GarmeTo;
 using Lepo.i18n;
 using ELRIBEX.Components;

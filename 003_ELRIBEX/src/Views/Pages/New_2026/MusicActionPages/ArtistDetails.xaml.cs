@@ -276,7 +276,7 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
             }
 
             // Album ids are sent comma-separated, e.g. ids 11 and 22 become "11,22".
-            string json = await Getters.Itunes.Lookup(String.Join(',', artistData.AlbumIds));
+            string json = await JadShazamAPI.Components.New.Getters.Itunes.Lookup(String.Join(',', artistData.AlbumIds));
             JObject jObject = JObject.Parse(json);
             JToken? value = jObject.GetValue("results");
             if (value != null)

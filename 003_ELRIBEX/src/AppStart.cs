@@ -1,0 +1,69 @@
+using ELRIBEX.Components;
+using ELRIBEX.Components.Data;
+using ELRIBEX.Components.Listener;
+using ELRIBEX.Components.Message;
+using ELRIBEX.Components.Scripts;
+using ELRIBEX.Components.Scripts.UpdateSc;
+using ELRIBEX.New;
+using ELRIBEX.New_2026.MRA_Playlists;
+using System.Windows;
+
+namespace ELRIBEX
+{
+    /// <summary>
+    /// The start of the program and its exit flushes.
+    /// </summary>
+    public partial class App
+    {
+        public static IMRANavigator Navigate => MainWindowNew.Instance?.Navigate;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            _ = Settings.Instance;
+            LanguageLoader.LoadInitial();
+        }
+
+        /// <summary>
+        /// The start duties, once the main window is up: first page, launch data, listener
+        /// handlers, hotkeys, the mra: link scheme, server messages, the update check, drag and drop.
+        /// </summary>
+        internal static void OnMainWindowLoaded(MainWindowNew window)
+        {
+            if (started)
+                return;
+            started = true;
+            window.Navigate.MainMenu();
+            ListenerHandlers.Initialize();
+            _ = Hotkeys.Instance;
+            URLScheme.Init();
+            DragManager.AttachDrag(window);
+            TaskbarNotification.UpdateTaskbarNotification(true, true);
+            _ = Task.Run(async () =>
+            {
+                await StartDataGetter.Instance.GetInitialLoad();
+                await UpdateChecker.CheckForUpdate(false);
+                await MessageManager.Instance.Run();
+            });
+        }
+        private static bool started;
+
+        /// <summary>
+        /// The exit flushes, run while the main window closes (the UI thread stays free for the
+        /// settings save, which reads the window on it): settings, playlists, local data, updater.
+        /// </summary>
+        internal static async Task ExitFlushAsync()
+        {
+            Settings.Instance.Save();
+            await MraPlaylistControl.Instance.DisposeAsync();
+            MRA.Save();
+            if (StartUpdater)
+            {
+                await MRAUpdater.DownloadUpdate();
+                MRAUpdater.StartUpdate(true);
+            }
+            // The settings save is debounced by 300 ms; give it time to write.
+            await Task.Delay(800);
+        }
+    }
+}
