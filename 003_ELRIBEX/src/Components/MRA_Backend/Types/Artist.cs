@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using Wpf.Ui.Appearance;
 using JadShazamAPI.Components.New;
-using MRA_API;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Helpers;
 using System.Collections.Generic;

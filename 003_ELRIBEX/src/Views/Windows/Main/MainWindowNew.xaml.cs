@@ -1,6 +1,7 @@
 using ELRIBEX.Components;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Enums;
+using ELRIBEX.Components.MRA_Backend;
 using ELRIBEX.Components.Message;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.New;
@@ -96,6 +97,32 @@ namespace ELRIBEX
         public void ShowCheckInternetConnection()
         {
             ShowSnackBar(Translator.String("general.checkInternet.message"), Translator.String("general.checkInternet.title"), HugeIconSymbol.WifiDisconnected01Icon, 5000, ControlAppearance.Caution);
+        }
+
+        /// <summary>
+        /// Shows what the user can do about a failed MRA-server reply. True when the error was dealt with here
+        /// (no connection, sign-in needed, supporters only, too many requests): the caller then stops; false leaves
+        /// it to the caller (e.g. Not_Found).
+        /// </summary>
+        public static Task<bool> HandleError<T>(MRAAPIResponse<T> response)
+        {
+            if (response == null || response.IsSuccess || Instance == null)
+                return Task.FromResult(false);
+            var code = response.GetErrorCode();
+            switch (code)
+            {
+                case MRAErrorCodes.Internet_Error:
+                    Instance.ShowCheckInternetConnection();
+                    return Task.FromResult(true);
+                case MRAErrorCodes.Unauthorized:
+                case MRAErrorCodes.Not_Supporter:
+                case MRAErrorCodes.Rate_Limited:
+                    Instance.ShowSnackBar(Translator.String("mra.error." + code.ToString().Replace("_", "").ToLowerInvariant()),
+                        Translator.String("general.error"), HugeIconSymbol.AlertCircleIcon, 5000, ControlAppearance.Caution);
+                    return Task.FromResult(true);
+                default:
+                    return Task.FromResult(false);
+            }
         }
 
         public void ShowLoading() => App.RunOnUIAction(() => LoadingHost.Visibility = Visibility.Visible);
