@@ -1,4 +1,4 @@
-// Stands in for the outside servers (Shazam recognition, iTunes/Apple lookups, catalog searches): builds and starts the service.
+// Stands in for the outside servers (Shazam recognition, iTunes/Apple lookups, catalog searches, the MRA server): builds and starts the service.
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -32,6 +32,9 @@ namespace Services
             var catalog = new Catalog(catalogPath, m => app.Logger.LogWarning("{m}", m));
             app.MapCatalog(catalog);
             app.MapRecognition(catalog);
+            var mra = new MraServer(catalog, MraServer.DefaultSettingsPath(catalogPath));
+            ((IApplicationBuilder)app).Properties["mra"] = mra;
+            app.MapMra(mra);
             return app;
         }
 
@@ -42,6 +45,9 @@ namespace Services
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }
+
+        /// <summary>The MRA-server stand-in of a started service (analytics received, test-only supporter grants).</summary>
+        public static MraServer Mra(WebApplication app) => (MraServer)((IApplicationBuilder)app).Properties["mra"];
 
         public static string Address(WebApplication app) =>
             app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/');
