@@ -4,15 +4,9 @@ using JadShazamAPI.Components.New;
 using GarmeTo;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Helpers;
-using ELRIBEX.Components.Monitoring;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Components.Scripts.Cache;
 using ELRIBEX.Components.firebase;
-using ELRIBEX.Components.firebase.Cloud_Firestore;
-using SpotifyExplode.Playlists;
-using ELRIBEX.Monitoring.MonitoringCloud;
 using Newtonsoft.Json;
-using Wpf.Ui.Controls;
 namespace ELRIBEX.Components
 {
     public class MRA
@@ -104,22 +98,37 @@ namespace ELRIBEX.Components
 
                 if(GetUseSession())
                 {
-                    Resolver.ResolveBG(async ()=>
+                    _ = Task.Run(async ()=>
                     {
-                        //fill basic informations about music.
+                        //fill basic informations about music (once, not on every retry).
                         await music.FillInformationAsync();
-                        return await Analytics.PostAsync(Analytics.EventData.New("session_stats",
+                        await PostWithRetries(() => Analytics.PostAsync(Analytics.EventData.New("session_stats",
                         ("result", "identified"),
                         ("AppleId", music.GetAppleId()),
                         ("ShazamId", music.GetShazamId()),
                         ("ISRC", music.ISRC)
-                        ));
-                    },5);   
+                        )));
+                    });
                 }
             }
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// Sends an analytics post, trying again 5 s later up to 3 times in all (Resolver would retry forever while
+        /// the server is down, and with one already-finished task never succeed).
+        /// </summary>
+        private static async Task PostWithRetries(Func<Task<bool>> post)
+        {
+            for (int attempt = 1; attempt <= 3; attempt++)
+            {
+                if (await post())
+                    return;
+                await Task.Delay(5000);
+            }
+            Debugg.WriteLine("[MRA] session_stats not sent");
         }
 
         internal static void Save()
@@ -137,9 +146,9 @@ namespace ELRIBEX.Components
 
                 if (GetUseSession())
                 {
-                    Resolver.ResolveBG(Analytics.PostAsync(Analytics.EventData.New("session_stats",
+                    _ = PostWithRetries(() => Analytics.PostAsync(Analytics.EventData.New("session_stats",
                         ("result", "identify_failed")
-                        )),5);
+                        )));
                 }
             }
             catch(Exception ex) { }

@@ -10,7 +10,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Threading;
-using ELRIBEX.Components.Communication;
 
 namespace ELRIBEX.Components {
     public class MRAUpdater {
@@ -159,6 +158,12 @@ namespace ELRIBEX.Components {
                 using HttpClient client = new HttpClient();
                 HttpResponseMessage response = await client.GetAsync(updateUrl,
                     HttpCompletionOption.ResponseHeadersRead, token);
+                // An error reply (e.g. 404) is no installer: fail instead of saving and later running it.
+                if (!response.IsSuccessStatusCode) {
+                    IsDownloadingUpdate = false;
+                    ReportState(DownloadState.DownloadFailed, (int)response.StatusCode);
+                    return;
+                }
                 if (File.Exists(downloadPath)) {
                     DownloadedFile = downloadPath;
                     ReportState(DownloadState.DownloadComplete);
@@ -173,7 +178,7 @@ namespace ELRIBEX.Components {
                 long bytesRead = 0;
                 byte[] buffer = new byte[4096];
                 var progress = new Progress<(long currentRead, long speed)>(bytes => {
-                    double percentage = (double)bytes.currentRead / (double)totalBytes;
+                    double percentage = totalBytes > 0 ? (double)bytes.currentRead / (double)totalBytes : 0; // unknown length: no percentage
                     var progressString = SizeFormatter.FormatSize(bytes.currentRead) + "/" + SizeFormatter.FormatSize(totalBytes);
                     var speed = SizeFormatter.FormatSize(bytes.speed);
                     ReportState(DownloadState.Downloading, new DownloadingData() { Percentage = percentage, Speed = speed, ProgressString = progressString });

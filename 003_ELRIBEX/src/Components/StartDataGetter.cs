@@ -1,4 +1,3 @@
-using Firebase.Storage;
 using JadShazamAPI;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.firebase;
@@ -16,7 +15,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.AccessControl;
 using System.Threading.Tasks;
 using TranslationDownloader;
 
@@ -61,6 +59,7 @@ public class StartDataGetter
     private StartDataGetter() => _applyHandlers = new()
         {
             [DataType.Update] = static (dst, src) => dst.update = src.update,
+            [DataType.UserInfo] = static (dst, src) => dst.user = src.user,
             [DataType.DynamicValues] = static (dst, src) => dst.dynamicValues = src.dynamicValues,
             [DataType.Subscription] = static (dst, src) =>
             {
@@ -161,6 +160,9 @@ public class StartDataGetter
 
     TaskCompletionSource? _currentFetch;
 
+    internal const int MaxAttempts = 5;
+    internal static TimeSpan RetryDelay { get; set; } = TimeSpan.FromSeconds(5);
+
     static int _snackbarCount = 0;
     /// <summary>
     /// Only one fetch runs at a time. Callers that arrive during a fetch wait for it and return,
@@ -184,12 +186,15 @@ public class StartDataGetter
             // in the meantime.
             if (!hardRefresh && Data != null) return;
 
-            // The resolver retries up to 5 times. The event is raised on the UI thread even when
-            // all attempts fail, with Data possibly still null.
-            await GarmeTo.Resolver.ResolveAsync(() => FetchFromServer(type), 5, $"StartDataGetter.{type}");
+            // Up to MaxAttempts tries, RetryDelay apart (GarmeTo.Resolver would retry forever while
+            // offline and hold every waiting caller). The event is raised on the UI thread even when
+            // all attempts fail, then with an empty Root when nothing was ever loaded.
+            for (int attempt = 1; !await FetchFromServer(type) && attempt < MaxAttempts; attempt++)
+                await Task.Delay(RetryDelay);
 
+            var data = Data ?? new Root();
             App.RunOnUIAction(() =>
-                     OnDataReceived?.Invoke(this, (type, Data)));
+                     OnDataReceived?.Invoke(this, (type, data)));
         }
         finally
         {

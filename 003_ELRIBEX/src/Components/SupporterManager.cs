@@ -1,10 +1,7 @@
 using ELRIBEX.Components.Data;
 using ELRIBEX.New_2026.Supporters;
 using static ELRIBEX.New_2026.Supporters.SupporterSystem;
-using ELRIBEX.Views.Main;
 using ELRIBEX.Views.Overlay;
-using Wpf.Ui;
-using Wpf.Ui.Controls;
 
 namespace ELRIBEX.Components
 {

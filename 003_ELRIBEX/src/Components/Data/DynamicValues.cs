@@ -1,7 +1,7 @@
 using Lepo.i18n;
 using ELRIBEX.Components.Helpers;
 using Newtonsoft.Json;
-using static ELRIBEX.Components.Data.StartDataGetter;
+using static ELRIBEX.Components.StartDataGetter;
 
 #nullable disable
 namespace ELRIBEX.Components.Data;

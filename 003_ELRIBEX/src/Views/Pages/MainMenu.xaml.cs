@@ -72,6 +72,8 @@ namespace ELRIBEX.Views.Pages
                 InboxBadge.Value = count.ToString();
                 InboxBadge.Visibility = count > 0 ? Visibility.Visible : Visibility.Collapsed;
             };
+            // The launch data's inbox (now and on each refresh) fills the panel.
+            InboxManager.Register(OnInboxGet);
 
             InitilizeButtons();
 

@@ -143,9 +143,9 @@ namespace ELRIBEX.Components.MRA_Backend.Lyrics
             if (response == null)
                 return null;
 
-            _ = response.IsSuccess;
-
-            return null;
+            // The reply's data carries the lyrics text (synced when asked for and available).
+            var lyrics = response.IsSuccess ? response.GetData<JObject>()?.Value<string>("lyrics") : null;
+            return string.IsNullOrEmpty(lyrics) ? null : LyricsData.FromString(lyrics);
         }
 
         public static async Task<LyricsData> TryGetLyricsFromLyricsOVH(NewMusic music)

@@ -1,5 +1,5 @@
 using ELRIBEX.Components.Animations;
-using ELRIBEX.New_2026.Supporters.SupporterSystem;
+using ELRIBEX.New_2026.Supporters;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
