@@ -16,9 +16,13 @@ namespace Services
         readonly Dictionary<string, DateTime> supporters = new();
         readonly List<JsonObject> events = new();
 
+        /// <summary>The folder whose files /download/{name} serves (update installers).</summary>
+        public string DownloadsFolder { get; }
+
         public MraServer(Catalog catalog, string settingsPath)
         {
             this.catalog = catalog;
+            DownloadsFolder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(settingsPath)) ?? ".", "downloads");
             settings = File.Exists(settingsPath) ? JsonNode.Parse(File.ReadAllText(settingsPath),
                 documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })?.AsObject() ?? new() : new();
         }
@@ -280,6 +284,13 @@ namespace Services
     {
         public static void MapMra(this WebApplication app, MraServer mra)
         {
+            // update downloads named by the launch data: files of the "downloads" folder beside mra.json (none: 404)
+            app.MapGet("/download/{name}", (string name) =>
+            {
+                var path = Path.Combine(mra.DownloadsFolder, Path.GetFileName(name));
+                return File.Exists(path) ? Results.File(path, "application/octet-stream", Path.GetFileName(path)) : Results.NotFound();
+            });
+
             app.MapGet("/mra/launch", (HttpRequest r, string type, string lang, string osLang) =>
                 Results.Json(mra.LaunchData(r, type, lang, osLang)));
 

@@ -7,6 +7,8 @@ using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Components.firebase;
 using Newtonsoft.Json;
+using ELRIBEX.New_2026.Supporters;
+using ELRIBEX.Support;
 namespace ELRIBEX.Components
 {
     public class MRA
@@ -95,6 +97,11 @@ namespace ELRIBEX.Components
                 CurrentSessionIdentifiedMusicAmount += amount;
                 Data.TotalMusicIdentified += amount;
                 saveFile.Save(Data);
+
+                // A found song is a "value moment": non-supporters may see the support prompt (its policy
+                // decides: 5-day cooldown, snoozed after "support", never for supporters).
+                if (!SupporterSystem.IsSupporterCached())
+                    App.RunOnUIAction(() => _ = SupportOverlays.ShowValueMomentAsync(SupportMoment.SongIdentified, MainWindow.Instance));
 
                 if(GetUseSession())
                 {

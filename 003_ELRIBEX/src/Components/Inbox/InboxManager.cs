@@ -10,22 +10,8 @@ namespace ELRIBEX.Components.Inbox
     /// <summary>
     /// The inbox of the launch data: its items, and which of them the user has read (kept in the data folder).
     /// </summary>
-    public static class InboxManager
+    public static partial class InboxManager
     {
-        public class InboxWrapper
-        {
-            public List<InboxItem> items = new();
-        }
-
-        public class InboxItem
-        {
-            public string id;
-            public string title;
-            public string body;
-            public string url;
-            public DateTime date;
-        }
-
         private static SaveFile<List<string>> readFile;
         private static SaveFile<List<string>> ReadFile => readFile ??= new SaveFile<List<string>>(Path.Combine(Files.DataFolder, "inbox_read.json"));
 

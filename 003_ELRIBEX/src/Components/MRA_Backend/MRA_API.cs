@@ -90,7 +90,8 @@ namespace ELRIBEX.Components.MRA_Backend
             try
             {
                 var resp = await (await url.GET().AttachMRAAuth()).SendAsync();
-                if (resp.IsInternetError)
+                // no reply at all (refused, unreachable, timed out) counts as no connection, like DNS failures
+                if (resp.IsInternetError || (int)resp.StatusCode == 0)
                     return MRAAPIResponse<T>.Error(MRAErrorCodes.Internet_Error, "No connection to the MRA server.");
                 var json = await resp.ReadAsync();
                 MRAAPIResponse envelope = null;

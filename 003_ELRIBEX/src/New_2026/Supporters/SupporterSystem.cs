@@ -71,6 +71,9 @@ namespace ELRIBEX.New_2026.Supporters
             Instance.Register(DataType.Subscription, (_, root) =>
             {
                 lastInfo = root.subscription;
+                // Supporters are never prompted to support again.
+                if (lastInfo?.IsSupporter() == true)
+                    ELRIBEX.Support.SupportPromptPolicy.MarkSupporter();
 
                 _dataReady.TrySetResult();
 
