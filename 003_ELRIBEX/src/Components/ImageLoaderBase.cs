@@ -7,7 +7,7 @@ using JadShazamAPI.Components.New;
 using GarmeTo;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Components.Scripts.Cache;
+
 
 namespace ELRIBEX.Components {
     public abstract class ImageLoaderBase {

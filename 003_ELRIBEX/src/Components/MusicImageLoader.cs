@@ -1,5 +1,5 @@
 using JadShazamAPI.Components.New;
-using ELRIBEX.Components.Downloads;
+
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using System;
