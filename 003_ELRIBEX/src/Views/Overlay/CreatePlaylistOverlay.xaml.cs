@@ -1,4 +1,3 @@
-using ELRIBEX.Views.Pages.New_2026.MusicActionPages.SyncedLyricsPage;
 using System.Windows;
 using System.Windows.Controls;
 using static ELRIBEX.Views.Overlay.CreatePlaylistOverlay;

@@ -3,7 +3,6 @@ using ELRIBEX.Core.MusicStorages;
 using ELRIBEX.Core.MusicStorages.MetaSearcher;
 using ELRIBEX.Core.Reference;
 using ELRIBEX.Views.Pages.MusicListPage;
-using ELRIBEX.Views.Pages.New_2026.MusicActionPages.SyncedLyricsPage;
 using Newtonsoft.Json;
 using SpotifyExplode;
 using SpotifyExplode.Playlists;

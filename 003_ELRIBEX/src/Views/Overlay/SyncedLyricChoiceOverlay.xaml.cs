@@ -1,4 +1,4 @@
-using ELRIBEX.Views.Pages.New_2026.MusicActionPages.SyncedLyricsPage;
+using static ELRIBEX.Views.Pages.New_2026.MusicActionPages.SyncedLyricsPage;
 using System.Windows;
 using System.Windows.Controls;
 

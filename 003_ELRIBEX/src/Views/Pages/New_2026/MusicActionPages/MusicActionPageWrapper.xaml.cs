@@ -1,27 +1,6 @@
-using HugeIconsWPF;
 using ELRIBEX.Components;
-using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Interfaces;
-using JadShazamAPI;
-using JadShazamAPI.Components.New;
-using ELRIBEX.Components.Net;
-using ELRIBEX.Components.Scripts;
-using ELRIBEX.Properties;
-using NAudio.CoreAudioApi;
-using System.Windows;
 using System.Windows.Controls;
-using NAudio.Wave;
-using ELRIBEX.Components;
-using ELRIBEX.Components.Data;
-using ELRIBEX.Components.Enums;
-using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Components.Scripts;
-using ELRIBEX.Properties;
-using System.Windows.Controls;
-using MusicAnalysis;
-using ELRIBEX.Views.CustomControls.SyncedLyric;
-using ELRIBEX.Views.Elements.MusicActionElement;
-using NAudio.Wave;
 
 namespace ELRIBEX.Views.Pages.New_2026.MusicActionPages;
 
@@ -44,6 +23,16 @@ public partial class MusicActionPageWrapper : Page, INavigationAware
     {
         if (e.Content is INavigationAware next)
             next.OnNavigatedTo();
+    }
+
+    /// <summary>
+    /// Loads an action page for the song into the inner frame; the page shown before is told it
+    /// was left (through the frame's Navigating event) and the new one that it was entered.
+    /// </summary>
+    public void ShowPage<T>(T page, MusicDataContext music) where T : Page, IMusicActionPage
+    {
+        page.SetMusic(music);
+        innerContent.Navigate(page);
     }
 
     public void OnNavigatedTo()

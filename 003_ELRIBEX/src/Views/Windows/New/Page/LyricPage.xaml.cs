@@ -1,8 +1,8 @@
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
 using ELRIBEX.Components.Data;
-using ELRIBEX.Components.Data.LyricData;
-using ELRIBEX.Components.Dialog;
+using ELRIBEX.Components.MRA_Backend.Lyrics;
+using static ELRIBEX.Components.Data.LyricData;
 using ELRIBEX.Components.Downloaders;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Views.CustomControls;
@@ -31,6 +31,22 @@ namespace ELRIBEX.Views.Windows.New.Page
             this.InitializeComponent();
             ChangeText(Translator.String("lyricviewer.gettinglyrics") + "\n\n" + Translator.String("general.pleaseWait"));
             UpdateTopMost();
+            RequestLyrics(music);
+        }
+
+        /// <summary>
+        /// Asks for the song's lyrics (once per song id while the app runs; failures are asked again)
+        /// and shows them; no lyrics show the not-available notice.
+        /// </summary>
+        private async void RequestLyrics(NewMusic music)
+        {
+            if (!pairs.TryGetValue(music.Id, out var data) || data == null || data.IsError)
+            {
+                data = await PlainLyrics.GetAsync(music);
+                if (!data.IsError && data.root != null)
+                    pairs[music.Id] = data;
+            }
+            OnGetLyrics(data.root == null && !data.IsError ? null : new LyricGetTextData(data));
         }
 
         private void UpdateTopMost()
