@@ -1,14 +1,12 @@
 using JadShazamAPI;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Views.CustomControls.Artist;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Media;
 using JadShazamAPI.Components.New.Getters;
-using JadShazamAPI.Components.New.Parsers;
 
 namespace ELRIBEX.Views.Pages;
 
@@ -44,7 +42,7 @@ public class ArtistPage : LoadablePage
                     Task.Run(() => History.Instance.EditMusic(music, m => m.Artists[index].Name = str));
                 }
                 if (!music.Artists.Any(x => x.Id == artistId))
-                    music.Artists = music.Artists.GetIdentifiers(Identifier.Create(artist.Id, artist.Name).ToArray());
+                    music.Artists = music.Artists.GetIdentifiers(Identifier.Create(artist.Id, artist.Name));
             }
             UpdateUI(artist);
         });
@@ -103,6 +101,6 @@ public class ArtistPage : LoadablePage
     {
         if (setBGImage == null)
             return;
-        (MainContent.Content as IBackgroundImage)?.OnBackgroundImageLoaded(setBGImage);
+        (MainContent.Content as IBackground)?.OnBackgroundImageLoaded(setBGImage);
     }
 }

@@ -2,13 +2,11 @@ using HugeIconsWPF;
 using JadShazamAPI;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
-using ELRIBEX.Components.Dialog;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.MRA_Backend;
-using ELRIBEX.Components.MRA_Backend.MRA_API;
+using MRA_API;
 using ELRIBEX.Components.MRA_Backend.Types;
 using ELRIBEX.Components.MRA_Backend.Types.Itunes;
-using ELRIBEX.Components.Updater.MRA_Updater;
 using ELRIBEX.Views.CustomControls;
 using ELRIBEX.Views.CustomControls.Settings;
 using ELRIBEX.Views.Pages.MusicListPage;
@@ -16,7 +14,6 @@ using ELRIBEX.Views.Windows;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,14 +21,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Wpf.Ui.Controls;
-using YoutubeExplode.Utils;
 using static ELRIBEX.Views.Pages.New_2026.MusicActionPages.ArtistViewModel;
 using Artist = ELRIBEX.Components.MRA_Backend.Types.Artist;
 using Color = System.Windows.Media.Color;
 using DynamicScrollViewer = Wpf.Ui.Controls.DynamicScrollViewer;
 using OpenUrlClick = ELRIBEX.Views.CustomControls.OpenUrlClick;
 using PlaylistItemV2 = ELRIBEX.Views.CustomControls.PlaylistItemV2;
-using TranslationApp = ELRIBEX.Components.Updater.MRA_Updater.TranslationApp;
 
 namespace ELRIBEX.Views.Pages.New_2026.MusicActionPages;
 
@@ -131,7 +126,7 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
             fetchedResponse = await MRA_API.Artist.GetArtistData(music, _selectedArtistId);
             return (fetchedResponse.IsSuccess && fetchedResponse.Data != null && !fetchedResponse.Data.IsError())
                 ? fetchedResponse.Data : null;
-        }, CacheTtlMs, music.Id, _selectedArtistId ?? "");
+        }, CachePolicy.Fixed(TimeSpan.FromMilliseconds(CacheTtlMs)), music.Id, _selectedArtistId ?? "");
 
         if (artistData != null)
             await HandleCachedArtistData(artistData);
@@ -603,6 +598,7 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
         // disable delete button for related songs
         musicBox.AllowDeleteButton = false;
         // set music
-        musicBox.SetMusic(musicBox.CurrentMusic.Id);
+        if (musicBox.DataContext is NewMusic song)
+            musicBox.SetMusic(song.Id);
     }
 }

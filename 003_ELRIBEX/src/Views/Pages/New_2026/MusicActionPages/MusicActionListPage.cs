@@ -1,33 +1,7 @@
-using CleanSelectionSystem;
-using ELRIBEX.Components;
-using ELRIBEX.Components.Data.Lyrics;
-using ELRIBEX.Components.Data.New;
-using ELRIBEX.Components.Data.Playlist.New_2026;
-using ELRIBEX.Components.MusicBoxInterface;
-using ELRIBEX.Components.MusicDetails;
-using ELRIBEX.Components.PlaylistManager;
-using ELRIBEX.Components.Scripts;
-using ELRIBEX.IOManager;
-using ELRIBEX.Source.Apis;
-using ELRIBEX.Views.AppPages.PlaylistImporter;
-using ELRIBEX.Views.Pages.MusicListPage;
-using CurrentPlaylist = ELRIBEX.Components.Data.Playlist.New_2026.Playlists.CurrentPlaylist;
-using JadShazamAPI.Components.New;
 using System;
-using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
-using CurrentAlbumTab = ELRIBEX.Components.Pages.NotMusicListPages.CurrentAlbum.Tabs.CurrentAlbumTabLoader;
-using MusicDataContext = ELRIBEX.Components.MusicDataContext;
-using LocalLyrics = ELRIBEX.Components.Data.Lyrics.offline.LocalLyrics;
 using LyricsLine = ELRIBEX.Components.MRA_Backend.LyricsData.LyricsLine;
-using ELRIBEX.Components.AppSettings;
-using ELRIBEX.SpotifyAPI;
-using ELRIBEX.New_2026.PlaylistSystem;
-using ELRIBEX.Components.MusicBoxInterface.Extentions;
-using ELRIBEX.Components.Helpers;
-
 
 namespace ELRIBEX.Views.Pages.New_2026.MusicActionPages
 {

@@ -1,7 +1,6 @@
 using ELRIBEX.Components;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Components.Net;
 using ELRIBEX.Components.Scripts;
 using System;
 using System.IO;
@@ -102,7 +101,7 @@ public partial class PlayPreview : Page, IMusicActionPage, INavigationAware
         try
         {
             _musicPlayer = new MP3Player();
-            var result = _musicPlayer.Init(filePath, Settings.Instance.PreviewVolume);
+            var result = _musicPlayer.Init(filePath, ELRIBEX.Components.Data.Settings.Instance.PreviewVolume);
             if (result)
             {
                 _previewLoaded = true;

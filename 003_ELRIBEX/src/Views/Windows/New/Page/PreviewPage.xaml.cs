@@ -1,9 +1,7 @@
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
-using ELRIBEX.Components.Converter;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Source;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -11,10 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Lepo.i18n;
 using ELRIBEX.Views.Pages;
-using Wpf.Ui.Controls;
 using ELRIBEX.Views.CustomControls.SyncedLyric;
 using ELRIBEX.Components.Helpers;
-using ELRIBEX.TranslationSource;
 using ELRIBEX.Views.Windows.New;
 
 namespace ELRIBEX.Views.Windows.New.Page;
