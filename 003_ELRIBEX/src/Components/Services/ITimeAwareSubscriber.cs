@@ -1,4 +1,3 @@
-using ELRIBEX.Components.Data.Music;
 using System;
 
 namespace ELRIBEX.Components.Services
