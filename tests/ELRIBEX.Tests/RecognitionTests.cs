@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ELRIBEX.Tests
 {
-    /// <summary>stubs/Services started in-process on 127.0.0.1 (port 0) with a temporary catalog of two synthetic songs.</summary>
+    /// <summary>stubs/Services started in-process on 127.0.0.1 (port 0) with a temporary catalog: two synthetic songs with audio, four more (no audio file) linked as related songs.</summary>
     public sealed class ServicesFixture : IDisposable
     {
         public string Folder { get; } = Directory.CreateTempSubdirectory("elribex-catalog").FullName;
@@ -18,8 +18,12 @@ namespace ELRIBEX.Tests
             WriteWav(Path.Combine(Folder, "a.wav"), Tones(1, 20), 44100, 2);
             WriteWav(Path.Combine(Folder, "b.wav"), Tones(2, 20), 44100, 2);
             File.WriteAllText(Path.Combine(Folder, "catalog.json"), """
-                [ { "id": "501", "title": "Song A", "artists": ["Alpha"], "audio": "a.wav" },
-                  { "id": "502", "title": "Song B", "artists": ["Beta"], "audio": "b.wav" } ]
+                [ { "id": "501", "title": "Song A", "artists": ["Alpha"], "audio": "a.wav", "related": ["503", "506"] },
+                  { "id": "502", "title": "Song B", "artists": ["Beta"], "audio": "b.wav", "related": ["504"] },
+                  { "id": "503", "title": "Song C", "artists": ["Gamma"], "genres": ["Pop"], "audio": "c.wav", "related": ["504", "501"] },
+                  { "id": "504", "title": "Song D", "artists": ["Delta"], "genres": ["Pop"], "audio": "d.wav", "related": ["505"] },
+                  { "id": "505", "title": "Song E", "artists": ["Gamma"], "audio": "e.wav", "related": ["503"] },
+                  { "id": "506", "title": "Song F", "artists": ["Epsilon"] } ]
                 """);
             App = Services.ServiceHost.Start("http://127.0.0.1:0", Folder);
             Address = Services.ServiceHost.Address(App);

@@ -1,8 +1,4 @@
-using ELRIBEX.Components.Data;
-
-using ELRIBEX.Components.Editing;
 using JadShazamAPI.Components.New;
-using ELRIBEX.Components.UI;
 namespace ELRIBEX.Components.Vibes;
 /// <summary>
 /// A song copied into a vibe entry; Depth comes from the caller, and Last marks the end of a batch
@@ -10,7 +6,7 @@ namespace ELRIBEX.Components.Vibes;
 /// </summary>
 public class VibeM : NewMusic
 {
-    public static VibeM Create(NewMusic m, int depth)
+    public static VibeM Create(NewMusic m, int depth = 0)
     {
         var vm = new VibeM();
         vm.CopyFrom(m);

@@ -1,5 +1,6 @@
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Data.Playlist.New_2026;
+using GarmeTo;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -126,7 +127,8 @@ namespace ELRIBEX.Components.Vibes
             // Fine-grained lock only for history and pool (hot path)
             private readonly object _stateLock = new();
 
-            private readonly Random _rng = new Random();
+            // Shared: weights are computed in concurrent related-song callbacks.
+            private readonly Random _rng = Random.Shared;
 
             // Signals when the initial app-loading batch is complete so GetItems
             // doesn't return empty results while it's still being fetched.
@@ -410,10 +412,39 @@ namespace ELRIBEX.Components.Vibes
                 return pool[^1];
             }
 
-            // ==================== IBatchedLoader interface requirements ====================
+            // ==================== IVibeEnumerable (old feed) ====================
             public event Action? NewBatchLoadStart;
             public event Action? OnLoadLastVibe;
             public event Action<List<NewMusic>>? OnGotNewItems;
+
+            private int _served;
+            private int _requesting;
+
+            /// <summary>
+            /// The next page of amount songs through the events; a short page also announces the
+            /// end. A request while one runs is ignored.
+            /// </summary>
+            public async void RequestMoreVibes(int amount = 5)
+            {
+                if (Interlocked.Exchange(ref _requesting, 1) == 1) return;
+                try
+                {
+                    NewBatchLoadStart?.Invoke();
+                    var page = (await GetItems(_served, amount)).ToList();
+                    _served += page.Count;
+                    if (page.Count > 0) OnGotNewItems?.Invoke(page.Select(c => c.Music).Where(m => m != null).ToList());
+                    if (page.Count < amount) OnLoadLastVibe?.Invoke();
+                }
+                catch (Exception e)
+                {
+                    Debugg.WriteLine("Vibez page failed: " + e.Message);
+                    OnLoadLastVibe?.Invoke();
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref _requesting, 0);
+                }
+            }
         }
     }
 }
