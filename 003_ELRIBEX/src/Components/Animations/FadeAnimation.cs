@@ -30,7 +30,7 @@ namespace ELRIBEX.Components.Animations
         public static Storyboard Fade(
             this FrameworkElement element,
             bool isVisible,
-            int animationDuration,
+            int animationDuration = 200,
             Action? OnCompleted = null,
             IEasingFunction? easingFunction = null)
         {
@@ -73,7 +73,7 @@ namespace ELRIBEX.Components.Animations
         /// another thread are run synchronously on the UI dispatcher and return the storyboard
         /// created there.
         /// </summary>
-        public static Storyboard FadeIn(this FrameworkElement element,  int animationDuration, float MaxOpacity = 1f, Action? OnCompleted = null, IEasingFunction? easingFunction = null)
+        public static Storyboard FadeIn(this FrameworkElement element,  int animationDuration = 200, float MaxOpacity = 1f, Action? OnCompleted = null, IEasingFunction? easingFunction = null)
         {
             // Storyboards and the static dictionaries are only touched on the UI thread.
             if (!Application.Current.Dispatcher.CheckAccess())
@@ -152,17 +152,17 @@ namespace ELRIBEX.Components.Animations
         }
 
         /// <summary>
-        /// Animates Opacity from MaxOpacity to 0, then applies endVisibility. The default is
+        /// Animates Opacity from MaxOpacity to 0, then applies finish. The default is
         /// Collapsed; Hidden keeps the element's layout space.
         /// </summary>
-        public static Storyboard FadeOut(this FrameworkElement element, int animationDurationMs, float MaxOpacity = 1f, Visibility endVisibility = Visibility.Collapsed, Action? OnCompleted = null, IEasingFunction? easingFunction = null)
+        public static Storyboard FadeOut(this FrameworkElement element, int animationDurationMs = 200, float MaxOpacity = 1f, Visibility finish = Visibility.Collapsed, Action? onComplete = null, IEasingFunction? easingFunction = null)
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {
                 Storyboard sb = null;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    sb = element.FadeOut(animationDurationMs, MaxOpacity, endVisibility, OnCompleted, easingFunction);
+                    sb = element.FadeOut(animationDurationMs, MaxOpacity, finish, onComplete, easingFunction);
                 });
                 return sb;
             }
@@ -199,13 +199,13 @@ namespace ELRIBEX.Components.Animations
             var isFired = false;
             fadeOutAnimation.Completed += (s, e) =>
             {
-                // Runs even on a repeated completion, so the element always ends in endVisibility.
-                element.Visibility = endVisibility;
+                // Runs even on a repeated completion, so the element always ends in finish.
+                element.Visibility = finish;
                 if (isFired)
                     return;
 
                 isFired = true;
-                OnCompleted?.Invoke();
+                onComplete?.Invoke();
                 elements.Remove(element);
                 fadingIn.Remove(element);
             };
@@ -217,10 +217,7 @@ namespace ELRIBEX.Components.Animations
 
             var storyboard = new Storyboard();
             storyboard.Children.Add(fadeOutAnimation);
-            storyboard.Completed += (s, e) =>
-            {
-                OnCompleted?.Invoke();
-            };
+            // onComplete runs once, from the animation's Completed above (calling it here too ran it twice).
             storyboard.Begin();
 
             elements[element] = storyboard;

@@ -1,9 +1,12 @@
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Scripts;
 using NAudio.Wave;
+using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Wpf.Ui.Controls;
 using Button = Wpf.Ui.Controls.Button;
 using UserControl = System.Windows.Controls.UserControl;
@@ -25,28 +28,30 @@ public partial class VibeMusicPlayerController : UserControl, INotifyPropertyCha
     public VibeMusicPlayerController()
     {
         InitializeComponent();
-        Wpf.Ui.Appearance.ApplicationThemeManager.Changed += Theme_Changed;
-
         ChangeTheme();
-        CompositionTarget.Rendering += CompositionTarget_Rendering;
-    }
-    /// <summary>
-    /// Both handlers are static events that hold a reference to this control, so this finalizer
-    /// cannot run while they are still attached.
-    /// </summary>
-    ~VibeMusicPlayerController()
-    {
-        Wpf.Ui.Appearance.ApplicationThemeManager.Changed -= Theme_Changed;
-        CompositionTarget.Rendering -= CompositionTarget_Rendering;
+        // Both are static events: attached only while the control is loaded, so a left page's
+        // controller stops ticking (a finalizer could never run while they held it).
+        Loaded += (_, _) =>
+        {
+            Wpf.Ui.Appearance.ApplicationThemeManager.Changed -= Theme_Changed;
+            Wpf.Ui.Appearance.ApplicationThemeManager.Changed += Theme_Changed;
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            CompositionTarget.Rendering += CompositionTarget_Rendering;
+        };
+        Unloaded += (_, _) =>
+        {
+            Wpf.Ui.Appearance.ApplicationThemeManager.Changed -= Theme_Changed;
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
+        };
     }
     private void CompositionTarget_Rendering(object sender, EventArgs e)
     {
         if (MusicPlayer == null)
             return;
 
-        // Runs once per rendered frame; integer division of the millisecond time would drop the
-        // fraction before it becomes seconds.
-        UpdateUI(MusicPlayer.GetCurrentTimeMS() / 1000);
+        // Runs once per rendered frame; the millisecond time is divided as a double so the
+        // fraction of a second is kept.
+        UpdateUI(MusicPlayer.GetCurrentTimeMS() / 1000.0);
     }
 
     #endregion
@@ -128,6 +133,9 @@ public partial class VibeMusicPlayerController : UserControl, INotifyPropertyCha
         // from the user's drag.
         if (!IgnoreSeconds && progressBar != null)
             progressBar.Value = second;
+        // the seek slider follows too, so a release seeks from where the preview is
+        if (!IgnoreSeconds)
+            second_slider.Value = second;
     }
 
     private void PlayPause(object sender, RoutedEventArgs e) => PlayPause();
@@ -152,6 +160,7 @@ public partial class VibeMusicPlayerController : UserControl, INotifyPropertyCha
         {
             if (progressBar != null)
                 progressBar.Maximum = MusicPlayer.GetTotalSeconds();
+            second_slider.Maximum = MusicPlayer.GetTotalSeconds();
 
             MusicPlayer.Volume = Volume;
         }
@@ -162,12 +171,13 @@ public partial class VibeMusicPlayerController : UserControl, INotifyPropertyCha
     #region Statics
 
     /// <summary>
-    /// Keyed by IsPlaying: playing shows the pause icon, stopped or paused shows play.
+    /// Keyed by IsPlaying: playing shows the pause icon, stopped or paused shows play. One set per
+    /// controller: an icon element can have only one parent.
     /// </summary>
-    private static readonly Dictionary<bool, IconElement> Icons = new()
+    private readonly Dictionary<bool, IconElement> Icons = new()
     {
-        { false, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PauseIcon) },
-        { true, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PlayIcon) },
+        { false, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PlayIcon) },
+        { true, new HugeIconsWPF.HugeIcon(HugeIconsWPF.HugeIconSymbol.PauseIcon) },
     };
 
     #endregion

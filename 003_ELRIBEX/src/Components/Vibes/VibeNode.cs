@@ -1,4 +1,3 @@
-using ELRIBEX.Components.Data.Music;
 using System.Diagnostics;
 using System.Windows;
 

@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using ELRIBEX.Components.Data;
 
 namespace ELRIBEX.Components.Vibes;
 
@@ -7,12 +9,14 @@ public class VibePlayState : INotifyPropertyChanged
     private static readonly VibePlayState _instance = new VibePlayState();
     public static VibePlayState Instance { get => _instance; }
     /// <summary>
-    /// Starts as playing, at volume 50 on a 0 to 100 scale.
+    /// Starts as playing, at the saved preview volume on a 0 to 100 scale.
     /// </summary>
     private bool _isPlaying = true;
-    private double _volume = 50;
+    private double _volume;
 
-    private VibePlayState() { }
+    // The feeds copy this volume into their controller, which saves it: starting at a fixed 50
+    // overwrote the saved preview volume each time Vibes opened.
+    private VibePlayState() { _volume = Math.Clamp(Settings.Instance?.PreviewVolume ?? 50, 0, 100); }
 
     public event PropertyChangedEventHandler PropertyChanged;
 

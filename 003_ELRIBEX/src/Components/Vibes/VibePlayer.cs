@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Scripts;
+using GarmeTo;
 using NAudio.Wave;
 
 namespace ELRIBEX.Components.Vibes;
@@ -155,6 +157,10 @@ public class VibePlayer : MP3Player, INotifyPropertyChanged
         {
             // The old output is stopped and disposed first so two outputs never play at once.
             Stop();
+            // Disposing the player disposes its reader, the cached stream of the old URL: drop it
+            // from the cache so coming back to that vibe loads the preview again.
+            if (currentUrl != null)
+                LoadedStreams.TryRemove(currentUrl, out _);
             DisposePlayer();
             if (string.IsNullOrEmpty(filePath))
                 return false;
@@ -197,6 +203,7 @@ public class VibePlayer : MP3Player, INotifyPropertyChanged
 
             Debugg.WriteLine("Error while initializing WaveOut (retrying): " + ioe.Message);
             Stop();
+            LoadedStreams.TryRemove(filePath, out _);
             DisposePlayer();
             return InitWaveOut(filePath);
         }

@@ -1,7 +1,9 @@
 using JadShazamAPI.Components.New;
-using ELRIBEX.Resources.Extensions;
 using System.Diagnostics;
-using System.Windows.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Application = System.Windows.Application;
 
 namespace ELRIBEX.Components.Vibes;
 

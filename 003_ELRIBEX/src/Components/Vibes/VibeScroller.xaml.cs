@@ -11,10 +11,10 @@ using JadShazamAPI.Components.New;
 using Lepo.i18n;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Bindings;
+using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Views.CustomControls;
-using ELRIBEX.Views.Music;
+using SyncedLyric = ELRIBEX.Views.CustomControls.SyncedLyric;
 
 namespace ELRIBEX.Components.Vibes;
 
@@ -83,7 +83,8 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
     private bool _scrolling;
     private VibeScrollItem _currentItem;
 
-    public VibeUI CurrentVibeUI => _currentItem?.GetUIItem();
+    // Reading must not detach the card from its batch panel.
+    public VibeUI CurrentVibeUI => _currentItem?.GetUIItem(false);
 
     public VibeScroller(IVibeEnumerable musicList, int count = -1)
     {
@@ -333,15 +334,15 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
         // page for the wrong song.
         if (CurrentVibe != null)
         {
-            var currentContext = MusicDataContextFactory.GetContext(CurrentVibe);
-            currentContext?.HighImageLoader.RemoveOnLoadImage(OnImageLoad);
+            var currentContext = MusicDataContext.Get(CurrentVibe.Id);
+            currentContext?.HighImageLoader.RemoveOnFinalImageLoaded(OnImageLoad);
         }
         
         CurrentVibe = music;
         
         if (CurrentVibe != null)
         {
-            MusicDataContext newMusic = MusicDataContextFactory.GetContext(CurrentVibe);
+            MusicDataContext newMusic = MusicDataContext.Get(CurrentVibe.Id);
             newMusic.HighImageLoader.OnFinalImageLoaded(OnImageLoad);
             TextColorLerp.Color = newMusic.TextColor1;
             sideGlowColorsLerp.Color = newMusic.TextColor1;
@@ -354,7 +355,7 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
         if (vibe == null) return;
         if (vibe.MusicDataContext.Music == null) return;
 
-        var hasInternet = await Task.Run(async () =>
+        var hasInternet = await Task.Run<bool?>(async () =>
         {
             if (string.IsNullOrEmpty(vibe.MusicDataContext.Music?.PreviewAudio))
                 await vibe.MusicDataContext.Music.FillInformationAsync();
@@ -485,11 +486,14 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
 
     private void GettingNewEnd()
     {
+        _isLoadingNewBatch = false;
         Dispatcher.Invoke(() => { FadeAnimation.FadeOut(loadingNextBatchRing); });
     }
 
     private void GettingNewStart()
     {
+        // read by ScrollTo so scrolls at the end while a batch loads request no more batches
+        _isLoadingNewBatch = true;
         Dispatcher.Invoke(() => { FadeAnimation.FadeIn(loadingNextBatchRing); });
     }
 
@@ -551,7 +555,7 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
 
         if (_scrolling) return;
 
-        OnMusicChanged(item.GetUIItem().MusicDataContext.Music);
+        OnMusicChanged(item.GetUIItem(false).MusicDataContext.Music);
 
         // Fades the old preview to silence over 0.2 s while the scroll runs.
         VibePlayerInstance.Fade(VibePlayerInstance.Volume, 0, 0.2f);

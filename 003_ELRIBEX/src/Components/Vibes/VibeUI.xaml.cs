@@ -1,11 +1,10 @@
 using HugeIconsWPF;
 using JadShazamAPI;
 using JadShazamAPI.Components.New;
-using ELRIBEX.OthersLogic;
-using ELRIBEX.Resources.Extensions;
 using ELRIBEX.Views.Pages;
 using System.ComponentModel;
-using System.Windows.Threading;
+using System.Windows;
+using System.Windows.Media;
 using Wpf.Ui.Controls;
 using Application = System.Windows.Application;
 using Button = Wpf.Ui.Controls.Button;
@@ -29,24 +28,24 @@ public partial class VibeUI : UserControl
         IsHitTestVisible = false;
         DataContext = MusicDataContext;
         Loaded += VibeUI_Loaded;
+        // Cards are re-parented often: the shared-state handler lives only while loaded, and the
+        // volume handler is added once.
+        Unloaded += (_, _) => VibePlayState.Instance.PropertyChanged -= VibePlayState_PropertyChanged;
+        volumeControlUI.OnVolumeChanged += (s, ev) => VibePlayState.Instance.Volume = ev.Volume;
         UpdateHashtagHeight();
         MusicDataContext.FireOnMusicChanged(OnMusicChanged);
     }
     private bool nav = false;
     public MusicDataContext MusicDataContext { get; set; } = null;
-    internal ProgressBar GetProgressBar() => progressBar;
+    internal System.Windows.Controls.ProgressBar GetProgressBar() => progressBar;
 
     #region EventsLogic
     private void VibeUI_Loaded(object sender, RoutedEventArgs e)
     {
         UpdateHashtagHeight();
         
+        VibePlayState.Instance.PropertyChanged -= VibePlayState_PropertyChanged;
         VibePlayState.Instance.PropertyChanged += VibePlayState_PropertyChanged;
-
-        volumeControlUI.OnVolumeChanged += (s, ev) =>
-        {
-            VibePlayState.Instance.Volume = ev.Volume;
-        };
 
         // Runs after subscribing so a card loaded again picks up play state and volume changed
         // while it was unloaded.

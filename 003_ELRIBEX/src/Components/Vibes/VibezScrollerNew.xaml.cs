@@ -1,10 +1,8 @@
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Data.Playlist.New_2026;
-using ELRIBEX.Components.Data.RPC;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Components.Misc.JadUtility;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.CustomControls.SyncedLyric;
 using System;
@@ -414,7 +412,7 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
     {
         NewMusic? lastMusic = _current?.Context.Music;
         if (lastMusic is not null)
-            MusicDataContext.Get(lastMusic.Id).HighImageLoader.RemoveOnLoadImage(OnImageLoad);
+            MusicDataContext.Get(lastMusic.Id).HighImageLoader.RemoveOnFinalImageLoaded(OnImageLoad);
 
         SideGlowColor.Color = (music?.Colors?.TextColor1).ToMediaColor();
         BackgroundColor.Color = GetAdjustedBackground(music).ToMediaColor();
