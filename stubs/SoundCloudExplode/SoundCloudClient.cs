@@ -62,6 +62,7 @@ namespace SoundCloudExplode
                 Id = id,
                 Title = song.Title,
                 Duration = song.DurationMs,
+                PermalinkUrl = new Uri($"{BaseUrl}/catalog/track/{id}"),
                 User = song.Artists?.Length > 0 ? new User { Username = song.Artists[0] } : null,
                 Media = new Media(),
             };
@@ -114,6 +115,8 @@ namespace SoundCloudExplode.Tracks
         public User User { get; set; }
         public string Policy { get; set; }
         public Media Media { get; set; }
+        /// <summary>The track's page; TrackClient.GetAsync reads it back.</summary>
+        public Uri PermalinkUrl { get; set; }
     }
 
     public class Media

@@ -3,7 +3,6 @@ using JadShazamAPI.Components.Other;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.Pages.New_2026.Settings;
-using ELRIBEX.Views.PopUps;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;

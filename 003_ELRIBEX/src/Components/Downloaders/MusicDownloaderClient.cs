@@ -4,7 +4,6 @@ using ELRIBEX.Components.Downloaders.Youtube;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.Pages;
-using NAudio.Wave;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -70,7 +69,7 @@ namespace ELRIBEX.Components.Downloaders
         /// <summary>
         /// Returns a failed result instead of throwing. Cancellation sets IsCancelled with message
         /// "cancel", and any other exception becomes "error_" plus its message. State values
-        /// reported: 1 resolving, 2 converting, 3 tagging.
+        /// reported: 0 finding the link, 1 downloading, 2 converting, 3 tagging.
         /// </summary>
         public virtual async Task<MusicDownloadResult?> Download(
             IProgress<double> progress = null!,
@@ -91,7 +90,7 @@ namespace ELRIBEX.Components.Downloaders
                 }
 
                 progressSim.To(20);
-                stateReporter?.Report(1);
+                stateReporter?.Report(0);
 
                 string name = MakeValidFileName(music.FullName);
                 DirectoryInfo directory = this.GetDownloadDirectory();
@@ -131,20 +130,15 @@ namespace ELRIBEX.Components.Downloaders
                 // rather than wherever the timer got to.
                 progressSim.Stop();
                 double max = progressSim.Value;
+                stateReporter?.Report(1);
 
-                if (ConvertToMp3)
-                    max += 10;
+                // The last points are kept for the steps after the download: 10 for conversion
+                // and 1 for tags, so the total never passes 100.
+                double end = 100 - (ConvertToMp3 || IsVideo(FileExtension) ? 10 : 0) - (WriteMetadata ? 1 : 0);
 
-                if (WriteMetadata)
-                    max += 1;
-
-                if (max > 100)
-                    max = 100;
-
-                // Example: max 20, +10 for conversion, +1 for tags gives 31, so multiplier is 0.69
-                // and download progress 0..100 maps onto 31..100. The cap at 100 keeps the
-                // multiplier from going negative.
-                var multiplier = (double)(100 - max) / 100;
+                // Example: max 20, conversion and tags leave end 89, so multiplier is 0.69 and
+                // download progress 0..100 maps onto 20..89.
+                var multiplier = Math.Max(0, end - max) / 100;
                 var adjustedProgress = new Progress<double>(value => progress?.Report(max + (value * multiplier)));
 
                 result = await base.Download(
@@ -163,11 +157,15 @@ namespace ELRIBEX.Components.Downloaders
                     if (ConvertToMp3 || IsVideo(FileExtension))
                     {
                         stateReporter?.Report(2);
-                        progressSim.To(progressSim.Max + 10, 0.4);
-                        // On any conversion failure the path is empty. It is still wrapped as
-                        // success, and the empty path then makes tagging and duration do nothing.
+                        progressSim.To(Math.Min(100, progressSim.Max + 10), 0.4);
+                        // On any conversion failure the path is empty. The unconverted file is
+                        // removed, or a later attempt would take it as already downloaded.
                         var converted = MusicDownloadResult.SuccessRes(await Task.Run(() => ConvertToMp3Task(result.FilePath, directory, name)));
-                        converted.ErrorMessage = result.ErrorMessage;
+                        if (!converted.Success)
+                        {
+                            try { if (result.FilePath != converted.FilePath) File.Delete(result.FilePath); } catch (Exception) { }
+                            return MusicDownloadResult.Fail("convert_failed");
+                        }
                         result = converted;
                     }
                 }
@@ -176,7 +174,7 @@ namespace ELRIBEX.Components.Downloaders
                     if (WriteMetadata)
                     {
                         stateReporter?.Report(3);
-                        progressSim.To(progressSim.Max + 1, 0.1);
+                        progressSim.To(Math.Min(100, progressSim.Max + 1), 0.1);
                         await Task.Run(() => WriteMetadataToFile(result.FilePath));
                     }
                     FireMusicDurationFunc(result.FilePath);
@@ -185,7 +183,7 @@ namespace ELRIBEX.Components.Downloaders
                 return MusicDownloadResult.Fail(result.ErrorMessage);
 
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 var res = MusicDownloadResult.Fail("cancel");
                 res.IsCancelled = true;
@@ -232,13 +230,15 @@ namespace ELRIBEX.Components.Downloaders
         }
 
         /// <summary>
-        /// Only four audio types are recognised; anything else, including null, is named "mp3".
+        /// Only these audio types are recognised; anything else, including null, is named "mp3".
         /// </summary>
-        private static string GetExtensionFromMimeType(string? mimeType)
+        protected static string GetExtensionFromMimeType(string? mimeType)
         {
             return mimeType switch
             {
                 "audio/mpeg" => "mp3",
+                "audio/mp4" => "m4a",
+                "audio/aac" => "aac",
                 "audio/wav" => "wav",
                 "audio/ogg" => "ogg",
                 "audio/flac" => "flac",
@@ -255,7 +255,7 @@ namespace ELRIBEX.Components.Downloaders
             {
                 if (File.Exists(filePath))
                 {
-                    using var audioFileReader = new AudioFileReader(filePath);
+                    using var audioFileReader = new AFR(filePath);
                     FireMusicDurationFunc((int)audioFileReader.TotalTime.TotalMilliseconds);
                 }
             }

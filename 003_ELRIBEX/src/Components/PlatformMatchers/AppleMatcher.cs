@@ -33,7 +33,8 @@ public class AppleMatcher
         string title,
         ArtistIdentifier artists,
         int expectedDurationSeconds,
-        string? expectedAlbum = null)
+        string? expectedAlbum = null,
+        CancellationToken cancellationToken = default)
     {
         // Prefers the display text and falls back to the combined names when it is blank, so
         // queries always carry some artist text.

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using JadShazamAPI.Components.New;
@@ -83,6 +84,8 @@ public partial class ExportSettingsPage : Page, INotifyPropertyChanged
             new HtmlExportFormatter(),
             new TemplateExportFormatter("")
         };
+        // Assigned after DataContext was set, so the combo box is told explicitly.
+        OnPropertyChanged(nameof(AvailableFormatters));
 
         string[] defaultSelected = ["Title", "Artist", "ISRC"];
 

@@ -1,8 +1,10 @@
+using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JadShazamAPI.Components.New;
+using ELRIBEX.Components.ExportData;
 using ELRIBEX.New_2026.MRA_Playlists;
 using Newtonsoft.Json;
 using Wpf.Ui.Controls;
@@ -114,7 +116,8 @@ public partial class ExportSettingsWindow : FluentWindow
     /// it.
     /// </summary>
     private ExportDataSource manualSource;
-    private void AddSource(IEnumerable<NewMusic> task)
+    private bool historySelected, likedSelected;
+    public void AddSource(IEnumerable<NewMusic> task)
     {
         manualSource = new ExportDataSource
         {
@@ -131,6 +134,8 @@ public partial class ExportSettingsWindow : FluentWindow
         {
             sources.Add(manualSource);
         }
+        if (historySelected) sources.Add(ExportDataSource.History);
+        if (likedSelected) sources.Add(ExportDataSource.Liked);
 
         return sources;
     }
@@ -161,10 +166,10 @@ public partial class ExportSettingsWindow : FluentWindow
 
     #region Событий не существует
 
-    private void HistoryCheckBox_Checked(object sender, RoutedEventArgs e) { }
-    private void HistoryCheckBox_Unchecked(object sender, RoutedEventArgs e) { }
-    private void LikedCheckBox_Checked(object sender, RoutedEventArgs e) { }
-    private void LikedCheckBox_Unchecked(object sender, RoutedEventArgs e) { }
+    private void HistoryCheckBox_Checked(object sender, RoutedEventArgs e) => historySelected = true;
+    private void HistoryCheckBox_Unchecked(object sender, RoutedEventArgs e) => historySelected = false;
+    private void LikedCheckBox_Checked(object sender, RoutedEventArgs e) => likedSelected = true;
+    private void LikedCheckBox_Unchecked(object sender, RoutedEventArgs e) => likedSelected = false;
     private void PlaylistsCheckBox_Checked(object sender, RoutedEventArgs e) { }
     private void PlaylistsCheckBox_Unchecked(object sender, RoutedEventArgs e) { }
 
@@ -222,8 +227,8 @@ public partial class ExportSettingsWindow : FluentWindow
 
     private async Task ExportToJsonAsync(List<NewMusic> music, List<string> fields, string filePath)
     {
-        var exportData = music.Select(m => CreateExportObject(m, fields)).ToList();
-        var json = JsonConvert.SerializeObject(exportData, Formatting.Indented);
+        // The same formatter as the export page.
+        var json = new JsonExportFormatter().Format(music, fields);
 
         // WriteAllTextAsync overwrites an existing file. Encoding.UTF8 writes a byte order mark
         // first.
@@ -232,23 +237,9 @@ public partial class ExportSettingsWindow : FluentWindow
 
     private async Task ExportToCsvAsync(List<NewMusic> music, List<string> fields, string filePath)
     {
-        var csvBuilder = new StringBuilder();
-
-        // Заголовки
-        var headers = fields.Select(f => $"\"{f}\"").ToList();
-        // Header cells are the internal field names in quotes, for example "Title","Artist".
-        csvBuilder.AppendLine(string.Join(",", headers));
-
-        // Данные
-        foreach (var m in music)
-        {
-            // Every value is quoted and inner quotes are doubled. For example, He said "hi"
-            // becomes "He said ""hi""". Commas and line breaks then stay inside one cell.
-            var lineFields = fields.Select(f => $"\"{GetFieldValue(m, f).Replace("\"", "\"\"")}\"").ToList();
-            csvBuilder.AppendLine(string.Join(",", lineFields));
-        }
-
-        await File.WriteAllTextAsync(filePath, csvBuilder.ToString(), Encoding.UTF8);
+        // The same formatter as the export page: header cells are the field names in quotes, every
+        // value is quoted and inner quotes are doubled, so commas and line breaks stay in one cell.
+        await File.WriteAllTextAsync(filePath, new CsvExportFormatter().Format(music, fields), Encoding.UTF8);
     }
 
     private Dictionary<string, object> CreateExportObject(NewMusic music, List<string> fields)
@@ -269,26 +260,7 @@ public partial class ExportSettingsWindow : FluentWindow
     {
         // An unknown field name yields an empty string. Names like ShazamId or ISRC are handled
         // here even though GetSelectedFields never adds them.
-        return field switch
-        {
-            "Title" => music.Title ?? "",
-            "Artist" => music.ArtistText ?? "",
-            "Album" => music.Album?.Name ?? "",
-            "Genres" => string.Join("; ", music.Genres ?? Array.Empty<string>()),
-            "ReleaseYear" => music.ReleaseYear ?? "",
-            "IsExplicit" => music.IsExplicit?.ToString() ?? "",
-            "ShazamId" => music.ShazamId ?? "",
-            "AppleId" => music.AppleId ?? "",
-            "ISRC" => music.ISRC ?? "",
-            "SpotifyLink" => music.Links?.Spotify ?? "",
-            "YoutubeLink" => music.Links?.Youtube ?? "",
-            "AppleMusicLink" => music.Links?.AppleMusic ?? "",
-            "SoundCloudLink" => music.Links?.SoundCloud ?? "",
-            "DeezerLink" => music.Links?.Deezer ?? "",
-            "ImageUrl" => music.ImageUrl ?? "",
-            "PreviewAudio" => music.PreviewAudio ?? "",
-            _ => ""
-        };
+        return ExportFieldResolver.Get(music, field);
     }
 
     #region Внутренние классы
@@ -334,7 +306,9 @@ public partial class ExportSettingsWindow : FluentWindow
 
         public int GetHashCode(NewMusic obj)
         {
-            return obj.GetHashCode();
+            // Equals compares ids, which a hash of the object cannot follow: one bucket for all,
+            // so Distinct really asks Equals.
+            return 0;
         }
     }
 

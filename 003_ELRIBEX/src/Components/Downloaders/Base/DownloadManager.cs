@@ -21,8 +21,13 @@ namespace ELRIBEX.Components.Downloaders.Base
             if (File.Exists(filePath))
                 return Task.FromResult(true);
 
-            return _activeDownloads.GetOrAdd(filePath, _ =>
+            var task = _activeDownloads.GetOrAdd(filePath, _ =>
                 DownloadInternal(client, url, filePath, progress, token));
+            // A run that ended before it was stored (already-cancelled token, bad folder) would
+            // otherwise stay in the table and fail every later call for this path.
+            if (task.IsCompleted)
+                _activeDownloads.TryRemove(new KeyValuePair<string, Task<bool>>(filePath, task));
+            return task;
         }
 
         private static async Task<bool> DownloadInternal(HttpClient client, string url, string filePath, IProgress<double> progress, CancellationToken token)
@@ -82,7 +87,7 @@ namespace ELRIBEX.Components.Downloaders.Base
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
                 // Delete incomplete file
                 try
@@ -92,6 +97,9 @@ namespace ELRIBEX.Components.Downloaders.Base
                 }
                 catch { }
 
+                // A cancel by the caller is passed on, so it is not reported as a failed download.
+                if (ex is OperationCanceledException && token.IsCancellationRequested)
+                    throw;
                 return false;
             }
             finally

@@ -88,6 +88,9 @@ namespace ELRIBEX.Components.Downloaders.SoundCloud
 
                     if (!string.IsNullOrEmpty(downloadUrl))
                     {
+                        // The file is named after the stream's type, not the HEAD answer of the
+                        // address.
+                        FileExtension = GetExtensionFromMimeType(transcoding.Format?.MimeType);
                         if (transcoding.Duration.HasValue)
                             FireMusicDurationFunc((int)transcoding.Duration.Value);
 

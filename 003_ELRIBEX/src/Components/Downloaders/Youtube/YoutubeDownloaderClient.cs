@@ -23,7 +23,7 @@ namespace ELRIBEX.Components.Downloaders.Youtube
     /// </summary>
     public class YoutubeDownloaderClient : MusicDownloaderClient
     {
-        public virtual bool ConvertToMp3 => true;
+        public override bool ConvertToMp3 => true;
 
         public YoutubeDownloaderClient(NewMusic Music, HttpClient http = null) : base(Music, http)
         {

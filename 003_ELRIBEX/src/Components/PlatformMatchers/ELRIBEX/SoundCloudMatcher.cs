@@ -18,9 +18,11 @@ namespace ELRIBEX.Components.PlatformMatchers.ELRIBEX
     public class SoundCloudMatcher
     {
         /// <summary>
-        /// Holds the most recently constructed instance; each new matcher replaces it.
+        /// Holds the most recently constructed instance; each new matcher replaces it. The first
+        /// read creates one when none was made yet.
         /// </summary>
-        public static SoundCloudMatcher Instance { get; private set; }
+        public static SoundCloudMatcher Instance { get => _instance ??= new SoundCloudMatcher(); private set => _instance = value; }
+        private static SoundCloudMatcher _instance;
 
         private readonly SoundCloudClient _client;
         private readonly HttpClient _http;
@@ -126,7 +128,7 @@ namespace ELRIBEX.Components.PlatformMatchers.ELRIBEX
                             title, artistText, allArtistNames,
                             track.Title,
                             track.User?.Username,
-                            (int)(track.Duration ?? 0),
+                            (int)(track.Duration ?? 0) / 1000,
                             expectedDurationSeconds,
                             "",
                             isrc,
@@ -186,7 +188,7 @@ namespace ELRIBEX.Components.PlatformMatchers.ELRIBEX
                     title, artistText, allArtistNames,
                     track.Title,
                     track.User?.Username,
-                    (int?)track.Duration ?? 0,
+                    (int)(track.Duration ?? 0) / 1000,
                     expectedDurationSeconds,
                     null,
                     isrc,

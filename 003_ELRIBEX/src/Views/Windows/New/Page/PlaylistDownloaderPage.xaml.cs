@@ -4,7 +4,7 @@ using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Downloaders;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Source;
+using ELRIBEX.Components.Downloads;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,9 +19,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Lepo.i18n;
 using Microsoft.Win32;
-using ELRIBEX.Components.Downloaders.Base.DownloadClient;
+using static ELRIBEX.Components.Downloaders.Base.DownloadClient;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Utils;
 using Wpf.Ui.Controls;
 
 namespace ELRIBEX.Views.Windows.New.Page;
@@ -136,10 +135,10 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
             // Tracks that were already on disk return before reaching mp3Downloaders, so they are
             // not counted here.
             int successCount = mp3Downloaders.Count(x => x.Success);
-            await ToastNot.ShowAsync(Translator.Prepare("downloader.completed.format", successCount.ToString()), Translator.String("downloader.completed"), null, Microsoft.Toolkit.Uwp.Notifications.ToastDuration.Short, new ToastNot.ToastButton(Translator.String("pages.musicdetails.func.download.menu.openfolder"), () =>
+            await ToastNot.ShowAsync(Translator.Prepare("downloader.completed.format", successCount.ToString()), Translator.String("downloader.completed"), null, Microsoft.Toolkit.Uwp.Notifications.ToastDuration.Short, new[] { new ToastNot.ToastButton(Translator.String("pages.musicdetails.func.download.menu.openfolder"), () =>
             {
                 Misc.OpenUrl(Settings.Instance.Mp3DownloadPath);
-            }));
+            }) });
         }
 
         // Gives the toast time to appear before closing. The close is skipped after a cancel,
