@@ -35,11 +35,11 @@ namespace ELRIBEX.Components.Scripts
         }
 
         /// <summary>
-        /// Hotkeys are compared only through their hash codes. Both arguments must be non-null.
+        /// Same key and same modifiers (hash codes alone can collide). Both arguments must be non-null.
         /// </summary>
         public static bool IsSame(this HotKey hotKey1, HotKey hotKey2)
         {
-            return hotKey1.GetHashCode() == hotKey2.GetHashCode();
+            return hotKey1.Key == hotKey2.Key && hotKey1.Modifiers == hotKey2.Modifiers;
         }
     }
 }

@@ -37,7 +37,9 @@ public partial class HotkeyRegisterer : UserControl, System.ComponentModel.INoti
         typeof(HotkeyRegisterer),
         new FrameworkPropertyMetadata(
             null,
-            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+            // A binding sets the value without the CLR setter, so the text is refreshed here too.
+            (d, _) => ((HotkeyRegisterer)d).NotifyPropertyChanged(nameof(HotkeyText))));
 
     public HotKey? Hotkey
     {
