@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using JadShazamAPI;
@@ -57,6 +58,7 @@ namespace ELRIBEX.Components.Data
             // Load may already have set _instance from disk; in that case this object is discarded
             // and the loaded one returned.
             _instance ??= this;
+            NewDeviceManager.Load(_instance.DesktopDeviceId, _instance.MicrophoneDeviceId);
             if (!_instance.TermsAccepted)
             {
                 // Resets the transition back to Scale until the terms are accepted.
@@ -105,8 +107,8 @@ namespace ELRIBEX.Components.Data
         /// </summary>
         public bool[] Categories { get; set; } = [true, true, true, true];
 
-        public SearchOnOpenType OnOpenAction { get; set; } = SearchOnOpenType.None;
-        public SearchUntilType SearchUntil { get; set; } = SearchUntilType.None;
+        public SearchOnOpenType OnOpenAction { get; set; } = SearchOnOpenType.DontSearch;
+        public SearchUntilType SearchUntil { get; set; } = SearchUntilType.SingleAttempt;
         public int RecommendationSearchDepth { get; set; } = 4;
         public int RecommendationPickX { get; set; } = 10;
         public bool PreferMonotoneColors { get; set; } = false;
@@ -202,15 +204,9 @@ namespace ELRIBEX.Components.Data
         {
             try
             {
-                // A device id equal to the current selection is stored as empty.
-                if (NewDeviceManager.DesktopDevice.SelectedDeviceId == Settings.Instance.DesktopDeviceId)
-                {
-                    Settings.Instance.DesktopDeviceId = "";
-                }
-                if (NewDeviceManager.MicrophoneDevice.SelectedDeviceId == Settings.Instance.MicrophoneDeviceId)
-                {
-                    Settings.Instance.MicrophoneDeviceId = "";
-                }
+                // The chosen devices are stored (an empty id is the system default).
+                Settings.Instance.DesktopDeviceId = NewDeviceManager.DesktopDevice.SelectedDeviceId;
+                Settings.Instance.MicrophoneDeviceId = NewDeviceManager.MicrophoneDevice.SelectedDeviceId;
                 // Get required properties on UI thread
                 App.RunOnUIAction(() =>
                 {

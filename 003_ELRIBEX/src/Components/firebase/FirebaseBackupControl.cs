@@ -173,8 +173,7 @@ namespace ELRIBEX.Components.firebase
                 var path = GetSlotName(slot);
                 var download = GetDbPath(path);
 
-                // If the delete throws, the slot entry is left unchanged, yet the method still
-                // returns true.
+                // If the delete throws, the slot entry is left unchanged and false is returned.
                 await download.DeleteAsync();
 
                 BackupHolderInfo ??= new BackupHolderInfo();
@@ -190,6 +189,7 @@ namespace ELRIBEX.Components.firebase
                 };
 
                 await UploadBackupInfo();
+                return true;
             }
             catch (FirebaseStorageException fex)
             {
@@ -200,10 +200,10 @@ namespace ELRIBEX.Components.firebase
 
             }
 
-            return true;
+            return false;
         }
 
-        public static async Task<bool> LoadBackup(int slot, Func<bool> AskOverwriteTheCurrenthistory, Func<bool> AskOverwriteTheCurrentLikedMusics)
+        public static async Task<bool> LoadBackup(int slot, Func<Task<bool>> AskOverwriteTheCurrenthistory, Func<Task<bool>> AskOverwriteTheCurrentLikedMusics)
         {
             try
             {
@@ -229,7 +229,7 @@ namespace ELRIBEX.Components.firebase
 
                     // The overwrite prompt is shown only when the local list is non-empty;
                     // otherwise the backup simply replaces it. Declining merges instead.
-                    if (JadShazamAPI.History.Instance.MusicHistory.GetMusicList().Count > 0 ? AskOverwriteTheCurrenthistory() : true)
+                    if (JadShazamAPI.History.Instance.MusicHistory.GetMusicList().Count > 0 ? await AskOverwriteTheCurrenthistory() : true)
                         JadShazamAPI.History.Instance.MusicHistory.SetMusicList(await musics);
                     else
                         JadShazamAPI.History.Instance.MusicHistory.AddRange(await musics);
@@ -241,7 +241,7 @@ namespace ELRIBEX.Components.firebase
 
                     // Same rule as history: ask only when local liked songs exist, merge when
                     // declined.
-                    if (JadShazamAPI.History.Instance.LikedHistory.GetMusicAmount() > 0 ? AskOverwriteTheCurrentLikedMusics() : true)
+                    if (JadShazamAPI.History.Instance.LikedHistory.GetMusicAmount() > 0 ? await AskOverwriteTheCurrentLikedMusics() : true)
                         JadShazamAPI.History.Instance.LikedHistory.SetMusicList(await musics);
                     else
                         JadShazamAPI.History.Instance.LikedHistory.AddRange(await musics);

@@ -124,25 +124,26 @@ namespace ELRIBEX.Views.CustomControls
 		}
 
 		/// <summary>
-		/// The dialog is started but not awaited, so this returns whatever overWrite holds right
-		/// after ShowAsync returns; only a synchronous button callback could make it true.
+		/// Asked only when the local list is not empty: true replaces it with the backup, false merges.
+		/// The answer is awaited, so the choice really decides.
 		/// </summary>
-		private bool askOverwriteHistory()
+		private Task<bool> askOverwriteHistory() => askOverwrite(
+			Translator.String("supporter.features.backup.load.overwrite.history.question"),
+			Translator.String("supporter.features.backup.load.overwrite.history.yes"),
+			Translator.String("supporter.features.backup.load.overwrite.history.no"));
+
+		private Task<bool> askOverwriteLiked() => askOverwrite(
+			Translator.String("supporter.features.backup.load.overwrite.liked.question"),
+			Translator.String("supporter.features.backup.load.overwrite.liked.yes"),
+			Translator.String("supporter.features.backup.load.overwrite.liked.no"));
+
+		private static async Task<bool> askOverwrite(string question, string yes, string no)
 		{
 			bool overWrite = false;
-			MessageBox.ShowAsync(ELRIBEX.Components.DialogParameters.Create(
-				Translator.String("supporter.features.backup.load.overwrite.history.question"),
-				ELRIBEX.Components.DialogButton.String(Translator.String("supporter.features.backup.load.overwrite.history.yes"), () => { overWrite = true; }),
-				ELRIBEX.Components.DialogButton.String(Translator.String("supporter.features.backup.load.overwrite.history.no"))));
-			return overWrite;
-		}
-		private bool askOverwriteLiked()
-		{
-			bool overWrite = false;
-			MessageBox.ShowAsync(ELRIBEX.Components.DialogParameters.Create(
-				Translator.String("supporter.features.backup.load.overwrite.liked.question"),
-				ELRIBEX.Components.DialogButton.String(Translator.String("supporter.features.backup.load.overwrite.liked.yes"), () => { overWrite = true; }),
-				ELRIBEX.Components.DialogButton.String(Translator.String("supporter.features.backup.load.overwrite.liked.no"))));
+			await MessageBox.ShowAsync(ELRIBEX.Components.DialogParameters.Create(
+				question,
+				ELRIBEX.Components.DialogButton.String(yes, () => { overWrite = true; }),
+				ELRIBEX.Components.DialogButton.String(no)));
 			return overWrite;
 		}
 
