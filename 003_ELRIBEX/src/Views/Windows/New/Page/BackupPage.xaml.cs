@@ -43,7 +43,13 @@ public partial class BackupPage : System.Windows.Controls.Page
         }
         await FirebaseBackupControl.GetBackupHolderInfo();
         for (int slot = 0; slot < amount; slot++)
-            SlotsPanel.Children.Add(new Backup_Data_Control(this) { Margin = new Thickness(0, 0, 12, 12), MinWidth = 220 });
+        {
+            var control = new Backup_Data_Control(this) { Margin = new Thickness(0, 0, 12, 12), MinWidth = 220 };
+            control.load.Content = Translator.String("supporter.features.backup.button.load");
+            control.save.Content = Translator.String("supporter.features.backup.button.save");
+            control.delete.Content = Translator.String("supporter.features.backup.button.delete");
+            SlotsPanel.Children.Add(control);
+        }
         SetWait(State.Idle);
     }
 
