@@ -6,6 +6,7 @@ namespace ELRIBEX.Components.Helpers
     /// <summary>Download folder set by the test; cache folders under the temp folder.</summary>
     public static class Files
     {
+        public static string DataFolder { get; } = Directory.CreateTempSubdirectory("elribex-data").FullName;
         public static string Mp3DownloadPath { get; set; }
         public static string MusicSoundcloudCachePath => Directory.CreateTempSubdirectory("elribex-sc").FullName;
         public static string MusicYoutubeCachePath => Directory.CreateTempSubdirectory("elribex-yt").FullName;
