@@ -10,7 +10,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Threading;
-using ELRIBEX.Components.Communication;
 
 namespace ELRIBEX.Components {
     public class MRAUpdater {

@@ -1,7 +1,6 @@
 using ELRIBEX.Components.Data;
 using ELRIBEX.New_2026.Supporters;
 using static ELRIBEX.New_2026.Supporters.SupporterSystem;
-using ELRIBEX.Views.Main;
 using ELRIBEX.Views.Overlay;
 using Wpf.Ui;
 using Wpf.Ui.Controls;

@@ -1,4 +1,3 @@
-using ELRIBEX.Components.UI;
 using System.Windows;
 using Wpf.Ui.Appearance;
 using Wpf.Ui.Controls;

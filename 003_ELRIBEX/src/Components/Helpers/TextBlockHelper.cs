@@ -1,4 +1,3 @@
-using ELRIBEX.Components.Converters;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

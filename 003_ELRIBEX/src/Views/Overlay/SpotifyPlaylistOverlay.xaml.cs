@@ -5,7 +5,6 @@ using ELRIBEX.Core.Reference;
 using ELRIBEX.Views.Pages.MusicListPage;
 using Newtonsoft.Json;
 using SpotifyExplode;
-using SpotifyExplode.Playlists;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
