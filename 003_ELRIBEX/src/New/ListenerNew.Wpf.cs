@@ -1,4 +1,7 @@
+using ELRIBEX.Components.Data;
+using ELRIBEX.Components.Enums;
 using ELRIBEX.Views.Pages;
+using JadShazamAPI.Components.Enums;
 using Lepo.i18n;
 using Microsoft.Win32;
 
@@ -12,11 +15,33 @@ namespace ELRIBEX.New
         static ListenerNew()
         {
             FilePicker = PickAudioFile;
+            RunOnUI = action =>
+            {
+                var dispatcher = System.Windows.Application.Current?.Dispatcher;
+                if (dispatcher == null || dispatcher.CheckAccess())
+                    action();
+                else
+                    dispatcher.BeginInvoke(action);
+            };
         }
 
         public partial class MusicSearchEventArgs
         {
             public string GetListeningText() => LoadingNew.GetListeningText(DeviceType);
+        }
+
+        /// <summary>The settings' "search when the app opens" choice; the start calls it once the main window is up.</summary>
+        public static void ListenOnOpen()
+        {
+            switch (Settings.Instance.OnOpenAction)
+            {
+                case SearchOnOpenType.SearchDesktop:
+                    Listen(DeviceType.Desktop);
+                    break;
+                case SearchOnOpenType.SearchMicrophone:
+                    Listen(DeviceType.Microphone);
+                    break;
+            }
         }
 
         private static string? PickAudioFile()

@@ -59,6 +59,12 @@ namespace ELRIBEX.New
         /// <summary>Asks for a file when Listen(DeviceType.File) is called; null or empty means none chosen.</summary>
         public static Func<string?>? FilePicker { get; set; }
 
+        /// <summary>
+        /// Runs the start of a listen on the UI thread (set by the WPF part), so that every event
+        /// of it is raised there too; by default it runs in place.
+        /// </summary>
+        public static Action<Action> RunOnUI { get; set; } = action => action();
+
         private static DeviceType lastDeviceType = DeviceType.Microphone;
         private static string? lastFilePath;
         private static CancellationTokenSource? cancellation;
@@ -81,25 +87,37 @@ namespace ELRIBEX.New
 
         /// <summary>
         /// Listens on the microphone or desktop device chosen in the settings; File asks for a file
-        /// (or listens again to the last file when no picker is set). None does nothing.
+        /// (or listens again to the last file when no picker is set; no file chosen ends as
+        /// Cancelled). None does nothing.
         /// </summary>
-        public static void Listen(DeviceType deviceType)
+        public static void Listen(DeviceType deviceType) => RunOnUI(() =>
         {
             if (deviceType == DeviceType.File)
             {
                 string? path = FilePicker != null ? FilePicker() : lastFilePath;
                 if (!string.IsNullOrEmpty(path))
-                    ListenFile(path);
+                    _ = ListenAsync(DeviceType.File, path);
+                else if (!IsListening)
+                    OnListeningEnd?.Invoke(null, Cancelled(DeviceType.File));
                 return;
             }
             if (deviceType != default)
                 _ = ListenAsync(deviceType, null);
+        });
+
+        public static void ListenFile(string filePath) => RunOnUI(() => _ = ListenAsync(DeviceType.File, filePath));
+
+        /// <summary>
+        /// Stops the running listen; it ends with State.Cancelled. With none running, the end is
+        /// reported at once, so a page still waiting for a result is left.
+        /// </summary>
+        public static void Cancel()
+        {
+            if (cancellation != null)
+                cancellation.Cancel();
+            else if (!IsListening)
+                OnListeningEnd?.Invoke(null, Cancelled(lastDeviceType));
         }
-
-        public static void ListenFile(string filePath) => _ = ListenAsync(DeviceType.File, filePath);
-
-        /// <summary>Stops the running listen; it ends with State.Cancelled.</summary>
-        public static void Cancel() => cancellation?.Cancel();
 
         /// <summary>
         /// One recognition from start to end with all events; returns what OnListeningEnd got, or

@@ -105,8 +105,8 @@ namespace ELRIBEX.Components.Data
         /// </summary>
         public bool[] Categories { get; set; } = [true, true, true, true];
 
-        public SearchOnOpenType OnOpenAction { get; set; } = SearchOnOpenType.None;
-        public SearchUntilType SearchUntil { get; set; } = SearchUntilType.None;
+        public SearchOnOpenType OnOpenAction { get; set; } = SearchOnOpenType.DontSearch;
+        public SearchUntilType SearchUntil { get; set; } = SearchUntilType.SingleAttempt;
         public int RecommendationSearchDepth { get; set; } = 4;
         public int RecommendationPickX { get; set; } = 10;
         public bool PreferMonotoneColors { get; set; } = false;

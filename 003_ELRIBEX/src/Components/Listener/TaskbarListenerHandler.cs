@@ -1,9 +1,7 @@
 using System.ComponentModel;
 using JadShazamAPI.Components.New;
-using MRA_API.HttpResponses;
 using Wpf.Ui.TaskBar;
 using ELRIBEX.New;
-using ELRIBEX.Pages.ListenerPages.New;
 
 namespace ELRIBEX.Components.Listener;
 

@@ -12,7 +12,6 @@ using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.UI;
 using ELRIBEX.New;
 using ELRIBEX.Views.Pages.MusicListPage;
-using ELRIBEX.Views.UserControlers;
 using ELRIBEX.Views.Windows;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -20,6 +19,7 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using ELRIBEX.Components.Visuals.CustomAnimatedListening;
+using MessageBox = ELRIBEX.Components.Dialog.MessageBox;
 
 namespace ELRIBEX.Views.Pages
 {

@@ -6,17 +6,10 @@ using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Dialog;
 using ELRIBEX.Components.Inbox;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Components.Misc;
-using ELRIBEX.Components.MRANitro;
-using ELRIBEX.Components.MRANitro.Models;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Components.Utils;
-using ELRIBEX.Components.Windows;
 using ELRIBEX.New;
-using ELRIBEX.ViewModels;
 using ELRIBEX.Views.CustomControls;
 using ELRIBEX.Views.CustomControls.SupporterControls;
-using ELRIBEX.Views.CustomControls.SupporterDashboardCards;
 using ELRIBEX.Views.Overlay;
 using ELRIBEX.Views.Pages.New_2026.Settings;
 using ELRIBEX.Views.Windows;
@@ -283,7 +276,7 @@ namespace ELRIBEX.Views.Pages
 
         private void ContinuousRecognitionButton_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowNew.Instance?.Navigate.Page(new AutoShazamPage());
+            MainWindowNew.Instance?.Navigate.Page(new ContinuousDetectionPage());
         }
 
         private void ContinuousRecognitionSettingsButton_Click(object sender, RoutedEventArgs e)
