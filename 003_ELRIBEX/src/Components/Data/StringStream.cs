@@ -1,5 +1,6 @@
 using ELRIBEX.Components.Helpers;
 using Newtonsoft.Json;
+using System.IO;
 
 namespace ELRIBEX.Components.Data
 {

@@ -1,6 +1,6 @@
 using Lepo.i18n;
 using ELRIBEX.Components.Helpers;
-using ELRIBEX.New_2026.VALNERIO_Playlists;
+using ValnerioPlaylistData = ELRIBEX.New_2026.MRA_Playlists.MraPlaylistData;
 using System.IO;
 
 namespace ELRIBEX.Components.Data

@@ -6,7 +6,7 @@ using Firebase.Storage;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.firebase;
 using ELRIBEX.Components.Helpers;
-using ELRIBEX.Components.Scripts.MRAPlaylists;
+using MRAPlaylistLocalCache = ELRIBEX.Components.Data.VALNERIOPlaylistLocalCache;
 using Debugg = GarmeTo.Debugg;
 using ELRIBEX.Components.Data.Backup;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using ELRIBEX.Components;
 using JadShazamAPI.Components.New;
-using ELRIBEX.Source.Apis;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
@@ -8,12 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ELRIBEX.Components.Helpers;
-using Icons = Wpf.Ui.Controls;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Components.PlaylistManager;
-using ELRIBEX.Components.AppSettings;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Views.Pages.New_2026.MusicActionPages;
 using ELRIBEX.New_2026.PlaylistSystem;
 using ELRIBEX.Components.Data.Playlist.New_2026;
 

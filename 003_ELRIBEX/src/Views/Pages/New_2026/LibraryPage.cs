@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Lepo.i18n;
-using ELRIBEX.App.Theme;
 using ELRIBEX.Components.Data.Playlist.New_2026;
 using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.New_2026.PlaylistSystem;

@@ -3,6 +3,7 @@ using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.Views.CustomControls;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace ELRIBEX.Views.Pages.PlaylistPages;

@@ -5,6 +5,7 @@ using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.Views.CustomControls;
 using ELRIBEX.Views.Pages.PlaylistPages;
 using System.Collections;
+using System.Windows;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;
 

@@ -1,15 +1,12 @@
 using ELRIBEX.Components;
-using ELRIBEX.Components.Backups;
-using ELRIBEX.Components.Backups.Json;
 using ELRIBEX.Components.Enums;
-using ELRIBEX.Components.Extentions.Playlist;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.Views.CustomControls;
-using ELRIBEX.Views.Pages.PlaylistPages.Components;
 using ELRIBEX.Views.Windows;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 

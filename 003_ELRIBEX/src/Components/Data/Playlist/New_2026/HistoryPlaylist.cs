@@ -3,6 +3,7 @@ using JadShazamAPI.Components.New;
 using Lepo.i18n;
 using ELRIBEX.Views.Pages.New_2026;
 using System.Threading.Tasks;
+using ELRIBEX.Pages.Playlists;
 using static ELRIBEX.Pages.Playlists.PlaylistPage;
 
 namespace ELRIBEX.Components.Data.Playlist.New_2026

@@ -1,5 +1,6 @@
 using JadShazamAPI.Components.New;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
 
@@ -7,6 +8,18 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
 {
     /// <summary>Marker of the optional playlist capabilities (IEditable, IDeleteable, IShareable...).</summary>
     public interface IPlaylistExtension { }
+
+    /// <summary>A playlist that tells when its songs or texts changed (its page then reloads).</summary>
+    public interface INotifyPlaylistChanged : IPlaylistExtension
+    {
+        event EventHandler? PlaylistChanged;
+    }
+
+    /// <summary>A playlist whose songs can be removed without a question each (the list page asks once for a selection).</summary>
+    public interface IMusicRemovable : IPlaylistExtension
+    {
+        bool RemoveMusic(NewMusic music);
+    }
 
     /// <summary>
     /// A list of songs shown in the library: its texts, artwork, songs and what opening it does.
@@ -49,6 +62,16 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         public static bool IsShareable(this INewPlaylist playlist, out IShareable? shareable) => Is(playlist, out shareable);
         public static bool IsOwnable(this INewPlaylist playlist, out IOwnable? ownable) => Is(playlist, out ownable);
         public static bool MayHaveDuplicates(this INewPlaylist playlist, out IMayHaveDuplicates? duplicates) => Is(playlist, out duplicates);
+
+        /// <summary>The artwork of the first song that has one (null when none has).</summary>
+        public static Task<ImageSource?> LoadFirstArtworkAsync(IEnumerable<NewMusic> songs)
+        {
+            var first = songs?.FirstOrDefault(m => !string.IsNullOrEmpty(m?.ImageUrl));
+            if (first == null) return Task.FromResult<ImageSource?>(null);
+            var done = new TaskCompletionSource<ImageSource?>();
+            MusicDataContext.FromMusic(first).HighImageLoader.OnFinalImageLoaded((_, image) => done.TrySetResult(image));
+            return done.Task;
+        }
 
         private static bool Is<T>(INewPlaylist playlist, out T? extension) where T : class, IPlaylistExtension
         {

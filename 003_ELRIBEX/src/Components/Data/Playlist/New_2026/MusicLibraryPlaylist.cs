@@ -1,5 +1,6 @@
 using GarmeTo;
 using JadShazamAPI.Components.New;
+using ELRIBEX.Pages.Playlists;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Media;
@@ -11,7 +12,7 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
     /// A playlist over one of the library's song lists (history, liked). Its artwork is the newest
     /// song's; with <c>followChanges</c> each change of the list raises PlaylistChanged.
     /// </summary>
-    public abstract class MusicLibraryPlaylist : INewPlaylist
+    public abstract class MusicLibraryPlaylist : INewPlaylist, IMusicRemovable, INotifyPlaylistChanged
     {
         protected MusicList List { get; }
 
@@ -35,22 +36,16 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         public virtual Task<bool> RequestDeleteItemAsync(NewMusic music) => Task.FromResult(false);
 
         /// <summary>Opens the playlist's song page.</summary>
-        public virtual void OnClick() => OpenPage?.Invoke(this);
+        public virtual void OnClick() => App.Navigate.Page(PlaylistPage.PlaylistPageCache.GetPlaylistPage(this));
 
-        /// <summary>Set by the playlist page: shows the page of a playlist.</summary>
-        public static Action<INewPlaylist>? OpenPage { get; set; }
+        /// <summary>Removes the song from the list (saved by the history), without asking.</summary>
+        public virtual bool RemoveMusic(NewMusic music) => IsItemsDeleteable && music != null && List != null && List.Remove(music);
 
         public Task<IEnumerable<NewMusic>> GetAllMusicListAsync() =>
             Task.FromResult<IEnumerable<NewMusic>>(List?.GetMusicList() ?? new List<NewMusic>());
 
-        public Task<ImageSource?> LoadImageAsync()
-        {
-            var first = List?.GetMusicList().Find(m => !string.IsNullOrEmpty(m.ImageUrl));
-            if (first == null) return Task.FromResult<ImageSource?>(null);
-            var done = new TaskCompletionSource<ImageSource?>();
-            MusicDataContext.FromMusic(first).HighImageLoader.OnFinalImageLoaded((_, image) => done.TrySetResult(image));
-            return done.Task;
-        }
+        public Task<ImageSource?> LoadImageAsync() =>
+            NewPlaylistExtensions.LoadFirstArtworkAsync(List?.GetMusicList() ?? []);
 
         public Task LoadImageAsync(Action<ImageSource> onLoaded) =>
             LoadImageAsync().ContinueWith(t => { if (t.Result != null) onLoaded?.Invoke(t.Result); }, TaskContinuationOptions.OnlyOnRanToCompletion);
