@@ -3,6 +3,7 @@ using ELRIBEX.Components;
 using ELRIBEX.Components.Data.Playlist.New_2026;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.MusicBoxInterface;
+using ELRIBEX.Components.Scripts;
 using ELRIBEX.New_2026.PlaylistSystem;
 using ELRIBEX.Views.Pages;
 using ELRIBEX.Views.Pages.MusicListPage;

@@ -1,9 +1,7 @@
-using MRA.Classes.MRA_API.Extensions;
 using ELRIBEX.Components;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Bindings;
 using ELRIBEX.Components.Data.Playlist.New_2026;
-using ELRIBEX.Components.Scripts.Translation;
 using ELRIBEX.New_2026.MRA_Playlists;
 using System.ComponentModel;
 using System.Globalization;

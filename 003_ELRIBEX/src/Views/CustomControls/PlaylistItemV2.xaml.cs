@@ -1,7 +1,6 @@
 using ELRIBEX.Components;
 using ELRIBEX.Components.Animations;
 using ELRIBEX.Components.Data.Playlist.New_2026;
-using ELRIBEX.Components.Dialog;
 using ELRIBEX.Components.Scripts;
 using System.Windows;
 using System.Windows.Controls;
@@ -115,7 +114,7 @@ namespace ELRIBEX.Views.CustomControls
 
         public void SetLoading(bool loading)
         {
-            loadingBar.Fade(loading);
+            loadingBar.Fade(loading, 200);
         }
 
         private async void publicprivateItem_Click(object sender, RoutedEventArgs e)

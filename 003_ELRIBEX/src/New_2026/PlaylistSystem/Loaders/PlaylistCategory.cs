@@ -12,8 +12,10 @@ namespace ELRIBEX.New_2026.PlaylistSystem.Loaders
     /// <summary>
     /// One titled group of playlists; duplicates are kept out by AddPlaylist.
     /// </summary>
-    public class PlaylistCategory
+    public class PlaylistCategory : System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+
         public string Title { get; set; } = string.Empty;
         public ObservableCollection<INewPlaylist> Playlists { get; set; } = [];
 
@@ -21,11 +23,19 @@ namespace ELRIBEX.New_2026.PlaylistSystem.Loaders
 
         public bool IsExpanded { get; set; } = true;
 
-        public bool IsLoading { get; set; }
+        private bool _isLoading;
+        public bool IsLoading
+        {
+            get => _isLoading;
+            set { _isLoading = value; PropertyChanged?.Invoke(this, new(nameof(IsLoading))); }
+        }
+
+        /// <summary>The category offers a "view more" (it may hold more than it shows).</summary>
+        public bool HasViewMore { get; set; }
 
         public bool AllowCreate { get; set; }
 
-        public PlaylistCategory(string title, IEnumerable<INewPlaylist> playlists, bool isExpanded = true, HugeIconSymbol? icon = null, bool isLoading = false)
+        public PlaylistCategory(string title, IEnumerable<INewPlaylist> playlists, bool isExpanded = true, HugeIconSymbol? icon = null, bool isLoading = false, bool hasViewMore = false)
         {
             Title = title;
             // Copies the sequence into a new collection, so later changes to the source list are
@@ -34,6 +44,7 @@ namespace ELRIBEX.New_2026.PlaylistSystem.Loaders
             IsExpanded = isExpanded;
             Icon = icon;
             IsLoading = isLoading;
+            HasViewMore = hasViewMore;
         }
 
         public void AddPlaylist(INewPlaylist playlist)

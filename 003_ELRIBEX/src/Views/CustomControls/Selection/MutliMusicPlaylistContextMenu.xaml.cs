@@ -1,3 +1,4 @@
+using JadShazamAPI;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
 using ELRIBEX.New_2026.MRA_Playlists;

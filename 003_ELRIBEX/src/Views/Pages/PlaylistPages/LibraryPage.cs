@@ -65,9 +65,9 @@ internal class LibraryPage : PlaylistPageBaseStackPanel, INavigationAware, IIsSa
 
             if (item is PlaylistCategoryTitle pct)
             {
-                foreach (PlaylistItem pitem in pct.GetItems())
+                foreach (PlaylistItem subItem in pct.GetItems())
                 {
-                    yield return pitem;
+                    yield return subItem;
                 }
             }
         }

@@ -105,7 +105,7 @@ public partial class PlaylistCategoryTitle
             return;
         }
         // Collapsed at zero items, visible otherwise.
-        Visibility = (items.Items.Count > 0).VisibleIfTrue(collapsed: Visibility.Collapsed);
+        Visibility = (items.Items.Count > 0).VisibleIfTrue(hiddenValue: Visibility.Collapsed);
     }
 
     internal void SetExpanded(int index)
