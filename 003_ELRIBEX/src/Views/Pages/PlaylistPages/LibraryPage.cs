@@ -3,6 +3,7 @@ using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.Views.CustomControls;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace ELRIBEX.Views.Pages.PlaylistPages;
@@ -64,9 +65,9 @@ internal class LibraryPage : PlaylistPageBaseStackPanel, INavigationAware, IIsSa
 
             if (item is PlaylistCategoryTitle pct)
             {
-                foreach (PlaylistItem pitem in pct.GetItems())
+                foreach (PlaylistItem subItem in pct.GetItems())
                 {
-                    yield return pitem;
+                    yield return subItem;
                 }
             }
         }
