@@ -36,6 +36,7 @@ namespace ELRIBEX.Views.Pages
         private readonly MusicActionPageWrapper actionWrapper = new();
         private MusicDataContext? context;
         private ImageSource? cover;
+        private ImageLoaderBase? imageLoader;
         private Action<ImageSource>? setBackground;
 
         public NewMusic? Music => context?.Music;
@@ -46,15 +47,11 @@ namespace ELRIBEX.Views.Pages
         }
 
         /// <summary>
-        /// Opens the song with this id. When no loaded list holds it, it is looked up online first.
+        /// Opens the song with this id; a song no loaded list holds is shown once its lookup ends.
         /// </summary>
         public NewMusicDetails(string musicId, MusicListPageParent? parent = null, int index = -1) : this(parent, index)
         {
-            var found = MusicDataContext.Get(musicId);
-            if (found.Music != null)
-                SetContext(found);
-            else
-                LoadById(musicId);
+            SetContext(MusicDataContext.Get(musicId));
         }
 
         private NewMusicDetails(MusicListPageParent? parent, int index)
@@ -80,31 +77,21 @@ namespace ELRIBEX.Views.Pages
             Instance = this;
         }
 
-        private async void LoadById(string musicId)
-        {
-            NewMusic? music = null;
-            try
-            {
-                music = await MusicSearch.GetMusicAsync(musicId);
-            }
-            catch (Exception e)
-            {
-                Debugg.WriteLine($"[NewMusicDetails.LoadById] {musicId}: {e.Message}");
-            }
-
-            if (music == null)
-            {
-                MainWindow.Instance?.ShowCheckInternetConnection();
-                return;
-            }
-            Dispatcher.Invoke(() => SetContext(MusicDataContext.FromMusic(music)));
-        }
-
         private void SetContext(MusicDataContext musicContext)
         {
             context = musicContext;
             DataContext = musicContext;
-            var music = musicContext.Music;
+            musicContext.RemoveOnMusicChanged(OnMusicChanged);
+            musicContext.FireOnMusicChanged(OnMusicChanged);
+            ShowMusic();
+        }
+
+        /// <summary>The song was found, replaced, edited or (un)liked elsewhere.</summary>
+        private void OnMusicChanged(NewMusic music, MusicEditType type) => Dispatcher.BeginInvoke(ShowMusic);
+
+        private void ShowMusic()
+        {
+            var music = context?.Music;
             if (music == null)
                 return;
 
@@ -117,7 +104,12 @@ namespace ELRIBEX.Views.Pages
             PopulateLinks(music.Links);
             UpdateLikeState();
 
-            musicContext.HighImageLoader.OnLoadImage((_, image) => Dispatcher.Invoke(() =>
+            // The loaders are renewed when the song changes: listen to the current one once.
+            var loader = context!.HighImageLoader;
+            if (ReferenceEquals(loader, imageLoader))
+                return;
+            imageLoader = loader;
+            loader.OnLoadImage((_, image) => Dispatcher.Invoke(() =>
             {
                 coverImage.Source = image;
                 cover = image;
@@ -328,12 +320,19 @@ namespace ELRIBEX.Views.Pages
         public void OnNavigatedTo()
         {
             Instance = this;
+            if (context != null)
+            {
+                context.RemoveOnMusicChanged(OnMusicChanged);
+                context.FireOnMusicChanged(OnMusicChanged);
+                ShowMusic();
+            }
             UpdateLikeState();
             actionWrapper.OnNavigatedTo();
         }
 
         public void OnNavigatedFrom()
         {
+            context?.RemoveOnMusicChanged(OnMusicChanged);
             actionWrapper.OnNavigatedFrom();
             if (Instance == this)
                 Instance = null;

@@ -1,6 +1,6 @@
 using GarmeTo;
 using JadShazamAPI.Components.New;
-using MRA_API.Lyrics;
+using ELRIBEX.Components.MRA_Backend;
 using static ELRIBEX.Components.Data.LyricData;
 
 namespace ELRIBEX.Components.MRA_Backend.Lyrics

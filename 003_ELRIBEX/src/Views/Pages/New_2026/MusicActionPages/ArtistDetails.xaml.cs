@@ -4,7 +4,6 @@ using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.MRA_Backend;
-using MRA_API;
 using ELRIBEX.Components.MRA_Backend.Types;
 using ELRIBEX.Components.MRA_Backend.Types.Itunes;
 using ELRIBEX.Views.CustomControls;

@@ -97,13 +97,6 @@ public class ArtistViewModel : INotifyPropertyChanged, IUpdateColors
         public async Task<ImageSource?> LoadImageAsync()
             => string.IsNullOrEmpty(Album.ImageUrl) ? null : await BitmapGetter.FromUrlAsync(Album.ImageUrl);
 
-        public async Task LoadImageAsync(Action<ImageSource> onImage)
-        {
-            var image = await LoadImageAsync();
-            if (image != null)
-                onImage(image);
-        }
-
         /// <summary>The album's songs are on its own page; the card holds none.</summary>
         public Task<IEnumerable<NewMusic>> GetAllMusicListAsync() => Task.FromResult(Enumerable.Empty<NewMusic>());
 

@@ -9,7 +9,7 @@ using ELRIBEX.Components.MRA_Backend.Lyrics;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Views.CustomControls.SyncedLyric;
 using Lepo.i18n;
-using MRA_API.Lyrics;
+using ELRIBEX.Components.MRA_Backend;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
