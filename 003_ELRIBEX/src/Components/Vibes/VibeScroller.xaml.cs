@@ -128,6 +128,9 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
     {
         Instance = this;
         _isVibeScrollFocused = true;
+        VibePlayState.Instance.PropertyChanged -= OnVibePlayStateChanged;
+        VibePlayState.Instance.PropertyChanged += OnVibePlayStateChanged;
+        MainWindow.Instance.KeyDown -= Page_KeyDown;
         MainWindow.Instance.KeyDown += Page_KeyDown;
         MainWindow.Instance.SizeChanged += Instance_SizeChanged;
         MainWindow.Instance.StateChanged += Instance_SizeChanged;
@@ -150,6 +153,8 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
         if (Instance == this)
             Instance = null;
         _isVibeScrollFocused = false;
+        // A left page must not toggle the shared player when the play state changes.
+        VibePlayState.Instance.PropertyChanged -= OnVibePlayStateChanged;
 
         // Disposes the shared player so previews stop once the page is left.
         VibePlayerInstance.Dispose();

@@ -85,7 +85,7 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
         MainWindow.Instance.SizeChanged += OnWindowSizeChanged;
         MainWindow.Instance.StateChanged += OnWindowSizeChanged;
 
-        Loaded += (_, _) => SizeChanged += OnWindowSizeChanged;
+        Loaded += (_, _) => { SizeChanged -= OnWindowSizeChanged; SizeChanged += OnWindowSizeChanged; };
         Unloaded += OnUnloaded;
 
         // The content stays hidden behind the centre ring until LoadInitialAsync has the first
@@ -104,6 +104,16 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
     {
         Instance = this;
 
+        // Unloaded removed these on leaving; back on the page they are attached again (once).
+        VibePlayState.Instance.PropertyChanged -= OnVibePlayStateChanged;
+        VibePlayState.Instance.PropertyChanged += OnVibePlayStateChanged;
+        MainWindow.Instance.KeyDown -= OnKeyDown;
+        MainWindow.Instance.KeyDown += OnKeyDown;
+        MainWindow.Instance.SizeChanged -= OnWindowSizeChanged;
+        MainWindow.Instance.SizeChanged += OnWindowSizeChanged;
+        MainWindow.Instance.StateChanged -= OnWindowSizeChanged;
+        MainWindow.Instance.StateChanged += OnWindowSizeChanged;
+
         _focused = true;
         ScrollToCurrent();
         PlayCurrent();
@@ -116,6 +126,8 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
         // alone.
         if (Instance == this) Instance = null!;
         _focused = false;
+        // A left page must not toggle the shared player when the play state changes.
+        VibePlayState.Instance.PropertyChanged -= OnVibePlayStateChanged;
 
         Player.Dispose();
     }
@@ -318,6 +330,8 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
         PlayCurrent();
 
         _scrolling = false;
+        // Loads the next batch while a few nodes are still ahead, so the end is not hit first.
+        CheckPrefetch();
     }
     /// <summary>
     /// At the true end the snackbar shows only when nothing follows; otherwise the next batch
@@ -377,7 +391,15 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
     {
         if (ui == null) return;
 
-        bool success = await Player.SetNewVibeAsync(ui.MusicDataContext.Music?.PreviewAudio);
+        // A song without a preview URL is filled in first; still none is no connection problem.
+        var music = ui.MusicDataContext.Music;
+        if (music != null && string.IsNullOrEmpty(music.PreviewAudio))
+        {
+            try { await music.FillInformationAsync(); } catch (Exception) { }
+        }
+        if (string.IsNullOrEmpty(music?.PreviewAudio)) return;
+
+        bool success = await Player.SetNewVibeAsync(music.PreviewAudio);
         if (!success)
         {
             MainWindow.Instance.ShowCheckInternetConnection();
