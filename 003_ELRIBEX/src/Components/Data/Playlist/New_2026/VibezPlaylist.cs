@@ -22,15 +22,10 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         public string Title => Translator.String("vibez.title");
         public string Description => Translator.String("vibez.description");
         public int MusicAmount => -1;
-        public bool IsItemsDeleteable => false;
 
         public string GetEmptyText() => Translator.String("vibez.empty");
 
-        public Task<bool> RequestDeleteItemAsync(NewMusic music) => Task.FromResult(false);
-
         public Task<ImageSource?> LoadImageAsync() => Task.FromResult<ImageSource?>(null);
-
-        public Task LoadImageAsync(Action<ImageSource> onImage) => Task.CompletedTask;
 
         /// <summary>Liked songs first, then the history, newest first.</summary>
         public static IEnumerable<NewMusic> SeedCandidates()
