@@ -43,7 +43,8 @@ public partial class VibeUI : UserControl
     private void VibeUI_Loaded(object sender, RoutedEventArgs e)
     {
         UpdateHashtagHeight();
-        
+        UpdateLikeIcon();
+
         VibePlayState.Instance.PropertyChanged -= VibePlayState_PropertyChanged;
         VibePlayState.Instance.PropertyChanged += VibePlayState_PropertyChanged;
 
@@ -74,6 +75,7 @@ public partial class VibeUI : UserControl
         // The change callback may arrive off the UI thread.
         if (!Dispatcher.CheckAccess()) { Dispatcher.Invoke(() => OnMusicChanged(music, type)); return; }
         var _ = music;
+        UpdateLikeIcon();
         UpdateHashtagHeight();
     }
     private async void LikeButton_Click(object sender, RoutedEventArgs e)
@@ -140,6 +142,9 @@ public partial class VibeUI : UserControl
         }
     }
     #endregion
+
+    private void UpdateLikeIcon() =>
+        LikeIcon.Symbol = MusicDataContext?.IsLiked == true ? HugeIconSymbol.HeartCheckIcon : HugeIconSymbol.FavouriteIcon;
 
     private void UpdateHashtagHeight()
     {
