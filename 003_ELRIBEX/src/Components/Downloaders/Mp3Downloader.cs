@@ -55,6 +55,10 @@ public static class Mp3Downloader
                 // A source that reports "cancel" ends the whole download; trying the next source
                 // would ignore the user's cancellation. Any other failure falls through to the
                 // next source.
+                // No folder chosen: the next source would only ask again.
+                if (lastResult.ErrorMessage == "Please select a path")
+                    return lastResult;
+
                 if (lastResult.ErrorMessage == "cancel" || cancellationToken.IsCancellationRequested)
                 {
                     // If cancelled, stop trying other clients

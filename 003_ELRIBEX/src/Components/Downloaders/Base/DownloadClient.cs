@@ -75,6 +75,9 @@ namespace ELRIBEX.Components.Downloaders.Base
             {
                 foreach (string file in Directory.EnumerateFiles(directory.FullName, name + ".*"))
                 {
+                    // A .tmp file is a download that never finished.
+                    if (file.EndsWith(".tmp", StringComparison.OrdinalIgnoreCase))
+                        continue;
                     // Prefer .mp3
                     if (file.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase))
                     {

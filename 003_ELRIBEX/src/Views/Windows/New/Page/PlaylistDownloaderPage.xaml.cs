@@ -303,8 +303,9 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
     }
 
     /// <summary>
-    /// Asks for confirmation only while downloads are running and not yet cancelled. Yes cancels
-    /// every registered token; No sets e.Cancel so the window stays open.
+    /// Asks for confirmation only while downloads are running and not yet cancelled. The window
+    /// stays open while the question is shown (the dialog does not block); Yes cancels every
+    /// registered token and closes it.
     /// </summary>
     internal void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
@@ -312,6 +313,7 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
             return;
         if (Cancelled)
             return;
+        e.Cancel = true;
         Components.Dialog.MessageBox.ShowYesNo(Translator.String("downloader.closeConfirmation"),
             () =>
             {
@@ -320,7 +322,7 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
                 {
                     item.Cancel();
                 }
-            },
-            () => e.Cancel = true);
+                window.Close();
+            });
     }
 }
