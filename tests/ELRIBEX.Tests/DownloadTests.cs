@@ -21,6 +21,8 @@ namespace ELRIBEX.Tests
             try
             {
                 Files.Mp3DownloadPath = folder;
+                // What an interrupted download left behind is no downloaded file.
+                File.WriteAllText(Path.Combine(folder, "Alpha - Song A.wav.tmp"), "partial");
                 var music = new NewMusic { Title = "Song A", Artists = [Identifier.FromName("Alpha")], Duration = TimeSpan.FromSeconds(20) };
                 var states = new List<int>();
                 double last = 0;
@@ -35,6 +37,28 @@ namespace ELRIBEX.Tests
                 Assert.Equal("Song A", file.Tag.Title);
                 Assert.Equal(["Alpha"], file.Tag.Performers);
                 Assert.Equal(services.Address + "/catalog/track/501", music.Links.SoundCloud);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", before);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task CancelledDownloadIsReportedAsCancelled()
+        {
+            var folder = Directory.CreateTempSubdirectory("elribex-mp3").FullName;
+            var before = Environment.GetEnvironmentVariable("ELRIBEX_SERVICES_URL");
+            Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", services.Address);
+            try
+            {
+                Files.Mp3DownloadPath = folder;
+                var music = new NewMusic { Title = "Song B", Artists = [Identifier.FromName("Beta")] };
+                var result = await new SoundCloudDownloadClient(music).Download(null, null, new CancellationToken(true));
+                Assert.True(result.IsCancelled);
+                Assert.Equal("cancel", result.ErrorMessage);
+                Assert.Empty(Directory.GetFiles(folder));
             }
             finally
             {

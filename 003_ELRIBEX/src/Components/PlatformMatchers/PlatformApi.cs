@@ -10,7 +10,7 @@ namespace ELRIBEX.Components
     /// Finds a song's link on one platform through the matchers (SoundCloud, Spotify) or the
     /// YouTube search, and keeps what it finds in the song's Links.
     /// </summary>
-    public static class PlatformApi
+    public static partial class PlatformApi
     {
         public enum Platform
         {
