@@ -4,7 +4,6 @@ using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Downloaders;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Views.Windows.New;
-using ELRIBEX.Views.Windows.New.Page;
 using Lepo.i18n;
 using ELRIBEX.Components.Scripts;
 using DownloadResult = ELRIBEX.Components.Downloaders.Base.DownloadClient.DownloadResult;
@@ -78,14 +77,8 @@ namespace ELRIBEX.Components.Downloads
         }
 
         /// <summary>Opens the playlist downloader window for the songs of a list (IPlaylistable of a list page).</summary>
-        public static void DownloadPlaylist(IPlaylistable playlist)
-        {
-            var window = new BaseWindow();
-            var page = new PlaylistDownloaderPage(window, playlist);
-            window.Content = page;
-            window.Closing += (_, e) => page.OnClosing(e);
-            window.Show();
-        }
+        public static void DownloadPlaylist(IPlaylistable playlist) =>
+            BaseWindow.OpenPlaylistDownloader(playlist.GetPlaylistTitle(), playlist);
 
         /// <summary>Text of a Mp3Downloader state code (0 link, 1 download, 2 convert, 3 tags).</summary>
         public static string StateText(int state) => state switch
