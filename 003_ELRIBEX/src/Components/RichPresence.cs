@@ -1,6 +1,5 @@
 using DiscordRPC;
 using JadShazamAPI.Components.New;
-using JadShazamAPI.Components.Threading;
 using ELRIBEX.Components.Data;
 using static JadShazamAPI.Civertor;
 

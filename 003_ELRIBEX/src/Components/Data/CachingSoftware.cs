@@ -1,8 +1,6 @@
 using JadShazamAPI.Components.New;
-using Lepo.i18n;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.New_2026.VALNERIO_Playlists;
 using Newtonsoft.Json;
 using System.IO;
 using System.Security.Cryptography;

@@ -1,3 +1,4 @@
+using System.IO;
 using Firebase.Auth;
 using Firebase.Auth.Repository;
 using Newtonsoft.Json;

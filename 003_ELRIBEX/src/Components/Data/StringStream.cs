@@ -1,3 +1,4 @@
+using System.IO;
 using ELRIBEX.Components.Helpers;
 using Newtonsoft.Json;
 

@@ -16,7 +16,7 @@ namespace ELRIBEX.Components.firebase
         {
             GarmeTo.Debugg.WriteLine("Firebase storage error: " + ex.Message);
             MainWindowNew.Instance?.ShowSnackBar(Translator.String(GetMessageKey(ex)), Translator.String("firebase.error.title"),
-                HugeIconSymbol.CloudAlertIcon, 5000, ControlAppearance.Caution);
+                HugeIconSymbol.CloudAlertIcon, 5000, ControlAppearance.Danger);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using Firebase.Storage;
 using JadShazamAPI.Components.New;
-using JadShazamAPI.Components.New.Saves.Shazam_Album_Information;
 using ELRIBEX.Components.Data.Backup;
 using System;
 using System.Collections;
