@@ -16,7 +16,16 @@ namespace ELRIBEX.Views.Pages.New_2026.Settings
     public partial class SettingsPageNew : System.Windows.Controls.Page
     {
         private static SettingsPageNew? _instance;
-        public static SettingsPageNew Instance => _instance ??= new SettingsPageNew();
+        /// <summary>Made on the UI thread, also when a downloader asks for it from its own thread.</summary>
+        public static SettingsPageNew Instance
+        {
+            get
+            {
+                if (_instance is null)
+                    App.RunOnUIAction(() => _instance ??= new SettingsPageNew());
+                return _instance!;
+            }
+        }
 
         /// <summary>An audio endpoint to choose; the empty id is the system default.</summary>
         public record DeviceChoice(string Name, string Id);
