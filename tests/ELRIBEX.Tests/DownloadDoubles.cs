@@ -8,6 +8,7 @@ namespace ELRIBEX.Components.Helpers
     {
         public static string DataFolder { get; } = Directory.CreateTempSubdirectory("elribex-data").FullName;
         public static string Mp3DownloadPath { get; set; }
+        public static string FirebaseUserPath => Path.Combine(DataFolder, "firebase_user.dat");
         public static string MusicSoundcloudCachePath => Directory.CreateTempSubdirectory("elribex-sc").FullName;
         public static string MusicYoutubeCachePath => Directory.CreateTempSubdirectory("elribex-yt").FullName;
         public static string MusicSpotifyCachePath => Directory.CreateTempSubdirectory("elribex-sp").FullName;
