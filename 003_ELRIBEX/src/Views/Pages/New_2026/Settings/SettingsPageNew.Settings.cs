@@ -38,8 +38,11 @@ namespace ELRIBEX.Views.Pages.New_2026.Settings
                 if (LanguageBox.SelectedItem is LanguageLoader.Language language && LanguageLoader.LoadLanguage(language))
                 {
                     S.Language = language.LanguageCode;
+                    // The close choices get new texts; refilling them must not change the setting.
+                    loading = true;
                     ApplyTexts();
                     ShowCloseAction();
+                    loading = false;
                 }
             });
 
