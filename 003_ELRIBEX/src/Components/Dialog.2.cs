@@ -1,4 +1,3 @@
-using JadShazamAPI.Components.Threading;
 using Lepo.i18n;
 using ELRIBEX.New;
 using System.Windows;

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using JadShazamAPI;
-using NAudio.CoreAudioApi;
 using JadShazamAPI.Components.Enums;
 using JadShazamAPI.Components.New;
 using JadShazamAPI.Components.New.Saves;
 using JadShazamAPI.Components.Other;
-using JadShazamAPI.NewDevice;
 
 namespace ELRIBEX.Components.ContinuousRecognition
 {
@@ -30,6 +27,9 @@ namespace ELRIBEX.Components.ContinuousRecognition
 
         private DeviceType _deviceType;
         private string _deviceId;
+        private IContinuousRecognitionSource _source;
+        // One listener for the whole service; its three results complete the pending attempt.
+        private readonly MusicListener _listener = new();
 
         private readonly object _recognitionLock = new();
         private readonly List<DateTime> _requestTimes = new();
@@ -46,26 +46,60 @@ namespace ELRIBEX.Components.ContinuousRecognition
         public double VolumeThreshold { get; set; } = 0.10;
         public int VolumeCheckIntervalMs { get; set; } = 100;
         public int VolumeCheckIterations { get; set; } = 3;
+        /// <summary>The device Start() listens on when its caller names none.</summary>
+        public DeviceType DeviceType { get; set; } = DeviceType.Desktop;
+        public int MaxRequestsPerMinute => MAX_REQUESTS_PER_MIN;
 
         public event Action<NewMusic> OnMusicRecognized;
         public event Action<string> OnError;
         public event Action OnStopped;
+        /// <summary>Raised when an attempt starts listening (after the volume and rate checks).</summary>
+        public event Action OnRecognitionStarted;
 
         public bool IsRunning => _isRunning;
         public NewMusic CurrentMusic => _currentMusic;
+        public DeviceType CurrentDeviceType => _deviceType;
+        /// <summary>UTC start of the last attempt of this session, null before the first.</summary>
+        public DateTime? LastAttemptUtc => _lastAttempt;
+
+        /// <summary>Requests made in the last 60 s (the rolling window the limit counts).</summary>
+        public int RequestsInLastMinute
+        {
+            get
+            {
+                lock (_rateLock)
+                {
+                    var cutoff = DateTime.UtcNow.AddMinutes(-1);
+                    return _requestTimes.Count(t => t >= cutoff);
+                }
+            }
+        }
 
         private ContinuousRecognitionService()
         {
+            _listener.OnMusicFound += OnMusicFound;
+            _listener.OnErrorOccurs += OnErrorOccurs;
+            _listener.OnCancelled += OnCancelled;
         }
 
+        /// <summary>Starts on the device chosen in the settings window (DeviceType).</summary>
+        public void Start() => Start(DeviceType);
+
         public void Start(DeviceType deviceType, string deviceId = null)
+        {
+            Start(new DeviceRecognitionSource(deviceType, deviceId));
+            _deviceType = deviceType;
+            _deviceId = deviceId;
+        }
+
+        /// <summary>Starts listening on any source (a device, or a file in tests).</summary>
+        public void Start(IContinuousRecognitionSource source)
         {
             // Stops any earlier run first, so the saved history flag is restored before it is
             // captured again.
             Stop();
 
-            _deviceType = deviceType;
-            _deviceId = deviceId;
+            _source = source;
             _previousHistoryState = HistorySaver.Instance.AllowSaving;
             // History saving is switched off for the whole session and restored in Stop.
             HistorySaver.Instance.AllowSaving = false;
@@ -86,6 +120,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
             _cts?.Cancel();
             _cts?.Dispose();
             _cts = null;
+            _listener.Cancel();
+            _source?.Dispose();
             HistorySaver.Instance.AllowSaving = _previousHistoryState;
 
             _currentMusic = null;
@@ -144,6 +180,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
                     // quota.
                     RecordRequest();
                     _lastAttempt = DateTime.UtcNow;
+                    OnRecognitionStarted?.Invoke();
 
                     var music = await RecognizeAsync(token);
 
@@ -167,11 +204,12 @@ namespace ELRIBEX.Components.ContinuousRecognition
                 {
                     OnError?.Invoke(ex.Message);
                     // Backs off 2 s after an error; cancellation during this delay ends the loop.
-                    await Task.Delay(2000, token);
+                    try { await Task.Delay(2000, token); }
+                    catch (OperationCanceledException) { break; }
                 }
             }
-
-            _isRunning = false;
+            // The loop ends only through Stop, which has already cleared _isRunning; clearing it here
+            // would stop a session started again meanwhile.
         }
 
         private TaskCompletionSource<NewMusic> _recognitionTcs;
@@ -193,6 +231,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             // The result is delivered by the OnMusicFound, OnErrorOccurs and OnCancelled handlers
             // through this completion source.
             _recognitionTcs = new TaskCompletionSource<NewMusic?>();
+            _ = ListenAsync(_source);
 
             var timeoutTask = Task.Delay(15000, token);
             var completedTask = await Task.WhenAny(
@@ -206,8 +245,23 @@ namespace ELRIBEX.Components.ContinuousRecognition
             }
             else
             {
+                // Timed out or stopped: the listener is cancelled so the next attempt can listen.
+                _listener.Cancel();
                 EndRecognition();
                 return null;
+            }
+        }
+
+        /// <summary>One recognition on the source; the listener's events carry the result.</summary>
+        private async Task ListenAsync(IContinuousRecognitionSource source)
+        {
+            try
+            {
+                await source.ListenAsync(_listener);
+            }
+            catch (Exception ex)
+            {
+                OnErrorOccurs(this, new ErrorArgs { ErrorMessage = ex.Message });
             }
         }
 
@@ -247,11 +301,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
         /// </summary>
         private async Task<bool> IsVolumeAboveThresholdAsync(CancellationToken token)
         {
-            var device = NewDeviceUtils.GetMMDevice(
-                 NewDeviceManager.Device(_deviceType)
-            );
-
-            if (device == null)
+            if (_source?.ReadPeak() == null)
                 return false;
 
             for (int i = 0; i < VolumeCheckIterations; i++)
@@ -259,8 +309,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
                 if (token.IsCancellationRequested)
                     return false;
 
-                float peak = device.AudioMeterInformation.MasterPeakValue;
-                if (peak < VolumeThreshold)
+                float? peak = _source.ReadPeak();
+                if (peak == null || peak < VolumeThreshold)
                     return false;
 
                 await Task.Delay(VolumeCheckIntervalMs, token);

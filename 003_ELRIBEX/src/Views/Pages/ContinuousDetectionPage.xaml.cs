@@ -33,10 +33,14 @@ namespace ELRIBEX.Views.Pages
         /// </summary>
         private bool _isRecognizing = false;
         /// <summary>
-        /// Requests counted on this page only. It resets to zero once the last recognition is more
-        /// than 60 seconds old, so it is not a true sliding window.
+        /// Requests in the service's rolling minute, read on every display update.
         /// </summary>
         private int _requestCount = 0;
+        /// <summary>
+        /// Set while the page itself stops the service because the user navigates away, so
+        /// OnStopped does not navigate to the main menu in the middle of that navigation.
+        /// </summary>
+        private bool _isLeaving;
         
         private enum RecognitionState
         {
@@ -61,12 +65,7 @@ namespace ELRIBEX.Views.Pages
             _service = ContinuousRecognitionService.Instance;
 
             // Subscribe to service events
-            if (_service != null)
-            {
-                _service.OnMusicRecognized += OnMusicRecognized;
-                _service.OnStopped += OnStopped;
-                _service.OnError += OnError;
-            }
+            Subscribe();
 
             // Initialize countdown timer (updates every 100ms)
             _countdownTimer = new DispatcherTimer
@@ -91,8 +90,36 @@ namespace ELRIBEX.Views.Pages
         /// interval. The second check is not an else, so it also runs right after Start and starts
         /// both timers.
         /// </summary>
+        /// <summary>
+        /// Attaches the handlers once; called again on every visit because leaving the page
+        /// removes them.
+        /// </summary>
+        private void Subscribe()
+        {
+            if (_service == null)
+                return;
+            Unsubscribe();
+            _service.OnMusicRecognized += OnMusicRecognized;
+            _service.OnStopped += OnStopped;
+            _service.OnError += OnError;
+            _service.OnRecognitionStarted += OnRecognitionStarted;
+        }
+
+        private void Unsubscribe()
+        {
+            if (_service == null)
+                return;
+            _service.OnMusicRecognized -= OnMusicRecognized;
+            _service.OnStopped -= OnStopped;
+            _service.OnError -= OnError;
+            _service.OnRecognitionStarted -= OnRecognitionStarted;
+        }
+
         public void OnNavigatedTo()
         {
+            _isLeaving = false;
+            Subscribe();
+
             // Start the continuous recognition service if not already running
             if (_service != null && !_service.IsRunning)
             {
@@ -112,8 +139,7 @@ namespace ELRIBEX.Views.Pages
         }
 
         /// <summary>
-        /// Handlers are removed here, but the constructor adds them only once. Navigating back to
-        /// this same instance therefore leaves it with no event subscriptions.
+        /// Handlers are removed here and attached again by OnNavigatedTo when the user comes back.
         /// </summary>
         public void OnNavigatedFrom()
         {
@@ -122,18 +148,14 @@ namespace ELRIBEX.Views.Pages
             _rateLimitUpdateTimer?.Stop();
 
             // Stop the continuous recognition service
+            _isLeaving = true;
             if (_service != null && _service.IsRunning)
             {
                 _service.Stop();
             }
 
             // Unsubscribe from events
-            if (_service != null)
-            {
-                _service.OnMusicRecognized -= OnMusicRecognized;
-                _service.OnStopped -= OnStopped;
-                _service.OnError -= OnError;
-            }
+            Unsubscribe();
         }
 
         /// <summary>
@@ -143,6 +165,7 @@ namespace ELRIBEX.Views.Pages
         public bool CanNavigateAway()
         {
             // Always allow navigation, but stop the service first
+            _isLeaving = true;
             if (_service != null && _service.IsRunning)
             {
                 _service.Stop();
@@ -209,8 +232,16 @@ namespace ELRIBEX.Views.Pages
                 StatusIndicator.Fill = new SolidColorBrush(Color.FromRgb(158, 158, 158)); // Gray
                 StatusPulse.Visibility = Visibility.Collapsed;
 
-                MainWindowNew.Instance?.Navigate.MainMenu();
+                // Only a stop that did not come from leaving the page (Stop button, floating
+                // window) goes back to the main menu.
+                if (!_isLeaving)
+                    MainWindowNew.Instance?.Navigate.MainMenu();
             });
+        }
+
+        private void OnRecognitionStarted()
+        {
+            Dispatcher.Invoke(() => UpdateState(RecognitionState.Recognizing));
         }
 
         private void OnError(string error)
@@ -341,7 +372,7 @@ namespace ELRIBEX.Views.Pages
             MusicArtistText.Text = music.ArtistText ?? "Unknown Artist";
 
             // Update album
-            if (!string.IsNullOrEmpty(music.Album.Name))
+            if (!string.IsNullOrEmpty(music.Album?.Name))
             {
                 string albumText = music.Album.Name;
                 if (!string.IsNullOrEmpty(music.ReleaseYear))
@@ -431,7 +462,8 @@ namespace ELRIBEX.Views.Pages
 
             // Calculate time until next recognition
             DateTime now = DateTime.UtcNow;
-            TimeSpan timeSinceLastRecognition = now - _lastRecognitionTime;
+            // The service waits from the start of its last attempt, so the countdown does too.
+            TimeSpan timeSinceLastRecognition = now - (_service.LastAttemptUtc ?? _lastRecognitionTime);
             // Elapsed time is cast to int, which is enough for any realistic gap between attempts.
             int timeUntilNextMs = _service.MinTimeBetweenAttemptsMs - (int)timeSinceLastRecognition.TotalMilliseconds;
 
@@ -457,7 +489,8 @@ namespace ELRIBEX.Views.Pages
 
                 if (!_isRecognizing)
                 {
-                    UpdateState(RecognitionState.CheckingVolume);
+                    UpdateState(_service.RequestsInLastMinute >= _service.MaxRequestsPerMinute
+                        ? RecognitionState.RateLimited : RecognitionState.CheckingVolume);
                 }
             }
         }
@@ -469,30 +502,23 @@ namespace ELRIBEX.Views.Pages
         }
 
         /// <summary>
-        /// Shows the count against a fixed limit of 4. It turns orange at 3 and red at 4 or more;
-        /// the count is not capped at 4.
+        /// Shows the service's count against its limit of 4. It turns orange at 3 and red at 4.
         /// </summary>
         private void UpdateRateLimitDisplay()
         {
             if (_service == null) return;
 
-            DateTime now = DateTime.UtcNow;
-            DateTime windowStart = now.AddSeconds(-60); // Track past 60 seconds
+            // The service's own rolling window of requests (the count it limits)
+            _requestCount = _service.RequestsInLastMinute;
 
-            // Reset count if the last recognition is older than 60 seconds
-            if (_lastRecognitionTime < windowStart)
-            {
-                _requestCount = 0;
-            }
-
-            RateLimitText.Text = $"{_requestCount}/4";
+            RateLimitText.Text = $"{_requestCount}/{_service.MaxRequestsPerMinute}";
 
             // Change color if rate limit is approaching
-            if (_requestCount >= 4)
+            if (_requestCount >= _service.MaxRequestsPerMinute)
             {
                 RateLimitText.Foreground = new SolidColorBrush(Color.FromRgb(244, 67, 54)); // Red
             }
-            else if (_requestCount >= 3)
+            else if (_requestCount >= _service.MaxRequestsPerMinute - 1)
             {
                 RateLimitText.Foreground = new SolidColorBrush(Color.FromRgb(255, 152, 0)); // Orange
             }
@@ -524,11 +550,31 @@ namespace ELRIBEX.Views.Pages
                 JadShazamAPI.Components.New.Saves.HistorySaver.Instance.Add(_currentMusic);
                 JadShazamAPI.Components.New.Saves.HistorySaver.Instance.AllowSaving = wasAllowed;
 
-                MainWindowNew.Instance?.ShowSnackBar("Added to History", 
-                    _currentMusic.Title + " has been saved to your history", 
+                MainWindowNew.Instance?.ShowSnackBar(_currentMusic.Title + " has been saved to your history",
+                    "Added to History", 
                     default(HugeIconsWPF.HugeIconSymbol), 3000,
                     ControlAppearance.Secondary);
             }
+        }
+
+        private Windows.ContinuousRecognitionFloatingWindow _floatingWindow;
+
+        /// <summary>
+        /// Opens the small always-on-top panel of the running session (one at a time). Closing it
+        /// stops the session, and a stopped session closes it.
+        /// </summary>
+        private void FloatingWindowButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_service == null || !_service.IsRunning)
+                return;
+            if (_floatingWindow != null)
+            {
+                _floatingWindow.Activate();
+                return;
+            }
+            _floatingWindow = new Windows.ContinuousRecognitionFloatingWindow();
+            _floatingWindow.Closed += (_, _) => _floatingWindow = null;
+            _floatingWindow.Show();
         }
 
         /// <summary>

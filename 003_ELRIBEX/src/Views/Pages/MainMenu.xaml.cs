@@ -283,7 +283,7 @@ namespace ELRIBEX.Views.Pages
 
         private void ContinuousRecognitionButton_Click(object sender, RoutedEventArgs e)
         {
-            MainWindowNew.Instance?.Navigate.Page(new AutoShazamPage());
+            MainWindowNew.Instance?.Navigate.Page(new ContinuousDetectionPage());
         }
 
         private void ContinuousRecognitionSettingsButton_Click(object sender, RoutedEventArgs e)

@@ -370,9 +370,10 @@ namespace ELRIBEX.Views.Windows {
             });
 
             try {
-                // Identification result
-                bool isSuccess = false;
-                NewMusic? music = null;
+                // Identification result, from the same call as BatchFileIdentificationPage
+                var result = await ELRIBEX.Views.Pages.BatchFileIdentification.IdentifyAsync(item.FilePath, cancellationToken);
+                bool isSuccess = result.Success;
+                NewMusic? music = result.Track;
 
                 // Check cancellation
                 if(cancellationToken.IsCancellationRequested) {

@@ -35,8 +35,9 @@ public partial class ContinuousRecognitionFloatingWindow : FluentWindow
         _service.OnStopped += OnStopped;
         _service.OnError += OnError;
 
-        // Устанавливаем начальное состояние
-        UpdateUI(null);
+        // Устанавливаем начальное состояние (the song already found when the panel opens mid-session)
+        _currentMusic = _service.CurrentMusic;
+        UpdateUI(_currentMusic);
 
         // Подключаем обработчик для выделения окна при загрузке
         Loaded += OnWindowLoaded;
