@@ -560,8 +560,8 @@ namespace ELRIBEX.Views.Pages
         private Windows.ContinuousRecognitionFloatingWindow _floatingWindow;
 
         /// <summary>
-        /// Opens the small always-on-top panel of the running session (one at a time). Closing it
-        /// stops the session, and a stopped session closes it.
+        /// Opens the small always-on-top panel of the running session (one at a time) and minimises
+        /// the main window. Closing the panel stops the session, and a stopped session closes it.
         /// </summary>
         private void FloatingWindowButton_Click(object sender, RoutedEventArgs e)
         {
@@ -575,6 +575,9 @@ namespace ELRIBEX.Views.Pages
             _floatingWindow = new Windows.ContinuousRecognitionFloatingWindow();
             _floatingWindow.Closed += (_, _) => _floatingWindow = null;
             _floatingWindow.Show();
+            // The session goes on in the small panel; its Open button brings the main window back.
+            if (MainWindowNew.Instance != null)
+                MainWindowNew.Instance.WindowState = WindowState.Minimized;
         }
 
         /// <summary>
