@@ -86,9 +86,11 @@ namespace ELRIBEX.Tests
         public async Task AtMostFourRequestsAMinute_AndTheSameSongIsNotRaisedAgain()
         {
             var s = Service(0);
-            int raised = 0;
+            int raised = 0, ended = 0;
             Action<NewMusic> onFound = _ => Interlocked.Increment(ref raised);
+            Action<bool> onEnded = found => { if (found) Interlocked.Increment(ref ended); };
             s.OnMusicRecognized += onFound;
+            s.OnRecognitionEnded += onEnded;
             var source = Clip(2);
             try
             {
@@ -98,11 +100,13 @@ namespace ELRIBEX.Tests
                 Assert.Equal(4, source.Listens);
                 Assert.Equal(4, s.RequestsInLastMinute);
                 Assert.Equal(1, raised);
+                Assert.Equal(4, ended);
             }
             finally
             {
                 s.Stop();
                 s.OnMusicRecognized -= onFound;
+                s.OnRecognitionEnded -= onEnded;
             }
             Assert.Equal(0, s.RequestsInLastMinute);
         }

@@ -55,6 +55,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
         public event Action OnStopped;
         /// <summary>Raised when an attempt starts listening (after the volume and rate checks).</summary>
         public event Action OnRecognitionStarted;
+        /// <summary>Raised when an attempt ends: true when it matched a song (new or the current one).</summary>
+        public event Action<bool> OnRecognitionEnded;
 
         public bool IsRunning => _isRunning;
         public NewMusic CurrentMusic => _currentMusic;
@@ -195,6 +197,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
                             OnMusicRecognized?.Invoke(music);
                         }
                     }
+                    OnRecognitionEnded?.Invoke(music != null && !string.IsNullOrEmpty(music.Id));
                 }
                 catch (OperationCanceledException)
                 {

@@ -103,6 +103,7 @@ namespace ELRIBEX.Views.Pages
             _service.OnStopped += OnStopped;
             _service.OnError += OnError;
             _service.OnRecognitionStarted += OnRecognitionStarted;
+            _service.OnRecognitionEnded += OnRecognitionEnded;
         }
 
         private void Unsubscribe()
@@ -113,6 +114,7 @@ namespace ELRIBEX.Views.Pages
             _service.OnStopped -= OnStopped;
             _service.OnError -= OnError;
             _service.OnRecognitionStarted -= OnRecognitionStarted;
+            _service.OnRecognitionEnded -= OnRecognitionEnded;
         }
 
         public void OnNavigatedTo()
@@ -242,6 +244,21 @@ namespace ELRIBEX.Views.Pages
         private void OnRecognitionStarted()
         {
             Dispatcher.Invoke(() => UpdateState(RecognitionState.Recognizing));
+        }
+
+        /// <summary>
+        /// Ends the Recognizing state of an attempt that raised nothing else: no match, or the
+        /// song already shown.
+        /// </summary>
+        private void OnRecognitionEnded(bool found)
+        {
+            Dispatcher.Invoke(() =>
+            {
+                if (!_isRecognizing)
+                    return;
+                _isRecognizing = false;
+                UpdateState(found ? RecognitionState.MusicFound : RecognitionState.NoMusicFound);
+            });
         }
 
         private void OnError(string error)
