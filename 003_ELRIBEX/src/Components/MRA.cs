@@ -6,7 +6,6 @@ using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using ELRIBEX.Components.firebase;
-using ELRIBEX.Monitoring.MonitoringCloud;
 using Newtonsoft.Json;
 namespace ELRIBEX.Components
 {

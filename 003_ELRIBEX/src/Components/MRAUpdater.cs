@@ -177,7 +177,7 @@ namespace ELRIBEX.Components {
 
                 long bytesRead = 0;
                 byte[] buffer = new byte[4096];
-                var progress = new Progress<(long currentRead, long speed)>(bytes => {
+                IProgress<(long currentRead, long speed)> progress = new Progress<(long currentRead, long speed)>(bytes => {
                     double percentage = totalBytes > 0 ? (double)bytes.currentRead / (double)totalBytes : 0; // unknown length: no percentage
                     var progressString = SizeFormatter.FormatSize(bytes.currentRead) + "/" + SizeFormatter.FormatSize(totalBytes);
                     var speed = SizeFormatter.FormatSize(bytes.speed);

@@ -1,3 +1,4 @@
+using GarmeTo;
 using JadShazamAPI;
 using ELRIBEX.Components.Data;
 using ELRIBEX.Components.firebase;

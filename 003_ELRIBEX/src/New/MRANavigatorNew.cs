@@ -9,6 +9,8 @@ using ELRIBEX.Views.Pages.PlaylistPages;
 using JadShazamAPI.Components.New;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using LibraryPage = ELRIBEX.Views.Pages.New_2026.LibraryPage;
+using SettingsPageNew = ELRIBEX.Views.Pages.New_2026.Settings.SettingsPageNew;
 
 namespace ELRIBEX.New
 {

@@ -1,3 +1,4 @@
+using System.Net.Http;
 using GarmeTo;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components.MRA_Backend;

@@ -10,6 +10,7 @@ using HugeIconsWPF;
 using Lepo.i18n;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shell;
 using System.Windows.Threading;
@@ -81,8 +82,6 @@ namespace ELRIBEX
                     Foreground = icontype switch
                     {
                         ControlAppearance.Danger => Brushes.IndianRed,
-                        ControlAppearance.Caution => Brushes.Orange,
-                        ControlAppearance.Success => Brushes.MediumSeaGreen,
                         ControlAppearance.Info => Brushes.SteelBlue,
                         _ => (Brush)FindResource("TextFillColorSecondaryBrush")
                     }
@@ -96,7 +95,7 @@ namespace ELRIBEX
 
         public void ShowCheckInternetConnection()
         {
-            ShowSnackBar(Translator.String("general.checkInternet.message"), Translator.String("general.checkInternet.title"), HugeIconSymbol.WifiDisconnected01Icon, 5000, ControlAppearance.Caution);
+            ShowSnackBar(Translator.String("general.checkInternet.message"), Translator.String("general.checkInternet.title"), HugeIconSymbol.WifiDisconnected01Icon, 5000, ControlAppearance.Danger);
         }
 
         /// <summary>
@@ -118,7 +117,7 @@ namespace ELRIBEX
                 case MRAErrorCodes.Not_Supporter:
                 case MRAErrorCodes.Rate_Limited:
                     Instance.ShowSnackBar(Translator.String("mra.error." + code.ToString().Replace("_", "").ToLowerInvariant()),
-                        Translator.String("general.error"), HugeIconSymbol.AlertCircleIcon, 5000, ControlAppearance.Caution);
+                        Translator.String("general.error"), HugeIconSymbol.AlertCircleIcon, 5000, ControlAppearance.Danger);
                     return Task.FromResult(true);
                 default:
                     return Task.FromResult(false);
@@ -196,7 +195,7 @@ namespace ELRIBEX
             foreach (var message in messages)
             {
                 var result = new MessageResult { Id = message.id };
-                await Dialog.ContentDialog.ShowAsync(DialogParameters.Create(
+                await Components.Dialog.ContentDialog.ShowAsync(DialogParameters.Create(
                     message.GetContent(),
                     message.leftButton?.GetText(),
                     () => { result.Result = "left"; return message.leftButton?.Click() ?? true; },

@@ -1,3 +1,4 @@
+using System.IO;
 using GarmeTo;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
