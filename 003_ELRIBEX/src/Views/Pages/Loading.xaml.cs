@@ -23,7 +23,11 @@ public partial class Loading1 : ILoadingPage
         this.startedListening = startedListening;
         _currentdevice = null;
         label2.Visibility = Visibility.Collapsed;
-        progressBar.Visibility = Visibility.Collapsed;
+        // The level bar is shown only when asked for; it follows the listened device's peak meter.
+        progressBar.Visibility = showProgressbar ? Visibility.Visible : Visibility.Collapsed;
+        VolumeAnim = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(50) };
+        VolumeAnim.Tick += VolumeAnimation;
+        ListenerNew.RegisterShazamEvent(ShazamEvent);
 
         // Cycles the dotted messages every 500 ms; it is only started once listening has begun.
         TextAnim = new System.Windows.Threading.DispatcherTimer
@@ -51,7 +55,7 @@ public partial class Loading1 : ILoadingPage
             var result = await task;
             if (!result)
             {
-                MainWindow.Instance.NavigateBack();
+                Dispatcher.Invoke(() => MainWindow.Instance.NavigateBack());
                 return;
             }
 
@@ -65,8 +69,26 @@ public partial class Loading1 : ILoadingPage
         InitText(text);
     }
 
+    /// <summary>
+    /// The listener's progress: the device name goes to the second label, the device id selects
+    /// the device whose level the bar shows.
+    /// </summary>
     private void ShazamEvent(JadShazamAPI.MusicFinderNew.ShazamProgressEvent @event)
     {
+        if (@event is JadShazamAPI.MusicFinderNew.DeviceNameChangedEvent nameChanged)
+            HandleDeviceNameChanged(this, nameChanged.DeviceName);
+        else if (@event is JadShazamAPI.MusicFinderNew.DeviceIdChangedEvent idChanged)
+        {
+            try
+            {
+                using var enumerator = new MMDeviceEnumerator();
+                _currentdevice = enumerator.GetDevice(idChanged.DeviceId);
+            }
+            catch (Exception)
+            {
+                _currentdevice = null;
+            }
+        }
     }
 
     private System.Windows.Threading.DispatcherTimer TextAnim;
@@ -159,6 +181,7 @@ public partial class Loading1 : ILoadingPage
         VolumeAnim = null;
         TextAnim = null;
         _currentdevice = null;
+        ListenerNew.UnregisterShazamEvent(ShazamEvent);
     }
 
 
@@ -220,7 +243,7 @@ public partial class Loading1 : ILoadingPage
             var result = await task;
             if (!result)
             {
-                MainWindow.Instance.NavigateBack();
+                Dispatcher.Invoke(() => MainWindow.Instance.NavigateBack());
                 return;
             }
 
