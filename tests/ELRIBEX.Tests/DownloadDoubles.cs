@@ -7,6 +7,8 @@ namespace ELRIBEX.Components.Helpers
     public static class Files
     {
         public static string Mp3DownloadPath { get; set; }
+        /// <summary>The app's data folder (FileIdentificationCache writes here).</summary>
+        public static string DataFolder { get; } = Directory.CreateTempSubdirectory("elribex-data").FullName;
         public static string MusicSoundcloudCachePath => Directory.CreateTempSubdirectory("elribex-sc").FullName;
         public static string MusicYoutubeCachePath => Directory.CreateTempSubdirectory("elribex-yt").FullName;
         public static string MusicSpotifyCachePath => Directory.CreateTempSubdirectory("elribex-sp").FullName;
