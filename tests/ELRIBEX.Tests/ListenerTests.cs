@@ -88,3 +88,4 @@ namespace ELRIBEX.Tests
         }
     }
 }
+
