@@ -104,6 +104,8 @@ public class PlaylistPage : LoadablePage, IMusicListPage, IPlaylistable
         if (playlist is INotifyPlaylistChanged changing)
             changing.PlaylistChanged += (_, _) => Dispatcher.BeginInvoke(() => _ = ReloadAsync());
         Loaded += async (_, _) => await ReloadAsync();
+        // The song contexts are shared with other pages, so the selection ends when this page is left.
+        Unloaded += (_, _) => selection.ClearSelection();
         KeyDown += OnKeyDown;
     }
 
