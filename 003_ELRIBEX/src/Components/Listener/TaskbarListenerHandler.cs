@@ -2,7 +2,6 @@ using System.ComponentModel;
 using JadShazamAPI.Components.New;
 using Wpf.Ui.TaskBar;
 using ELRIBEX.New;
-using ELRIBEX.Pages.ListenerPages.New;
 
 namespace ELRIBEX.Components.Listener;
 
