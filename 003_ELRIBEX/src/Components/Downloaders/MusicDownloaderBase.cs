@@ -1,6 +1,5 @@
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components.Downloaders.Base;
-using ELRIBEX.Components.Downloaders.Youtube;
 using ELRIBEX.Components.Helpers;
 using System.Net.Http;
 

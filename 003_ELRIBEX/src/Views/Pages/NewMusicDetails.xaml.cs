@@ -3,14 +3,10 @@ using HugeIconsWPF;
 using JadShazamAPI;
 using JadShazamAPI.Components.New;
 using ELRIBEX.Components;
-using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Interfaces;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Views.CustomControls.Selection;
 using ELRIBEX.Views.Pages.MusicListPage;
 using ELRIBEX.Views.Pages.New_2026.MusicActionPages;
-using ELRIBEX.Views.Windows.New;
-using ELRIBEX.Views.Windows.New.Page;
 using Lepo.i18n;
 using System.Windows;
 using System.Windows.Controls;
@@ -162,9 +158,16 @@ namespace ELRIBEX.Views.Pages
                 HugeIconSymbol.SubtitleIcon));
         }
 
-        /// <summary>The public link that opens the song with this id.</summary>
+        /// <summary>The public link that opens the song with this id (the server's "mra.share" format when known).</summary>
         public static string GetShareLink(string musicId)
-            => string.Format(DynamicValues.Instance.Get("mra.share", "https://app.example/?id={0}"), Uri.EscapeDataString(musicId));
+        {
+            string format = "https://app.example/?id={0}";
+            GetShareFormat(ref format);
+            return string.Format(format, Uri.EscapeDataString(musicId));
+        }
+
+        /// <summary>Reads the share link format from the server's dynamic values (NewMusicDetails.Share.cs).</summary>
+        static partial void GetShareFormat(ref string format);
 
         /// <summary>
         /// Copies the song's share link to the clipboard and tells the user. False when there is no
@@ -227,31 +230,33 @@ namespace ELRIBEX.Views.Pages
                 setBackground?.Invoke(cover);
         }
 
-        private void Preview_Click(object sender, RoutedEventArgs e) => ShowAction(new PlayPreview());
+        private void Preview_Click(object sender, RoutedEventArgs e) => ShowPreview();
 
-        private void SyncedLyrics_Click(object sender, RoutedEventArgs e) => ShowAction(new SyncedLyricsPage());
+        private void SyncedLyrics_Click(object sender, RoutedEventArgs e) => ShowSyncedLyrics();
 
         private void Artist_Click(object sender, RoutedEventArgs e) => ShowArtist(Music?.Artists?.FirstOrDefault(a => !string.IsNullOrEmpty(a.Id))?.Id);
 
         private void ArtistText_Click(object sender, System.Windows.Input.MouseButtonEventArgs e) => Artist_Click(sender, e);
 
-        private void ShowArtist(string? artistId)
-        {
-            if (string.IsNullOrEmpty(artistId))
-                return;
-            var page = new ArtistDetails();
-            page.SetSelectedArtistId(artistId);
-            ShowAction(page);
-        }
-
-        /// <summary>Opens the plain lyrics in their own window.</summary>
         private void Lyrics_Click(object sender, RoutedEventArgs e)
         {
-            var music = Music;
-            if (music == null)
-                return;
-            BaseWindow.Open(music.FullName, window => new LyricPage(window, music));
+            if (Music != null)
+                OpenLyrics(Music);
         }
+
+        private void Playlist_Click(object sender, RoutedEventArgs e)
+        {
+            if (Music != null)
+                ShowPlaylistMenu(Music);
+        }
+
+        // The actions live in NewMusicDetails.Actions.*.cs, one file per action page, so the page
+        // itself builds while an action page does not yet.
+        partial void ShowPreview();
+        partial void ShowSyncedLyrics();
+        partial void ShowArtist(string? artistId);
+        partial void OpenLyrics(NewMusic music);
+        partial void ShowPlaylistMenu(NewMusic music);
 
         private async void Like_Click(object sender, RoutedEventArgs e)
         {
@@ -271,16 +276,6 @@ namespace ELRIBEX.Views.Pages
         }
 
         private void Share_Click(object sender, RoutedEventArgs e) => CopyShareLink(Music?.Id);
-
-        private void Playlist_Click(object sender, RoutedEventArgs e)
-        {
-            var music = Music;
-            if (music == null)
-                return;
-            var menu = new ContextMenu { PlacementTarget = playlistButton };
-            menu.Items.Add(new MutliMusicPlaylistContextMenu(new[] { music }));
-            menu.IsOpen = true;
-        }
 
         private void Previous_Click(object sender, RoutedEventArgs e) => OpenNeighbour(-1);
 

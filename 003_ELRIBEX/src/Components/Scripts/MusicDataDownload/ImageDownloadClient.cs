@@ -2,6 +2,7 @@ using ELRIBEX.Components.Downloaders;
 using ELRIBEX.Components.Downloaders.Base;
 using ELRIBEX.Components.Helpers;
 using System.IO;
+using System.Net.Http;
 
 namespace ELRIBEX.Components.Scripts.MusicDataDownload
 {

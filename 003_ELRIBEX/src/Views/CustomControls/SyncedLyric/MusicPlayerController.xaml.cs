@@ -262,7 +262,7 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
                 second_slider.Maximum = second;
                 // Setting the slider raises Slider_ValueChanged, which also pushes the volume to
                 // the player and to other controllers.
-                volumeSlider.Value = Settings.Instance.PreviewVolume;
+                volumeSlider.Value = ELRIBEX.Components.Data.Settings.Instance.PreviewVolume;
                 MusicPlayer.Volume = (float)volumeSlider.Value;
             }
         }
@@ -273,7 +273,7 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
             MusicPlayer.Play();
             NotifyPropertyChanged(nameof(PlayPauseIcon));
             // Reapplies the saved volume, which may have changed while this player was idle.
-            volumeSlider.Value = Settings.Instance.PreviewVolume;
+            volumeSlider.Value = ELRIBEX.Components.Data.Settings.Instance.PreviewVolume;
         }
 
         public void Pause()
@@ -289,8 +289,8 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
         /// </summary>
         public void SaveVolume()
         {
-            Settings.Instance.PreviewVolume = (float)volumeSlider.Value;
-            Settings.Instance.Save();
+            ELRIBEX.Components.Data.Settings.Instance.PreviewVolume = (float)volumeSlider.Value;
+            ELRIBEX.Components.Data.Settings.Instance.Save();
         }
         public double GetSliderValue()
         {
@@ -319,7 +319,7 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
 
         void UpdateVolumeSlider()
         {
-            volumeSlider.Value = Settings.Instance.PreviewVolume;
+            volumeSlider.Value = ELRIBEX.Components.Data.Settings.Instance.PreviewVolume;
         }
         static int UpdateDelay = 1000;
         #endregion

@@ -1,5 +1,5 @@
 using JadShazamAPI.Components.New;
-using ELRIBEX.Components.MusicBoxInterface.Extentions;
+using ELRIBEX.Components.MusicBoxInterface;
 using ELRIBEX.New_2026.PlaylistSystem;
 using System.Threading.Tasks;
 
@@ -24,7 +24,7 @@ namespace ELRIBEX.Views.Pages.MusicListPage
 		internal Task<NewMusic> GetMusicAtIndex(int navIndex)
 			=> musicListPage.GetMusicAtIndex(navIndex);
 		internal int GetMusicCount() => musicListPage.GetMusicCount();
-		internal void RemoveMusicBox(CustomControls.MusicBoxNew musicBoxNew)
+		internal void RemoveMusicBox(INewMusicBox musicBoxNew)
 		=> musicListPage.RemoveMusicBox(musicBoxNew);
 	}
 }

@@ -23,12 +23,6 @@ namespace ELRIBEX.Views.Pages.New_2026.MusicActionPages;
 /// </summary>
 public partial class SyncedLyricsPage : Page, IMusicActionPage, INavigationAware
 {
-    /// <summary>Where the song's audio for the synced lyrics comes from.</summary>
-    public enum SyncedLyricProvider { None, Spotify, Youtube, LocalFile }
-
-    /// <summary>The synced lyrics page shown now, or null.</summary>
-    public static SyncedLyricsPage? Instance { get; protected set; }
-
     protected MusicDataContext? musicContext;
     protected MP3Player? player;
     private CancellationTokenSource? cancellation;
@@ -165,8 +159,7 @@ public partial class SyncedLyricsPage : Page, IMusicActionPage, INavigationAware
             lineBlocks[index].BringIntoView();
     }
 
-    /// <summary>Moves playback to this point of the song (a clicked line's offset).</summary>
-    public void JumpToTime(int milliseconds)
+    partial void OnJumpToTime(int milliseconds)
     {
         if (player == null || player.IsDisposed)
             return;
