@@ -1,5 +1,7 @@
+using System.IO;
 using ELRIBEX.Components.Helpers;
 using Newtonsoft.Json;
+using System.IO;
 
 namespace ELRIBEX.Components.Data
 {

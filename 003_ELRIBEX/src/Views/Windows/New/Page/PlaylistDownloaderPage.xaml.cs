@@ -4,7 +4,7 @@ using ELRIBEX.Components.Data;
 using ELRIBEX.Components.Downloaders;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Interfaces;
-using ELRIBEX.Source;
+using ELRIBEX.Components.Downloads;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,9 +19,8 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Lepo.i18n;
 using Microsoft.Win32;
-using ELRIBEX.Components.Downloaders.Base.DownloadClient;
+using static ELRIBEX.Components.Downloaders.Base.DownloadClient;
 using ELRIBEX.Components.Scripts;
-using ELRIBEX.Utils;
 using Wpf.Ui.Controls;
 
 namespace ELRIBEX.Views.Windows.New.Page;
@@ -136,10 +135,10 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
             // Tracks that were already on disk return before reaching mp3Downloaders, so they are
             // not counted here.
             int successCount = mp3Downloaders.Count(x => x.Success);
-            await ToastNot.ShowAsync(Translator.Prepare("downloader.completed.format", successCount.ToString()), Translator.String("downloader.completed"), null, Microsoft.Toolkit.Uwp.Notifications.ToastDuration.Short, new ToastNot.ToastButton(Translator.String("pages.musicdetails.func.download.menu.openfolder"), () =>
+            await ToastNot.ShowAsync(Translator.Prepare("downloader.completed.format", successCount.ToString()), Translator.String("downloader.completed"), null, Microsoft.Toolkit.Uwp.Notifications.ToastDuration.Short, new[] { new ToastNot.ToastButton(Translator.String("pages.musicdetails.func.download.menu.openfolder"), () =>
             {
                 Misc.OpenUrl(Settings.Instance.Mp3DownloadPath);
-            }));
+            }) });
         }
 
         // Gives the toast time to appear before closing. The close is skipped after a cancel,
@@ -304,8 +303,9 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
     }
 
     /// <summary>
-    /// Asks for confirmation only while downloads are running and not yet cancelled. Yes cancels
-    /// every registered token; No sets e.Cancel so the window stays open.
+    /// Asks for confirmation only while downloads are running and not yet cancelled. The window
+    /// stays open while the question is shown (the dialog does not block); Yes cancels every
+    /// registered token and closes it.
     /// </summary>
     internal void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
@@ -313,6 +313,7 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
             return;
         if (Cancelled)
             return;
+        e.Cancel = true;
         Components.Dialog.MessageBox.ShowYesNo(Translator.String("downloader.closeConfirmation"),
             () =>
             {
@@ -321,7 +322,7 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
                 {
                     item.Cancel();
                 }
-            },
-            () => e.Cancel = true);
+                window.Close();
+            });
     }
 }
