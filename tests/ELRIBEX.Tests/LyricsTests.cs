@@ -4,16 +4,6 @@ using JadShazamAPI.Components.New;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
-// The app's supporter check reads WPF-side data; in these tests nobody is a supporter (MRA lyrics stay closed).
-namespace ELRIBEX.New_2026.Supporters
-{
-    public static class SupporterSystem
-    {
-        public enum SupporterTiers { None = 0, Supporter = 1 }
-        public static Task<bool> IsSupporter(SupporterTiers tier = SupporterTiers.Supporter) => Task.FromResult(false);
-    }
-}
-
 namespace ELRIBEX.Tests
 {
     /// <summary>Lyrics as the details page's lyric window and synced player fetch them (issue 8).</summary>
