@@ -3,9 +3,11 @@ using JadShazamAPI.Components.New;
 
 namespace ELRIBEX.Components.Helpers
 {
-    /// <summary>Download folder set by the test; cache folders under the temp folder.</summary>
+    /// <summary>Test double of the app's Files (it reads the WPF settings): a temp data folder, the
+    /// download folder set by the test, cache folders under the temp folder.</summary>
     public static class Files
     {
+        public static string DataFolder { get; } = Directory.CreateTempSubdirectory("elribex-data").FullName;
         public static string Mp3DownloadPath { get; set; }
         public static string MusicSoundcloudCachePath => Directory.CreateTempSubdirectory("elribex-sc").FullName;
         public static string MusicYoutubeCachePath => Directory.CreateTempSubdirectory("elribex-yt").FullName;

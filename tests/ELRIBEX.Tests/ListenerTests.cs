@@ -88,12 +88,3 @@ namespace ELRIBEX.Tests
         }
     }
 }
-
-namespace ELRIBEX.Components.Helpers
-{
-    /// <summary>Test double of the app's Files (it reads the WPF settings): the data folder only.</summary>
-    public static class Files
-    {
-        public static string DataFolder { get; } = Directory.CreateTempSubdirectory("elribex-data").FullName;
-    }
-}
