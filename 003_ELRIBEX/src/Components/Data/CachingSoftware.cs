@@ -1,5 +1,4 @@
 using JadShazamAPI.Components.New;
-using Lepo.i18n;
 using ELRIBEX.Components.Helpers;
 using ELRIBEX.Components.Scripts;
 using Newtonsoft.Json;

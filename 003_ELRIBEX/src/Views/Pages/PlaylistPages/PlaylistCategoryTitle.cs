@@ -5,6 +5,7 @@ using ELRIBEX.New_2026.MRA_Playlists;
 using ELRIBEX.Views.CustomControls;
 using ELRIBEX.Views.Pages.PlaylistPages;
 using System.Collections;
+using System.Windows;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;
 
@@ -104,7 +105,7 @@ public partial class PlaylistCategoryTitle
             return;
         }
         // Collapsed at zero items, visible otherwise.
-        Visibility = (items.Items.Count > 0).VisibleIfTrue(collapsed: Visibility.Collapsed);
+        Visibility = (items.Items.Count > 0).VisibleIfTrue(hiddenValue: Visibility.Collapsed);
     }
 
     internal void SetExpanded(int index)
