@@ -520,9 +520,9 @@ namespace ELRIBEX.Views.Pages
                 return;
             }
 
-            // Found tracks are appended as they are; a track already in the history is not checked
-            // for.
-            History.Instance.MusicHistory.AddRange(selected);
+            // Found tracks already in the history are not added again (repeated clicks, the same
+            // song in two files).
+            History.Instance.MusicHistory.AddRangeIfNotExists(selected);
             await MessageBox.ShowOkAsync(string.Format(Lepo.i18n.Translator.String("batch.addToHistory.success.message"), selected.Count), Lepo.i18n.Translator.String("batch.addToHistory.success.title"), MainWindow.Instance);
         }
 

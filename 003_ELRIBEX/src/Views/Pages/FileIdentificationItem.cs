@@ -104,11 +104,11 @@ public class FileIdentificationItem : INotifyPropertyChanged
 
     /// <summary>
     /// Only reachable through the command, whose CanExecute needs a non-null Music. It writes
-    /// straight to the MusicHistory list without any AllowSaving handling.
+    /// straight to the MusicHistory list without any AllowSaving handling, once per song.
     /// </summary>
     private void AddToHistory(object obj)
     {
-        History.Instance.MusicHistory.Add(Music);
+        History.Instance.AddIfNotExists(Music);
     }
 
     private void OpenMusic(object t)
