@@ -126,6 +126,7 @@ namespace ELRIBEX.Tests
                 source.Peak = 0.05f;
                 await Task.Delay(400);
                 Assert.True(s.IsRunning);
+                Assert.True(s.IsVolumeLow);
                 Assert.Equal(0, source.Listens);
                 source.Peak = 0.5f;
                 await WaitUntil(() => s.CurrentMusic != null);

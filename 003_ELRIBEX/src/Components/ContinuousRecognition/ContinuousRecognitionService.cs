@@ -61,6 +61,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
         public bool IsRunning => _isRunning;
         public NewMusic CurrentMusic => _currentMusic;
         public DeviceType CurrentDeviceType => _deviceType;
+        /// <summary>True while the last volume check before an attempt found the sound too quiet.</summary>
+        public bool IsVolumeLow { get; private set; }
         /// <summary>UTC start of the last attempt of this session, null before the first.</summary>
         public DateTime? LastAttemptUtc => _lastAttempt;
 
@@ -129,6 +131,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             _currentMusic = null;
             _trackLockUntil = null;
             _lastAttempt = null;
+            IsVolumeLow = false;
 
             lock (_rateLock) _requestTimes.Clear();
             lock (_recognitionLock) _recognitionInProgress = false;
@@ -168,9 +171,11 @@ namespace ELRIBEX.Components.ContinuousRecognition
 
                     if (!await IsVolumeAboveThresholdAsync(token))
                     {
+                        IsVolumeLow = true;
                         await Task.Delay(500, token);
                         continue;
                     }
+                    IsVolumeLow = false;
 
                     if (!CanMakeRequest())
                     {

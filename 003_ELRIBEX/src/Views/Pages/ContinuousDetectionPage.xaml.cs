@@ -506,8 +506,8 @@ namespace ELRIBEX.Views.Pages
 
                 if (!_isRecognizing)
                 {
-                    UpdateState(_service.RequestsInLastMinute >= _service.MaxRequestsPerMinute
-                        ? RecognitionState.RateLimited : RecognitionState.CheckingVolume);
+                    UpdateState(_service.RequestsInLastMinute >= _service.MaxRequestsPerMinute ? RecognitionState.RateLimited
+                        : _service.IsVolumeLow ? RecognitionState.VolumeToolLow : RecognitionState.CheckingVolume);
                 }
             }
         }
