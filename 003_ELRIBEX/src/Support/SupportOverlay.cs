@@ -39,14 +39,14 @@ public class SupportOverlay : IOverlay, IOverlayStyle
             description,
             primaryButton,
             secondaryButton,
-            onPrimaryAndClose:() =>
+            onPrimary:() =>
             {
                 // The caller's action runs before the close event; if it throws, RequestClose is
                 // never reached and the overlay stays open.
                 onPrimary?.Invoke();
                 RequestClose();
             },
-            onSecondary: RequestClose,
+            onSecondaryOrClose: RequestClose,
             iconText: iconText
         );
 

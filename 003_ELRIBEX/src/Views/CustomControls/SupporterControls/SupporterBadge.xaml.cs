@@ -32,7 +32,7 @@ public partial class SupporterBadge : UserControl
             return;
         }
 
-        bool isPermitted = obj?.IsSupporter(SupporterTiers.Supporter) ?? false;
+        bool isPermitted = obj?.IsSupporter(SupporterSystem.SupporterTiers.Supporter) ?? false;
         // The second argument is true when the user is not a Supporter, so the badge fades out in
         // that case and fades in otherwise.
         FadeAnimation.Fade(this.BadgeBorder, isPermitted is false);

@@ -39,7 +39,7 @@ public class ArtistViewModel : INotifyPropertyChanged, IUpdateColors
 
     public string Name => artist?.Name ?? "";
     public string Biography => artist?.Biography ?? "";
-    public Brush? Background => artist?.Colors == null ? null : new SolidColorBrush(artist.Colors.Background);
+    public Brush? Background => artist?.Colors == null ? null : new SolidColorBrush(artist.Colors.Background.ToMediaColor());
 
     /// <summary>Never null: a missing list from the server is empty.</summary>
     public List<AlbumCard> Albums { get => albums; set { albums = value ?? []; Raise(); Raise(nameof(AlbumsAdapted)); Raise(nameof(AlbumsShown)); } }
