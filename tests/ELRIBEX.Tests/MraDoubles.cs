@@ -1,4 +1,4 @@
-// Test doubles for the WPF-bound members StartDataGetter.cs calls (App, MainWindow, Settings, FirebaseControl) and the
+// Test doubles for the WPF-bound members StartDataGetter.cs calls (App, MainWindow, Settings) and the
 // launch-data classes that live in WPF files (Message, MraPlaylistData), so the real StartDataGetter runs in the tests.
 namespace ELRIBEX
 {
@@ -25,14 +25,6 @@ namespace ELRIBEX.Components.Data
     {
         public static Settings Instance { get; } = new();
         public string Language { get; set; } = "en";
-    }
-}
-
-namespace ELRIBEX.Components.firebase
-{
-    public static class FirebaseControl
-    {
-        public static bool IsLoggedIn() => false;
     }
 }
 
