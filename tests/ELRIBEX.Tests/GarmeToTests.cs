@@ -3,6 +3,9 @@ using System.Net.Sockets;
 using GarmeTo;
 using Xunit;
 
+// The tests share process-wide state (history, service address), so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ELRIBEX.Tests;
 
 public class GarmeToTests

@@ -75,11 +75,23 @@ namespace ELRIBEX.Tests
         [Fact]
         public async Task Cancel_EndsCancelled_AndASecondListenMeanwhileIsIgnored()
         {
-            var running = ListenerNew.ListenAsync(DeviceType.File, Clip(1));
-            Assert.True(ListenerNew.IsListening);
-            Assert.Null(await ListenerNew.ListenAsync(DeviceType.File, Clip(2)));
-            ListenerNew.Cancel();
-            Assert.Equal(State.Cancelled, (await running).state);
+            // A service that accepts the request and never answers keeps the first listen running.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            ShazamService.BaseUrl = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port;
+            try
+            {
+                var running = ListenerNew.ListenAsync(DeviceType.File, Clip(1));
+                Assert.True(ListenerNew.IsListening);
+                Assert.Null(await ListenerNew.ListenAsync(DeviceType.File, Clip(2)));
+                ListenerNew.Cancel();
+                Assert.Equal(State.Cancelled, (await running).state);
+            }
+            finally
+            {
+                ShazamService.BaseUrl = services.Address;
+                silent.Stop();
+            }
 
             EventHandler<System.ComponentModel.CancelEventArgs> veto = (_, e) => e.Cancel = true;
             ListenerNew.OnBeforeListening += veto;

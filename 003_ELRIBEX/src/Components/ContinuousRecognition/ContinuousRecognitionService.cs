@@ -111,7 +111,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             _isRunning = true;
 
             // Fire-and-forget; exceptions are handled inside the loop.
-            _ = RunAsync(_cts.Token);
+            _ = RunAsync(_cts.Token, source);
         }
 
         public void Stop()
@@ -139,7 +139,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             OnStopped?.Invoke();
         }
 
-        private async Task RunAsync(CancellationToken token)
+        private async Task RunAsync(CancellationToken token, IContinuousRecognitionSource source)
         {
             while (!token.IsCancellationRequested && _isRunning)
             {
@@ -189,7 +189,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
                     _lastAttempt = DateTime.UtcNow;
                     OnRecognitionStarted?.Invoke();
 
-                    var music = await RecognizeAsync(token);
+                    var music = await RecognizeAsync(token, source);
 
                     if (music != null && !string.IsNullOrEmpty(music.Id))
                     {
@@ -227,7 +227,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
         /// Only one recognition can be pending; a concurrent call gets null at once. The wait is
         /// capped at 15 s, after which null is returned and the flag is reset.
         /// </summary>
-        private async Task<NewMusic?> RecognizeAsync(CancellationToken token)
+        private async Task<NewMusic?> RecognizeAsync(CancellationToken token, IContinuousRecognitionSource source)
         {
             lock (_recognitionLock)
             {
@@ -239,7 +239,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
             // The result is delivered by the OnMusicFound, OnErrorOccurs and OnCancelled handlers
             // through this completion source.
             _recognitionTcs = new TaskCompletionSource<NewMusic?>();
-            _ = ListenAsync(_source);
+            // The session's own source: a loop still ending after a restart never listens on the new one.
+            _ = ListenAsync(source);
 
             var timeoutTask = Task.Delay(15000, token);
             var completedTask = await Task.WhenAny(
@@ -265,6 +266,9 @@ namespace ELRIBEX.Components.ContinuousRecognition
         {
             try
             {
+                // A listen of a session stopped just before is still ending: wait for it.
+                while (_listener.IsListening)
+                    await Task.Delay(20);
                 await source.ListenAsync(_listener);
             }
             catch (Exception ex)
