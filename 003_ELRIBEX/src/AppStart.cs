@@ -33,11 +33,16 @@ namespace ELRIBEX
             if (started)
                 return;
             started = true;
+            // A song id the local lists lack is looked up online.
+            JadShazamAPI.MusicSearch.OnlineLookup = id => JadShazamAPI.Components.New.MusicGetter.GetMusicAsync(new JadShazamAPI.Components.New.MusicGetterItem { ShazamId = id });
+            window.ApplyNewTheme(Settings.Instance.Theme);
+            Discord.Set_Enabled(Settings.Instance.DiscordEnable);
             window.Navigate.MainMenu();
             ListenerHandlers.Initialize();
+            ListenerNew.ListenOnOpen();
             _ = Hotkeys.Instance;
             URLScheme.Init();
-            DragManager.AttachDrag(window);
+            DragManager.AttachDragWithPreviewEvents(window);
             TaskbarNotification.UpdateTaskbarNotification(true, true);
             _ = Task.Run(async () =>
             {

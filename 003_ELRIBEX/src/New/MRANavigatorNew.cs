@@ -1,6 +1,7 @@
 using ELRIBEX.Components;
 using ELRIBEX.Components.Data.Playlist.New_2026;
 using ELRIBEX.Components.Interfaces;
+using ELRIBEX.Components.Scripts;
 using ELRIBEX.New_2026.PlaylistSystem;
 using ELRIBEX.Views.Pages;
 using ELRIBEX.Views.Pages.MusicListPage;
@@ -87,6 +88,9 @@ namespace ELRIBEX.New
                 background.OnBackgroundImageLoaded(image => MainWindow.Instance.SetBGImage(image));
             else
                 MainWindow.Instance.SetBGImage(null);
+
+            // A page with its own drop rules (the batch page) takes the drops while it is shown.
+            DragManager.SetOverrideConfig((e.Content as IDragDropConfigPage)?.GetDragManagerConfig());
 
             if (e.Content is INavigationAware entered)
                 entered.OnNavigatedTo();

@@ -86,7 +86,9 @@ public class PlaylistPage : LoadablePage, IMusicListPage, IPlaylistable
         searchBox.TextChanged += (_, _) => ApplyFilter();
 
         var toolbar = new WrapPanel { Margin = new Thickness(0, 12, 0, 8) };
-        foreach (var element in new UIElement[] { order, searchBox, selectButton, deleteSelectedButton, duplicatesButton })
+        var downloadButton = MakeButton(Translator.String("playlist.page.downloadAll"), (_, _) => Components.Downloads.GlobalDownloadManager.DownloadPlaylist(this));
+        var exportButton = MakeButton(Translator.String("playlist.page.export"), async (_, _) => await Components.ExportData.ExportLauncher.Export(this));
+        foreach (var element in new UIElement[] { order, searchBox, selectButton, deleteSelectedButton, duplicatesButton, downloadButton, exportButton })
             toolbar.Children.Add(element);
 
         BuildList();

@@ -62,6 +62,7 @@ namespace ELRIBEX.Views.Pages
             lyricsButton.Content = Translator.String("pages.musicdetails.lyrics");
             shareButton.Content = Translator.String("pages.musicdetails.share");
             playlistButton.Content = Translator.String("pages.musicdetails.addToPlaylist");
+            downloadButton.Content = Translator.String("pages.musicdetails.download");
             previousButton.ToolTip = Translator.String("pages.musicdetails.previous");
             nextButton.ToolTip = Translator.String("pages.musicdetails.next");
 
@@ -276,6 +277,12 @@ namespace ELRIBEX.Views.Pages
         }
 
         private void Share_Click(object sender, RoutedEventArgs e) => CopyShareLink(Music?.Id);
+
+        private void Download_Click(object sender, RoutedEventArgs e)
+        {
+            if (Music != null)
+                _ = Components.Downloads.GlobalDownloadManager.Instance.Download(Music);
+        }
 
         private void Previous_Click(object sender, RoutedEventArgs e) => OpenNeighbour(-1);
 

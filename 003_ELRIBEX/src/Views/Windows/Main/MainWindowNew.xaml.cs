@@ -64,6 +64,7 @@ namespace ELRIBEX
         private void HomeButton_Click(object sender, RoutedEventArgs e) => Navigate.MainMenu();
         private void LibraryButton_Click(object sender, RoutedEventArgs e) => Navigate.History();
         private void SettingsButton_Click(object sender, RoutedEventArgs e) => Navigate.Settings();
+        private void DownloadsButton_Click(object sender, RoutedEventArgs e) => DownloadsPopup.IsOpen = true;
 
         private void SearchBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
