@@ -243,25 +243,4 @@ public class MP3Player : IDisposable
 
         return result;
     }
-
-    /// <summary>
-    /// The device list of NAudio's WaveOut (NAudio.WinForms, which is not served); NAudio.WinMM
-    /// has the capabilities struct but not these two calls.
-    /// </summary>
-    private static class WaveOut
-    {
-        [System.Runtime.InteropServices.DllImport("winmm.dll")]
-        private static extern int waveOutGetNumDevs();
-
-        [System.Runtime.InteropServices.DllImport("winmm.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-        private static extern int waveOutGetDevCaps(IntPtr deviceId, out WaveOutCapabilities caps, int size);
-
-        public static int DeviceCount => waveOutGetNumDevs();
-
-        public static WaveOutCapabilities GetCapabilities(int device)
-        {
-            waveOutGetDevCaps((IntPtr)device, out var caps, System.Runtime.InteropServices.Marshal.SizeOf<WaveOutCapabilities>());
-            return caps;
-        }
-    }
 }
