@@ -17,8 +17,26 @@ namespace ELRIBEX
     {
         public static IMRANavigator Navigate => MainWindowNew.Instance?.Navigate;
 
+        private static Mutex singleInstance;
+
         protected override void OnStartup(StartupEventArgs e)
         {
+            // One app at a time: a second start (an mra: link, the shortcut) brings the running
+            // window to the front and ends.
+            var focusRequest = new EventWaitHandle(false, EventResetMode.AutoReset, "ELRIBEX.Focus", out _);
+            singleInstance = new Mutex(true, "ELRIBEX.SingleInstance", out bool first);
+            if (!first)
+            {
+                focusRequest.Set();
+                // Nothing has been opened or loaded yet, so this start just ends.
+                Environment.Exit(0);
+            }
+            new Thread(() =>
+            {
+                while (focusRequest.WaitOne())
+                    RunOnUIAction(() => MainWindowNew.Instance?.BringToFront());
+            }) { IsBackground = true }.Start();
+
             base.OnStartup(e);
             _ = Settings.Instance;
             LanguageLoader.LoadInitial();
