@@ -30,6 +30,10 @@ namespace ELRIBEX
         /// </summary>
         public static void Restart(bool admin)
         {
+            // The new process must not meet this one's single-instance lock.
+            singleInstance?.ReleaseMutex();
+            singleInstance?.Dispose();
+            singleInstance = null;
             Process.Start(new ProcessStartInfo(Environment.ProcessPath) { UseShellExecute = true, Verb = admin ? "runas" : "" });
             Current.Shutdown();
         }
