@@ -80,8 +80,6 @@ public class MraPlaylist : INewPlaylist, IEditable, IDeleteable, IOwnable, IMusi
     public async Task<ImageSource?> LoadImageAsync() =>
         await NewPlaylistExtensions.LoadFirstArtworkAsync(await GetAllMusicListAsync());
 
-    public Task LoadImageAsync(Action<ImageSource> onLoaded) =>
-        LoadImageAsync().ContinueWith(t => { if (t.Result != null) onLoaded?.Invoke(t.Result); }, TaskContinuationOptions.OnlyOnRanToCompletion);
 
     public bool IsItemsDeleteable => IsOwner;
 

@@ -27,8 +27,6 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         public async Task<ImageSource?> LoadImageAsync() =>
             await NewPlaylistExtensions.LoadFirstArtworkAsync(await GetAllMusicListAsync());
 
-        public Task LoadImageAsync(Action<ImageSource> onLoaded) =>
-            LoadImageAsync().ContinueWith(t => { if (t.Result != null) onLoaded?.Invoke(t.Result); }, TaskContinuationOptions.OnlyOnRanToCompletion);
 
         public bool IsItemsDeleteable => false;
         public string GetEmptyText() => Translator.String("library.discovery.empty");

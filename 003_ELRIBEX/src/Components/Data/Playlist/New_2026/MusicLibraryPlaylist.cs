@@ -47,8 +47,6 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         public Task<ImageSource?> LoadImageAsync() =>
             NewPlaylistExtensions.LoadFirstArtworkAsync(List?.GetMusicList() ?? []);
 
-        public Task LoadImageAsync(Action<ImageSource> onLoaded) =>
-            LoadImageAsync().ContinueWith(t => { if (t.Result != null) onLoaded?.Invoke(t.Result); }, TaskContinuationOptions.OnlyOnRanToCompletion);
 
         protected void RaisePlaylistChanged()
         {
