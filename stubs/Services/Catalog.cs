@@ -5,7 +5,7 @@ using JadShazamAPI.Recognition;
 
 namespace Services
 {
-    /// <summary>One song of catalog.json (SERVICE_SPEC.md). ArtistIds/AlbumId are derived from the names unless given.</summary>
+    /// <summary>One song of catalog.json. ArtistIds/AlbumId are derived from the names unless given.</summary>
     public class Song
     {
         public string Id { get; set; }

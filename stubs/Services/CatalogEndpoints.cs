@@ -1,4 +1,4 @@
-// Stands in for the catalog searches and audio files the SoundCloud/Spotify stand-ins need (SERVICE_SPEC.md).
+// Stands in for the catalog searches and audio files the SoundCloud/Spotify stand-ins need.
 using Microsoft.AspNetCore.StaticFiles;
 
 namespace Services

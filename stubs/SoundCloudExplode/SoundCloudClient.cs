@@ -24,7 +24,7 @@ namespace SoundCloudExplode
         }
     }
 
-    /// <summary>A song entry of the service's catalog (SERVICE_SPEC.md), only the fields used here.</summary>
+    /// <summary>A song entry of the service's catalog, only the fields used here.</summary>
     internal class CatalogSong
     {
         public string Id { get; set; }

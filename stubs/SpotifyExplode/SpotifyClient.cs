@@ -86,7 +86,7 @@ namespace SpotifyExplode.Search
 
     public class SearchClient
     {
-        /// <summary>A song entry of the service's catalog (SERVICE_SPEC.md), only the fields used here.</summary>
+        /// <summary>A song entry of the service's catalog, only the fields used here.</summary>
         private class CatalogSong
         {
             public string Id { get; set; }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ELRIBEX.Tests
 {
-    /// <summary>Lyrics as the details page's lyric window and synced player fetch them (issue 8).</summary>
+    /// <summary>Lyrics as the details page's lyric window and synced player fetch them.</summary>
     [Collection("Services")]
     public class LyricsTests
     {

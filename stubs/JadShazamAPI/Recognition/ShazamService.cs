@@ -47,7 +47,7 @@ namespace JadShazamAPI.Recognition
         public static List<NewMusic> ToMusics(JToken array) =>
             array is JArray a ? a.OfType<JObject>().Select(ToMusic).ToList() : new();
 
-        /// <summary>A catalog entry (SERVICE_SPEC.md) as the song model.</summary>
+        /// <summary>A catalog entry as the song model.</summary>
         public static NewMusic ToMusic(JObject s)
         {
             if (s == null) return null;
