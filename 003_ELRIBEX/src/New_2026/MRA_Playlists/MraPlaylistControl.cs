@@ -347,6 +347,7 @@ public class MraPlaylistControl
         playlist.Data.Description = string.IsNullOrWhiteSpace(description) ? "" : description;
         playlist.MarkEdited();
         SaveToLocalCache();
+        ScheduleSave();
         return true;
     }
 

@@ -106,6 +106,7 @@ public class PlaylistPage : LoadablePage, IMusicListPage, IPlaylistable
         if (playlist is INotifyPlaylistChanged changing)
             changing.PlaylistChanged += (_, _) => Dispatcher.BeginInvoke(() => _ = ReloadAsync());
         Loaded += async (_, _) => await ReloadAsync();
+        Loaded += (_, _) => Discord.SetStatus_Browsing(playlist.Title);
         // The song contexts are shared with other pages, so the selection ends when this page is left.
         Unloaded += (_, _) => selection.ClearSelection();
         KeyDown += OnKeyDown;

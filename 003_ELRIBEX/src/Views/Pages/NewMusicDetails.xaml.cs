@@ -34,6 +34,7 @@ namespace ELRIBEX.Views.Pages
         private ImageSource? cover;
         private ImageLoaderBase? imageLoader;
         private Action<ImageSource>? setBackground;
+        private NewMusic? linksAsked;
 
         public NewMusic? Music => context?.Music;
 
@@ -98,8 +99,9 @@ namespace ELRIBEX.Views.Pages
             albumText.Visibility = string.IsNullOrEmpty(music.Album?.Name) ? Visibility.Collapsed : Visibility.Visible;
             previewButton.IsEnabled = !string.IsNullOrEmpty(music.PreviewAudio);
             artistButton.IsEnabled = music.Artists?.Any(a => !string.IsNullOrEmpty(a.Id)) == true;
-            PopulateLinks(music.Links);
+            PopulateLinks(music);
             UpdateLikeState();
+            Discord.SetStatus_Viewing(music);
 
             // The loaders are renewed when the song changes: listen to the current one once.
             var loader = context!.HighImageLoader;
@@ -115,9 +117,14 @@ namespace ELRIBEX.Views.Pages
             }));
         }
 
-        private void PopulateLinks(Links? links)
+        /// <summary>
+        /// Shows the song's links; the link sources (PlatformApi.GetLinks) are asked once per song,
+        /// and the links they add are shown while the page still shows that song.
+        /// </summary>
+        private async void PopulateLinks(NewMusic music)
         {
             linksPanel.Children.Clear();
+            var links = music.Links;
             if (links == null)
                 return;
             AddLink("Spotify", links.Spotify);
@@ -126,6 +133,11 @@ namespace ELRIBEX.Views.Pages
             AddLink("Deezer", links.Deezer);
             AddLink("SoundCloud", links.SoundCloud);
             AddLink("Shazam", links.Shazam);
+            if (ReferenceEquals(linksAsked, music))
+                return;
+            linksAsked = music;
+            if ((await PlatformApi.GetLinks(music)).Count > 0 && ReferenceEquals(Music, music))
+                PopulateLinks(music);
         }
 
         private void AddLink(string platform, string? url)

@@ -364,6 +364,7 @@ namespace ELRIBEX.Views.Pages.New_2026
         public static LibraryPage Instance => _instance ??= new LibraryPage();
         private LibraryPage() : base(new LibraryPageLoader())
         {
+            Loaded += (_, _) => Components.Discord.SetStatus_Browsing("Library");
         }
 
         public bool IsSamePage(object content)

@@ -62,7 +62,7 @@ namespace ELRIBEX
 
         private void BackButton_Click(object sender, RoutedEventArgs e) => NavigateBack();
         private void HomeButton_Click(object sender, RoutedEventArgs e) => Navigate.MainMenu();
-        private void LibraryButton_Click(object sender, RoutedEventArgs e) => Navigate.History();
+        private void LibraryButton_Click(object sender, RoutedEventArgs e) => Navigate.Playlist();
         private void SettingsButton_Click(object sender, RoutedEventArgs e) => Navigate.Settings();
         private void DownloadsButton_Click(object sender, RoutedEventArgs e) => DownloadsPopup.IsOpen = true;
 

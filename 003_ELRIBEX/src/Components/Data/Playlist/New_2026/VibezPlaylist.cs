@@ -32,8 +32,7 @@ namespace ELRIBEX.Components.Data.Playlist.New_2026
         {
             var history = History.Instance;
             if (history == null) return [];
-            return Enumerable.Reverse(history.LikedHistory.GetMusicList())
-                .Concat(Enumerable.Reverse(history.MusicHistory.GetMusicList()));
+            return history.LikedHistory.GetMusicList().Concat(history.MusicHistory.GetMusicList());
         }
 
         /// <summary>A new crawler from the picked seeds, or null when the history has no playable song.</summary>

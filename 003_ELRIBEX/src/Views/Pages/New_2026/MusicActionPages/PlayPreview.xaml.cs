@@ -69,7 +69,7 @@ public partial class PlayPreview : Page, IMusicActionPage, INavigationAware
                 MusicDataDownloader.DownloadPreview(music, new Progress<double>(value =>
                 {
                     if (_cancellationTokenSource is { Token.IsCancellationRequested: false })
-                        Dispatcher.Invoke(() => progressBar.Value = value * 100);
+                        Dispatcher.Invoke(() => progressBar.Value = value);
                 }), _cancellationTokenSource?.Token ?? CancellationToken.None));
             
             OnPreviewDownloaded(pathResult);

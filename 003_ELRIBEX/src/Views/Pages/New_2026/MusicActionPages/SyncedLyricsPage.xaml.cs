@@ -99,7 +99,7 @@ public partial class SyncedLyricsPage : Page, IMusicActionPage, INavigationAware
         try
         {
             var result = await Mp3Downloader.DownloadSynced(music, Provider == SyncedLyricProvider.None ? null : Provider,
-                new Progress<double>(p => Dispatcher.Invoke(() => progressBar.Value = p * 100)), cancellationToken: token);
+                new Progress<double>(p => Dispatcher.Invoke(() => progressBar.Value = p)), cancellationToken: token);
             if (result.Success)
                 return result.FilePath;
             Debugg.WriteLine($"[SyncedLyricsPage] audio failed: {result.ErrorMessage}");

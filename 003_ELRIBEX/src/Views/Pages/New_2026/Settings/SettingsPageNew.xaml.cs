@@ -46,6 +46,7 @@ namespace ELRIBEX.Views.Pages.New_2026.Settings
             SelectDevice(MicrophoneDeviceBox, NewDeviceManager.MicrophoneDevice.SelectedDeviceId);
             LoadSettings();
             loading = false;
+            Loaded += (_, _) => Components.Discord.SetStatus_Settings();
         }
 
         /// <summary>The texts of the page in the current language (again after a language change).</summary>
