@@ -13,7 +13,7 @@ namespace ELRIBEX.Tests
     public class DownloadTests(ServicesFixture services)
     {
         [Fact]
-        public async Task CatalogSongIsDownloadedThroughSoundCloudAndTagged()
+        public async Task CatalogSongIsDownloadedThroughSoundCloudAndTagged_ACancelledOneIsReportedAsCancelled()
         {
             var folder = Directory.CreateTempSubdirectory("elribex-mp3").FullName;
             var before = Environment.GetEnvironmentVariable("ELRIBEX_SERVICES_URL");
@@ -21,6 +21,12 @@ namespace ELRIBEX.Tests
             try
             {
                 Files.Mp3DownloadPath = folder;
+                var cancelled = await new SoundCloudDownloadClient(new NewMusic { Title = "Song B", Artists = [Identifier.FromName("Beta")] })
+                    .Download(null, null, new CancellationToken(true));
+                Assert.True(cancelled.IsCancelled);
+                Assert.Equal("cancel", cancelled.ErrorMessage);
+                Assert.Empty(Directory.GetFiles(folder));
+
                 // What an interrupted download left behind is no downloaded file.
                 File.WriteAllText(Path.Combine(folder, "Alpha - Song A.wav.tmp"), "partial");
                 var music = new NewMusic { Title = "Song A", Artists = [Identifier.FromName("Alpha")], Duration = TimeSpan.FromSeconds(20) };
@@ -37,28 +43,6 @@ namespace ELRIBEX.Tests
                 Assert.Equal("Song A", file.Tag.Title);
                 Assert.Equal(["Alpha"], file.Tag.Performers);
                 Assert.Equal(services.Address + "/catalog/track/501", music.Links.SoundCloud);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", before);
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public async Task CancelledDownloadIsReportedAsCancelled()
-        {
-            var folder = Directory.CreateTempSubdirectory("elribex-mp3").FullName;
-            var before = Environment.GetEnvironmentVariable("ELRIBEX_SERVICES_URL");
-            Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", services.Address);
-            try
-            {
-                Files.Mp3DownloadPath = folder;
-                var music = new NewMusic { Title = "Song B", Artists = [Identifier.FromName("Beta")] };
-                var result = await new SoundCloudDownloadClient(music).Download(null, null, new CancellationToken(true));
-                Assert.True(result.IsCancelled);
-                Assert.Equal("cancel", result.ErrorMessage);
-                Assert.Empty(Directory.GetFiles(folder));
             }
             finally
             {

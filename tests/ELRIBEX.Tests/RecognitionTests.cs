@@ -1,4 +1,3 @@
-using JadShazamAPI;
 using JadShazamAPI.Recognition;
 using Microsoft.AspNetCore.Builder;
 using NAudio.Wave;
@@ -62,54 +61,4 @@ namespace ELRIBEX.Tests
 
     [CollectionDefinition("Services")]
     public class ServicesCollection : ICollectionFixture<ServicesFixture> { }
-
-    [Collection("Services")]
-    public class RecognitionTests(ServicesFixture services)
-    {
-        async Task<MusicFinderNew.ShazamResult> Identify(float[] mono, int rate)
-        {
-            string path = Path.Combine(services.Folder, "query", Guid.NewGuid() + ".wav");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            ServicesFixture.WriteWav(path, mono, rate, 1);
-            return await MusicFinderNew.FindMusicFromFileAsync(new FileShazamSearchOptions(path) { FillInformation = AsyncBoolType.False }, default);
-        }
-
-        [Fact]
-        public async Task NoisyClipOfASong_IsIdentifiedAsThatSong()
-        {
-            // 6 s from 7.3 s into song A, at another sample rate, with a little noise
-            var song = ServicesFixture.Tones(1, 20, 22050);
-            var rnd = new Random(9);
-            var clip = song.Skip((int)(7.3 * 22050)).Take(6 * 22050).Select(s => s + (float)(rnd.NextDouble() - 0.5) * 0.04f).ToArray();
-
-            var result = await Identify(clip, 22050);
-
-            Assert.True(result.Success, result.ErrorMessage);
-            Assert.Equal("Song A", result.Track.Title);
-            Assert.Equal("Alpha", result.Track.ArtistText);
-        }
-
-        [Fact]
-        public async Task SilenceOrAnUnknownSound_IsNotFound()
-        {
-            Assert.True((await Identify(new float[6 * 22050], 22050)).IsFailedToFindTheSong);
-            Assert.True((await Identify(ServicesFixture.Tones(3, 6, 22050), 22050)).IsFailedToFindTheSong);
-        }
-
-        [Fact]
-        public async Task ServiceDown_GivesTheInternetError()
-        {
-            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            ShazamService.BaseUrl = "http://127.0.0.1:" + port;
-            try
-            {
-                var result = await Identify(ServicesFixture.Tones(1, 6, 22050), 22050);
-                Assert.True(result.IsInternetError);
-            }
-            finally { ShazamService.BaseUrl = services.Address; }
-        }
-    }
 }

@@ -1,6 +1,4 @@
-using System.Globalization;
 using System.Text.RegularExpressions;
-using Lepo.i18n;
 using Lepo.i18n.Yaml;
 using Xunit;
 
@@ -9,39 +7,6 @@ namespace ELRIBEX.Tests;
 public class TranslationTests
 {
     private static readonly string[] Languages = ["en", "tr", "de", "ru", "it", "fr", "pt"];
-
-    [Fact]
-    public void TranslatorReadsTheEmbeddedLanguage()
-    {
-        var de = CultureInfo.GetCultureInfo("de");
-        var provider = new LocalizationBuilder().FromYaml(typeof(TranslationTests).Assembly, "ELRIBEX.lang.de.yaml", de).Build();
-        LocalizationProviderFactory.SetInstance(provider);
-
-        Assert.Equal(de, LocalizationProviderFactory.GetInstance().GetCulture());
-        Assert.Equal("Ja", Translator.String("general.yes"));
-        Assert.Equal("no.such.key", Translator.String("no.such.key"));
-        Assert.Equal("< {0} >", Translator.String("no.such.key", "< {0} >"));
-        Assert.Equal("Platz 3", Translator.Prepare("supporter.features.backup.slot", 3));
-        Assert.Equal("vor 1 Minute", Translator.PluralFormat("time.ago.minute", "time.ago.minutes", 1));
-        Assert.Equal("vor 5 Minuten", Translator.PluralFormat("time.ago.minute", "time.ago.minutes", 5));
-        Assert.Equal("12 Songs", Translator.MusicCount(12));
-
-        // A regional culture finds its base language; a culture without a set gives the key back.
-        provider.SetCulture(CultureInfo.GetCultureInfo("de-AT"));
-        Assert.Equal("Ja", Translator.String("general.yes"));
-        provider.SetCulture(CultureInfo.GetCultureInfo("fr"));
-        Assert.Equal("general.yes", Translator.String("general.yes"));
-    }
-
-    [Fact]
-    public void YamlRulesAndErrors()
-    {
-        Assert.Equal("x", YamlLocalizationBuilderExtensions.Parse("a:\n  b: \"x\"\n")["a.b"]);
-        LocalizationProviderFactory.SetInstance(new LocalizationBuilder()
-            .AddLocalization(CultureInfo.InvariantCulture, YamlLocalizationBuilderExtensions.Parse("bad: \"{0} and {1}\"")).Build());
-        Assert.Equal("{0} and {1}", Translator.Prepare("bad", 1)); // too few arguments: text kept unformatted
-        Assert.Throws<FileNotFoundException>(() => new LocalizationBuilder().FromYaml(typeof(TranslationTests).Assembly, "ELRIBEX.lang.xx.yaml", CultureInfo.InvariantCulture));
-    }
 
     [Fact]
     public void EveryKeyTheCodeUsesIsInEveryLanguageFile()

@@ -95,39 +95,21 @@ namespace ELRIBEX.Tests
         }
 
         [Fact]
-        public void Picks_DistinctArtists_BestScoreFirst_AtMostFive()
+        public void Picks_DistinctArtists_BestScoreFirst_AtMostFive_ElseFallsBack()
         {
             var picks = Pick(Song("low", "A"), Song("top", "B", 2, true), Song("mid", "C", 1),
                 Song("d", "D"), Song("e", "E"), Song("f", "F"), Song("top", "B", 2, true));
-
             Assert.Equal(5, picks.Count);
             Assert.Equal(new[] { "top", "mid" }, picks.Take(2));
             Assert.Equal(picks.Count, picks.Distinct().Count());
-        }
 
-        [Fact]
-        public void RepeatedArtist_IsSkippedOnceTwoArePicked()
-        {
-            var picks = Pick(Song("1", "A", 3), Song("2", "A", 2), Song("3", "A", 1), Song("4", "B"), Song("5", "C"));
-
-            Assert.Equal(new[] { "1", "2", "4", "5" }, picks);
-        }
-
-        [Fact]
-        public void FewerThanThreeDiverse_FallsBackToTheTopThree()
-        {
+            // a repeated artist is skipped once two are picked
+            Assert.Equal(new[] { "1", "2", "4", "5" }, Pick(Song("1", "A", 3), Song("2", "A", 2), Song("3", "A", 1), Song("4", "B"), Song("5", "C")));
+            // fewer than three diverse: the top three
             Assert.Equal(new[] { "1", "2", "3" }, Pick(Song("1", "A", 3), Song("2", "A", 2), Song("3", "A", 1), Song("4", "A")));
-        }
-
-        [Fact]
-        public void FewPlayableSongs_AreAllPicked()
-        {
+            // few playable songs: all of them
             Assert.Equal(new[] { "1", "2" }, Pick(Song("1", "A", 1), Song("2", "B"), Song("3", "C", preview: false)));
-        }
-
-        [Fact]
-        public void NothingPlayable_PicksNothing()
-        {
+            // nothing playable: nothing
             Assert.False(VibezAlgorithm.Matches(null, out var none));
             Assert.Empty(none);
             Assert.False(VibezAlgorithm.Matches([Song("1", "A", preview: false), Song(null, "B")], out none));

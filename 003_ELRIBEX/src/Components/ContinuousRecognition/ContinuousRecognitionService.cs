@@ -4,10 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using JadShazamAPI;
+using NAudio.CoreAudioApi;
 using JadShazamAPI.Components.Enums;
 using JadShazamAPI.Components.New;
 using JadShazamAPI.Components.New.Saves;
 using JadShazamAPI.Components.Other;
+using JadShazamAPI.NewDevice;
 
 namespace ELRIBEX.Components.ContinuousRecognition
 {
@@ -27,7 +30,6 @@ namespace ELRIBEX.Components.ContinuousRecognition
 
         private DeviceType _deviceType;
         private string _deviceId;
-        private IContinuousRecognitionSource _source;
         // One listener for the whole service; its three results complete the pending attempt.
         private readonly MusicListener _listener = new();
 
@@ -60,7 +62,6 @@ namespace ELRIBEX.Components.ContinuousRecognition
 
         public bool IsRunning => _isRunning;
         public NewMusic CurrentMusic => _currentMusic;
-        public DeviceType CurrentDeviceType => _deviceType;
         /// <summary>True while the last volume check before an attempt found the sound too quiet.</summary>
         public bool IsVolumeLow { get; private set; }
         /// <summary>UTC start of the last attempt of this session, null before the first.</summary>
@@ -91,19 +92,12 @@ namespace ELRIBEX.Components.ContinuousRecognition
 
         public void Start(DeviceType deviceType, string deviceId = null)
         {
-            Start(new DeviceRecognitionSource(deviceType, deviceId));
-            _deviceType = deviceType;
-            _deviceId = deviceId;
-        }
-
-        /// <summary>Starts listening on any source (a device, or a file in tests).</summary>
-        public void Start(IContinuousRecognitionSource source)
-        {
             // Stops any earlier run first, so the saved history flag is restored before it is
             // captured again.
             Stop();
 
-            _source = source;
+            _deviceType = deviceType;
+            _deviceId = deviceId;
             _previousHistoryState = HistorySaver.Instance.AllowSaving;
             // History saving is switched off for the whole session and restored in Stop.
             HistorySaver.Instance.AllowSaving = false;
@@ -111,7 +105,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             _isRunning = true;
 
             // Fire-and-forget; exceptions are handled inside the loop.
-            _ = RunAsync(_cts.Token, source);
+            _ = RunAsync(_cts.Token);
         }
 
         public void Stop()
@@ -125,7 +119,6 @@ namespace ELRIBEX.Components.ContinuousRecognition
             _cts?.Dispose();
             _cts = null;
             _listener.Cancel();
-            _source?.Dispose();
             HistorySaver.Instance.AllowSaving = _previousHistoryState;
 
             _currentMusic = null;
@@ -139,7 +132,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             OnStopped?.Invoke();
         }
 
-        private async Task RunAsync(CancellationToken token, IContinuousRecognitionSource source)
+        private async Task RunAsync(CancellationToken token)
         {
             while (!token.IsCancellationRequested && _isRunning)
             {
@@ -189,7 +182,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
                     _lastAttempt = DateTime.UtcNow;
                     OnRecognitionStarted?.Invoke();
 
-                    var music = await RecognizeAsync(token, source);
+                    var music = await RecognizeAsync(token);
 
                     if (music != null && !string.IsNullOrEmpty(music.Id))
                     {
@@ -212,12 +205,10 @@ namespace ELRIBEX.Components.ContinuousRecognition
                 {
                     OnError?.Invoke(ex.Message);
                     // Backs off 2 s after an error; cancellation during this delay ends the loop.
-                    try { await Task.Delay(2000, token); }
-                    catch (OperationCanceledException) { break; }
+                    await Task.Delay(2000, token);
                 }
             }
-            // The loop ends only through Stop, which has already cleared _isRunning; clearing it here
-            // would stop a session started again meanwhile.
+            // Stop has cleared _isRunning; clearing it here would stop a session started again meanwhile.
         }
 
         private TaskCompletionSource<NewMusic> _recognitionTcs;
@@ -227,7 +218,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
         /// Only one recognition can be pending; a concurrent call gets null at once. The wait is
         /// capped at 15 s, after which null is returned and the flag is reset.
         /// </summary>
-        private async Task<NewMusic?> RecognizeAsync(CancellationToken token, IContinuousRecognitionSource source)
+        private async Task<NewMusic?> RecognizeAsync(CancellationToken token)
         {
             lock (_recognitionLock)
             {
@@ -239,8 +230,7 @@ namespace ELRIBEX.Components.ContinuousRecognition
             // The result is delivered by the OnMusicFound, OnErrorOccurs and OnCancelled handlers
             // through this completion source.
             _recognitionTcs = new TaskCompletionSource<NewMusic?>();
-            // The session's own source: a loop still ending after a restart never listens on the new one.
-            _ = ListenAsync(source);
+            _ = ListenAsync();
 
             var timeoutTask = Task.Delay(15000, token);
             var completedTask = await Task.WhenAny(
@@ -261,15 +251,15 @@ namespace ELRIBEX.Components.ContinuousRecognition
             }
         }
 
-        /// <summary>One recognition on the source; the listener's events carry the result.</summary>
-        private async Task ListenAsync(IContinuousRecognitionSource source)
+        /// <summary>One recognition on the chosen device; the listener's events carry the result.</summary>
+        private async Task ListenAsync()
         {
             try
             {
                 // A listen of a session stopped just before is still ending: wait for it.
                 while (_listener.IsListening)
                     await Task.Delay(20);
-                await source.ListenAsync(_listener);
+                await _listener.ListenAsync(NewDeviceManager.Device(_deviceType));
             }
             catch (Exception ex)
             {
@@ -313,7 +303,11 @@ namespace ELRIBEX.Components.ContinuousRecognition
         /// </summary>
         private async Task<bool> IsVolumeAboveThresholdAsync(CancellationToken token)
         {
-            if (_source?.ReadPeak() == null)
+            var device = NewDeviceUtils.GetMMDevice(
+                 NewDeviceManager.Device(_deviceType)
+            );
+
+            if (device == null)
                 return false;
 
             for (int i = 0; i < VolumeCheckIterations; i++)
@@ -321,8 +315,8 @@ namespace ELRIBEX.Components.ContinuousRecognition
                 if (token.IsCancellationRequested)
                     return false;
 
-                float? peak = _source.ReadPeak();
-                if (peak == null || peak < VolumeThreshold)
+                float peak = device.AudioMeterInformation.MasterPeakValue;
+                if (peak < VolumeThreshold)
                     return false;
 
                 await Task.Delay(VolumeCheckIntervalMs, token);

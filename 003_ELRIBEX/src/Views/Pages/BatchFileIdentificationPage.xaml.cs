@@ -267,26 +267,35 @@ namespace ELRIBEX.Views.Pages
             // consistent; Math.Max keeps both counts at zero or above. "Pending" items were never
             // counted, and "Processing..." items count toward the total but not toward the
             // processed number.
-            (_totalCount, _processedCount) = BatchFileIdentification.AfterRemoval(_totalCount, _processedCount, selected.Select(i => i.Status));
+            _totalCount = Math.Max(0, _totalCount - selected.Count(i =>
+                i.Status == "Processing..." || i.Status == "Success" || i.Status == "Failed" || i.Status == "Error"));
+            _processedCount = Math.Max(0, _processedCount - selected.Count(i =>
+                i.Status == "Success" || i.Status == "Failed" || i.Status == "Error"));
 
             UpdateStatus();
         }
 
         private void AddFiles(string[] filePaths)
         {
+            var supportedExtensions = ListenerNew.supportedExtensions;
             int addedCount = 0;
 
-            // Extensions are matched in lower case, and a path already in the list is skipped,
-            // so dropping the same file twice adds it once.
-            foreach (string filePath in BatchFileIdentification.FilterNewFiles(filePaths, _files.Select(f => f.FilePath), ListenerNew.supportedExtensions))
+            foreach (string filePath in filePaths)
             {
-                _files.Add(new FileIdentificationItem
+                var extension = Path.GetExtension(filePath).TrimStart('.');
+                // Extensions are matched in lower case, and a path already in the list is skipped,
+                // so dropping the same file twice adds it once.
+                if (supportedExtensions.Contains(extension.ToLowerInvariant()) &&
+                    !_files.Any(f => f.FilePath == filePath))
                 {
-                    FilePath = filePath,
-                    FileName = Path.GetFileName(filePath),
-                    Status = "Pending"
-                });
-                addedCount++;
+                    _files.Add(new FileIdentificationItem
+                    {
+                        FilePath = filePath,
+                        FileName = Path.GetFileName(filePath),
+                        Status = "Pending"
+                    });
+                    addedCount++;
+                }
             }
 
             if (addedCount > 0)
@@ -340,7 +349,7 @@ namespace ELRIBEX.Views.Pages
         {
             // Files that failed, errored or are still pending are queued again; "Success" and
             // "Cancelled" items are not picked up by a new run.
-            var pendingFiles = _files.Where(f => BatchFileIdentification.IsQueued(f.Status)).ToList();
+            var pendingFiles = _files.Where(f => f.Status == "Pending" || f.Status == "Failed" || f.Status == "Error").ToList();
             if (pendingFiles.Count == 0)
             {
                 await MessageBox.ShowOkAsync(Lepo.i18n.Translator.String("batch.noFiles.message"), Lepo.i18n.Translator.String("batch.noFiles.title"), MainWindow.Instance);
@@ -429,9 +438,16 @@ namespace ELRIBEX.Views.Pages
 
             try
             {
+                var options = new FileShazamSearchOptions(item.FilePath)
+                {
+                    FillInformation = AsyncBoolType.False,
+                    FillStreamingLinks = AsyncBoolType.False,
+                    PreferNewMatcher = true
+                };
+
+                var result = await MusicFinderNew.FindMusicFromFileAsync(options, cancellationToken);
                 // Stop cancels the lookup of a file already running; its result is then discarded as
                 // "Cancelled".
-                var result = await BatchFileIdentification.IdentifyAsync(item.FilePath, cancellationToken);
                 bool isSuccess = result.Success;
                 NewMusic music = result.Track;
 
@@ -463,6 +479,10 @@ namespace ELRIBEX.Views.Pages
                     UpdateStatus();
                 });
             }
+            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+            {
+                Dispatcher.Invoke(() => item.Status = "Cancelled");
+            }
             catch (Exception)
             {
                 Dispatcher.Invoke(() =>
@@ -478,9 +498,13 @@ namespace ELRIBEX.Views.Pages
 
         private void UpdateStatus()
         {
+            int total = _files.Count;
+            int pending = _files.Count(f => f.Status == "Pending");
+            int processing = _files.Count(f => f.Status == "Processing...");
+            int success = _files.Count(f => f.Status == "Success");
             // Cancelled items are shown in the failed count even though a new run does not requeue
             // them.
-            var (total, pending, processing, success, failed) = BatchFileIdentification.Count(_files.Select(f => f.Status));
+            int failed = _files.Count(f => f.Status == "Failed" || f.Status == "Error" || f.Status == "Cancelled");
 
             string separator = Lepo.i18n.Translator.String("batch.status.separator");
 
@@ -502,8 +526,16 @@ namespace ELRIBEX.Views.Pages
             }
 
             ProgressText.Text = $"{_processedCount} / {_totalCount}";
-            // Value is a percentage, matching the bar's 0-100 range (0 when no run has counted files).
-            ProgressBar.Value = BatchFileIdentification.Progress(_processedCount, _totalCount);
+            if (_totalCount > 0)
+            {
+                // Value is a percentage, matching the bar's 0-100 range; the zero check avoids
+                // dividing by zero when no run has counted files.
+                ProgressBar.Value = _processedCount * 100.0 / _totalCount;
+            }
+            else
+            {
+                ProgressBar.Value = 0;
+            }
         }
 
         private async void AddToPlaylistButton_Click(object sender, RoutedEventArgs e)

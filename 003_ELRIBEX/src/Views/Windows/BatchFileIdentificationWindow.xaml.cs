@@ -370,10 +370,9 @@ namespace ELRIBEX.Views.Windows {
             });
 
             try {
-                // Identification result, from the same call as BatchFileIdentificationPage
-                var result = await ELRIBEX.Views.Pages.BatchFileIdentification.IdentifyAsync(item.FilePath, cancellationToken);
-                bool isSuccess = result.Success;
-                NewMusic? music = result.Track;
+                // Identification result
+                bool isSuccess = false;
+                NewMusic? music = null;
 
                 // Check cancellation
                 if(cancellationToken.IsCancellationRequested) {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JadShazamAPI.Components.New;
-using ELRIBEX.Components.ExportData;
 using ELRIBEX.New_2026.MRA_Playlists;
 using Newtonsoft.Json;
 using Wpf.Ui.Controls;
@@ -48,8 +47,6 @@ public partial class ExportSettingsWindow : FluentWindow
         {
             // Получаем выбранные источники данных
             var selectedSources = GetSelectedDataSources();
-            // The only source is manualSource, so this prompt appears whenever AddSource has not
-            // been called.
             if (!selectedSources.Any())
             {
                 await MessageBox.ShowOkAsync(
@@ -227,8 +224,8 @@ public partial class ExportSettingsWindow : FluentWindow
 
     private async Task ExportToJsonAsync(List<NewMusic> music, List<string> fields, string filePath)
     {
-        // The same formatter as the export page.
-        var json = new JsonExportFormatter().Format(music, fields);
+        var exportData = music.Select(m => CreateExportObject(m, fields)).ToList();
+        var json = JsonConvert.SerializeObject(exportData, Formatting.Indented);
 
         // WriteAllTextAsync overwrites an existing file. Encoding.UTF8 writes a byte order mark
         // first.
@@ -237,9 +234,23 @@ public partial class ExportSettingsWindow : FluentWindow
 
     private async Task ExportToCsvAsync(List<NewMusic> music, List<string> fields, string filePath)
     {
-        // The same formatter as the export page: header cells are the field names in quotes, every
-        // value is quoted and inner quotes are doubled, so commas and line breaks stay in one cell.
-        await File.WriteAllTextAsync(filePath, new CsvExportFormatter().Format(music, fields), Encoding.UTF8);
+        var csvBuilder = new StringBuilder();
+
+        // Заголовки
+        var headers = fields.Select(f => $"\"{f}\"").ToList();
+        // Header cells are the internal field names in quotes, for example "Title","Artist".
+        csvBuilder.AppendLine(string.Join(",", headers));
+
+        // Данные
+        foreach (var m in music)
+        {
+            // Every value is quoted and inner quotes are doubled. For example, He said "hi"
+            // becomes "He said ""hi""". Commas and line breaks then stay inside one cell.
+            var lineFields = fields.Select(f => $"\"{GetFieldValue(m, f).Replace("\"", "\"\"")}\"").ToList();
+            csvBuilder.AppendLine(string.Join(",", lineFields));
+        }
+
+        await File.WriteAllTextAsync(filePath, csvBuilder.ToString(), Encoding.UTF8);
     }
 
     private Dictionary<string, object> CreateExportObject(NewMusic music, List<string> fields)
@@ -260,7 +271,26 @@ public partial class ExportSettingsWindow : FluentWindow
     {
         // An unknown field name yields an empty string. Names like ShazamId or ISRC are handled
         // here even though GetSelectedFields never adds them.
-        return ExportFieldResolver.Get(music, field);
+        return field switch
+        {
+            "Title" => music.Title ?? "",
+            "Artist" => music.ArtistText ?? "",
+            "Album" => music.Album?.Name ?? "",
+            "Genres" => string.Join("; ", music.Genres ?? Array.Empty<string>()),
+            "ReleaseYear" => music.ReleaseYear ?? "",
+            "IsExplicit" => music.IsExplicit?.ToString() ?? "",
+            "ShazamId" => music.ShazamId ?? "",
+            "AppleId" => music.AppleId ?? "",
+            "ISRC" => music.ISRC ?? "",
+            "SpotifyLink" => music.Links?.Spotify ?? "",
+            "YoutubeLink" => music.Links?.Youtube ?? "",
+            "AppleMusicLink" => music.Links?.AppleMusic ?? "",
+            "SoundCloudLink" => music.Links?.SoundCloud ?? "",
+            "DeezerLink" => music.Links?.Deezer ?? "",
+            "ImageUrl" => music.ImageUrl ?? "",
+            "PreviewAudio" => music.PreviewAudio ?? "",
+            _ => ""
+        };
     }
 
     #region Внутренние классы
@@ -306,8 +336,7 @@ public partial class ExportSettingsWindow : FluentWindow
 
         public int GetHashCode(NewMusic obj)
         {
-            // Equals compares ids, which a hash of the object cannot follow: one bucket for all,
-            // so Distinct really asks Equals.
+            // Equals compares ids, which an object's own hash cannot follow: one hash for all.
             return 0;
         }
     }
