@@ -1,6 +1,7 @@
 // Stands in for the song data of the outside servers: the catalog folder (catalog.json and audio files beside it).
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
 using JadShazamAPI.Recognition;
 
 namespace Services
@@ -87,10 +88,10 @@ namespace Services
             ?? (string.IsNullOrEmpty(appleId) ? null : Songs.FirstOrDefault(s => s.AppleId == appleId))
             ?? (string.IsNullOrEmpty(isrc) ? null : Songs.FirstOrDefault(s => string.Equals(s.Isrc, isrc, StringComparison.OrdinalIgnoreCase)));
 
-        /// <summary>Songs whose title/artists/album contain every word of q, best first (title hits, then popularity).</summary>
+        /// <summary>Songs whose title/artists/album contain every word (run of letters and digits) of q, best first (title hits, then popularity).</summary>
         public List<Song> Search(string q, int limit)
         {
-            var words = (q ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var words = Regex.Split(q ?? "", @"[^\p{L}\p{N}]+").Where(w => w.Length > 0).ToArray();
             if (words.Length == 0) return new();
             return Songs
                 .Select(s => (s, text: string.Join(' ', [s.Title, .. s.Artists, s.Album ?? ""])))

@@ -164,4 +164,30 @@ namespace ELRIBEX.Tests
             Assert.True(await DownloadManager.Download(ok, "http://127.0.0.1/x", target));
         }
     }
+
+    [Collection("Services")]
+    public class MatcherSearchTests
+    {
+        [Fact]
+        public async Task SongOfTwoArtistsIsFoundByTheSoundCloudMatcher()
+        {
+            // The matcher asks for "The Quiet Engines & Mira Vale Static Bloom".
+            string folder = Directory.CreateTempSubdirectory("elribex-duet").FullName;
+            File.WriteAllText(Path.Combine(folder, "catalog.json"), """[ { "id": "901", "title": "Static Bloom", "artists": ["The Quiet Engines", "Mira Vale"], "durationMs": 243000 } ]""");
+            var app = Services.ServiceHost.Start("http://127.0.0.1:0", folder);
+            var before = Environment.GetEnvironmentVariable("ELRIBEX_SERVICES_URL");
+            Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", Services.ServiceHost.Address(app));
+            try
+            {
+                var track = await new SoundCloudMatcher().FindBestMatchAsync(null, "Static Bloom", [Identifier.FromName("The Quiet Engines"), Identifier.FromName("Mira Vale")], 243);
+                Assert.Equal(901, track?.Id);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ELRIBEX_SERVICES_URL", before);
+                await app.StopAsync();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
 }

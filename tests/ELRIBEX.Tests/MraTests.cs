@@ -40,6 +40,7 @@ namespace ELRIBEX.Tests
             Assert.Equal("true", data.dynamicValues["use_session"]);
             Assert.Equal(services.Address + "/support", data.dynamicValues["mra.sub.url"]);
             Assert.Equal("1.0.0", data.update.UpdateChangeLog.GetLatest().Value.GetVersionText().Split(' ')[0]);
+            Assert.False(data.update.UpdateChangeLog.GetLatest().IsNewer(new Components.Scripts.UpdateSc.Version("1.0.0", VersionStage.Release))); // the app's own version is no update
             Assert.Equal("welcome-1", Assert.Single(data.messages).id);
             Assert.Equal("inbox-1", Assert.Single(data.inbox.items).id);
             Assert.Equal("en", data.language.code);
@@ -62,7 +63,7 @@ namespace ELRIBEX.Tests
             await StartDataGetter.Instance.GetInitialLoad();
             var values = ELRIBEX.Components.Data.DynamicValues.Instance;
             Assert.True(values.IsGetComplete);
-            Assert.Equal(services.Address + "/share", values.Get("mra.share"));
+            Assert.Equal(services.Address + "/share?id={0}", values.Get("mra.share"));
             Assert.True(values.Get<bool>("use_session", false));
             Assert.Equal("fallback", values.Get("no.such.key", "fallback"));
             Assert.Equal(7, values.Get<int>("mra.share", 7)); // not a number: the default

@@ -181,6 +181,7 @@ namespace ELRIBEX.New
                 if (FileIdentificationCache.TryGetCachedResult(filePath) is { } cached)
                 {
                     Debugg.WriteLine("ListenerNew: file answered from the cache: " + filePath);
+                    cached.FoundDate = DateTime.Now;
                     return new() { state = MusicSearchResultEventArgs.State.Success, Music = cached, DeviceType = deviceType, FromCache = true };
                 }
                 Progress(new DeviceNameChangedEvent(Path.GetFileName(filePath)));
