@@ -64,6 +64,11 @@ public class HugeIconExtension : MarkupExtension
             icon.FontSize = FontSize;
         }
 
+        if (!double.IsNaN(StrokeThickness))
+        {
+            icon.StrokeThickness = StrokeThickness;
+        }
+
         return icon;
     }
 }
