@@ -25,7 +25,8 @@ public static class HugeIconExtensions
             Symbol = symbol,
             Foreground = foreground,
             Filled = filled,
-            FontSize = size
+            FontSize = size,
+            StrokeThickness = strokeThickness ?? double.NaN
         };
 
         // Square output of size by size.
@@ -71,10 +72,10 @@ public static class HugeIconExtensions
         canvas.Arrange(new Rect(0, 0, width, height));
         canvas.UpdateLayout();
 
-        // Rounded up, so a width of 20.5 gives 21 pixels.
+        // Scaled by dpi/96 and rounded up, so a width of 20.5 gives 21 pixels at 96 dpi and 41 at 192.
         var renderTarget = new RenderTargetBitmap(
-            (int)Math.Ceiling(width),
-            (int)Math.Ceiling(height),
+            (int)Math.Ceiling(width * dpi / 96.0),
+            (int)Math.Ceiling(height * dpi / 96.0),
             dpi,
             dpi,
             PixelFormats.Pbgra32);
