@@ -163,12 +163,12 @@ public static class Cacher
 
 
     /// <summary>
-    /// Disposing the locks while another thread waits on one makes that wait or release throw.
+    /// The locks are left undisposed, so a thread still waiting on one finishes normally.
     /// </summary>
     public static void Clear()
     {
-        foreach (var entry in _cache.Values)
-            entry.Lock.Dispose();
+        foreach (var key in _cache.Keys.ToList())
+            RemoveKey(key);
 
         _cache.Clear();
         Interlocked.Exchange(ref _estimatedMemoryUsage, 0);
@@ -242,13 +242,15 @@ public static class Cacher
             }
 
             entry.Value = result;
-            // A replaced expired value's size was never subtracted, so the memory estimate can
-            // grow past the real footprint.
-            entry.SizeBytes = EstimateSize(result);
+            // A replaced expired value's size is subtracted, so the memory estimate follows the
+            // stored values.
+            var size = EstimateSize(result);
             entry.Expiration = policy.InitialExpiry();
             entry.LastAccess = DateTime.UtcNow;
 
-            Interlocked.Add(ref _estimatedMemoryUsage, entry.SizeBytes);
+            if (!ReferenceEquals(_cache.GetOrAdd(key, entry), entry))
+                return result;
+            Interlocked.Add(ref _estimatedMemoryUsage, size - Interlocked.Exchange(ref entry.SizeBytes, size));
             // Cleanup runs only after an insert, never on reads, so expired entries stay until the
             // next store pushes the cache over a limit.
             ScheduleCleanup();
@@ -301,11 +303,13 @@ public static class Cacher
             }
 
             entry.Value = result;
-            entry.SizeBytes = EstimateSize(result);
+            var size = EstimateSize(result);
             entry.Expiration = policy.InitialExpiry();
             entry.LastAccess = DateTime.UtcNow;
 
-            Interlocked.Add(ref _estimatedMemoryUsage, entry.SizeBytes);
+            if (!ReferenceEquals(_cache.GetOrAdd(key, entry), entry))
+                return result;
+            Interlocked.Add(ref _estimatedMemoryUsage, size - Interlocked.Exchange(ref entry.SizeBytes, size));
             ScheduleCleanup();
             return result;
         }
@@ -320,7 +324,7 @@ public static class Cacher
     {
         if (_cache.TryRemove(key, out var removed))
         {
-            Interlocked.Add(ref _estimatedMemoryUsage, -removed.SizeBytes);
+            Interlocked.Add(ref _estimatedMemoryUsage, -Interlocked.Exchange(ref removed.SizeBytes, 0));
             return true;
         }
         return false;
@@ -356,10 +360,10 @@ public static class Cacher
         // remove expired
         var now = DateTime.UtcNow;
 
-        // Expired entries and value-less placeholders both go, so a key whose computation is still
-        // running can lose its entry.
+        // Only expired entries holding a value go, so a key whose computation is still running
+        // keeps its entry.
         foreach (var key in _cache
-            .Where(kv => kv.Value.Expiration <= now || !kv.Value.HasValidValue)
+            .Where(kv => kv.Value.Value != null && kv.Value.Expiration <= now)
             .Select(kv => kv.Key)
             .ToList())
         {

@@ -50,5 +50,14 @@ public class ScriptsTests
         await Task.Delay(150);
         Assert.False(Cacher.TryGetCached<string>("fixed-key", out _));
         Assert.Equal("v2", await Cacher.Cached("fixed-key", load, CachePolicy.Fixed(TimeSpan.FromMilliseconds(100))));
+
+        // A first caller that gets null leaves the key to the caller waiting on it, whose value is kept.
+        var gate = new TaskCompletionSource<string>();
+        var first = Cacher.Cached("shared-key", () => gate.Task);
+        var second = Cacher.Cached("shared-key", () => Task.FromResult("v"));
+        gate.SetResult(null);
+        Assert.Null(await first);
+        Assert.Equal("v", await second);
+        Assert.True(Cacher.TryGetCached<string>("shared-key", out _));
     }
 }
