@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace ELRIBEX.Components.Bindings;
@@ -17,10 +18,9 @@ public static class Responsive
 
     /// <summary>
     /// Keeps the handlers from the last parse of each element so a new Value can detach them.
-    /// Entries are removed only when Value changes, so the element stays referenced here after it
-    /// is unloaded.
+    /// Entries are held weakly, so they do not keep the element alive after it is no longer used.
     /// </summary>
-    private static readonly Dictionary<FrameworkElement, (Action<double> h, Action<double> w, RoutedEventHandler r, RoutedEventHandler u)> _handlers = new();
+    private static readonly ConditionalWeakTable<FrameworkElement, StrongBox<(Action<double> h, Action<double> w, RoutedEventHandler r, RoutedEventHandler u)>> _handlers = new();
 
     public static void SetValue(DependencyObject element, string value) =>
         element.SetValue(ValueProperty, value);
@@ -35,8 +35,9 @@ public static class Responsive
 
         // Detach the previous handlers first, otherwise a changed Value would leave the old rules
         // still firing alongside the new ones.
-        if (_handlers.TryGetValue(element, out var existing))
+        if (_handlers.TryGetValue(element, out var box))
         {
+            var existing = box.Value;
             LayoutStateService.HeightChanged -= existing.h;
             LayoutStateService.WidthChanged -= existing.w;
             element.Loaded -= existing.r;
@@ -82,7 +83,7 @@ public static class Responsive
             LayoutStateService.WidthChanged -= WidthChanged;
         }
         
-        _handlers[element] = (HeightChanged, WidthChanged, Loaded, Unloaded);
+        _handlers.AddOrUpdate(element, new((HeightChanged, WidthChanged, Loaded, Unloaded)));
         LayoutStateService.HeightChanged += HeightChanged;
         LayoutStateService.WidthChanged += WidthChanged;
         element.Loaded += Loaded;
