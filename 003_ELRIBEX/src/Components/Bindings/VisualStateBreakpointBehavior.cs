@@ -161,45 +161,44 @@ public static class RelativeTimeMath
         // < 1h: Update by the minute
         if (diff.TotalMinutes < 60)
         {
-            // Example: a diff of 5m20s gives dateTime + 6m - 20s, which is now + 40s.
+            // Example: a diff of 5m20s gives dateTime + 6m, which is now + 40s.
             var next = dateTime.AddMinutes(diff.Minutes + 1);
-            return next.AddSeconds(-diff.Seconds);
+            return next;
         }
 
         // < 1d: Update by the hour
         if (diff.TotalHours < 24)
         {
             var next = dateTime.AddHours(diff.Hours + 1);
-            next = next.AddMinutes(-diff.Minutes);
-            return next.AddSeconds(-diff.Seconds);
+            return next;
         }
 
         // < 1w: Update at next day
         if (diff.TotalDays < 7)
         {
-            // Steps from midnight of the source date. Example: a 2.5-day diff at 15:00 gives the
-            // date + 3 days at 00:00.
-            var next = dateTime.Date;
+            // Steps from the source time. Example: a 2.5-day diff gives the source time + 3
+            // days.
+            var next = dateTime;
             return next.AddDays(diff.Days + 1);
         }
 
         if (diff.TotalDays < 30)
         {
-            var next = dateTime.Date;
-            // Whole weeks from the source's midnight. Example: a 10-day diff gives the date + 14
+            var next = dateTime;
+            // Whole weeks from the source time. Example: a 10-day diff gives the source time + 14
             // days.
             return next.AddDays((((int) (diff.TotalDays / 7)) + 1) * 7);
         }
 
         if (diff.TotalDays < 365)
         {
-            var next = dateTime.Date;
+            var next = dateTime;
             // Months are counted as 30 days, and the years below as 365 days.
             return next.AddDays((((int) (diff.TotalDays / 30)) + 1) * 30);
         }
         
         {
-            var next = dateTime.Date;
+            var next = dateTime;
             return next.AddDays((((int) (diff.TotalDays / 365)) + 1) * 365);
         }
     }
