@@ -192,8 +192,19 @@ namespace ELRIBEX.Components
             TaskbarNotification.NotificationAmount++;
             // Nothing is queued until the main window is visible, so registration order follows
             // the order in which these waits finish.
-            await MainWindow.Instance.WaitForWindowVisibleTask();
-            var task = await RegisterTask();
+            System.Threading.Tasks.TaskCompletionSource task;
+            try
+            {
+                await MainWindow.Instance.WaitForWindowVisibleTask();
+                task = await RegisterTask();
+            }
+            catch
+            {
+                TaskbarNotification.NotificationAmount--;
+                throw;
+            }
+            try
+            {
 
             IContentDialogService dialog = MainWindow.Instance.GetDialog();
 
@@ -243,7 +254,11 @@ namespace ELRIBEX.Components
             // Closed handlers run before the queue is released, so the next dialog opens only
             // after they finish.
             await parameters.InvokeClosed();
-            CompleteTask(task);
+            }
+            finally
+            {
+                CompleteTask(task);
+            }
         }
 
     }
