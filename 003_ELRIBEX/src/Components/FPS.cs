@@ -132,7 +132,14 @@ namespace ELRIBEX.Components
                     DateTime startTime = DateTime.Now;
 
                     // Kare işleme işlemi
-                    frameAction?.Invoke();
+                    try
+                    {
+                        frameAction?.Invoke();
+                    }
+                    catch (Exception ex) when (ex is not ThreadInterruptedException)
+                    {
+
+                    }
 
                     // Geçen süreyi hesapla
                     int elapsedTime = (int)(DateTime.Now - startTime).TotalMilliseconds;
@@ -311,14 +318,15 @@ namespace ELRIBEX.Components
 
 
         /// <summary>
-        /// Wrappers are keyed by the action's hash code, so detaching with an equal delegate finds
+        /// Wrappers are keyed by the action itself, so detaching with an equal delegate finds
         /// the wrapper made at attach time.
         /// </summary>
-        static Dictionary<int, Wpf.Ui.Appearance.ThemeChangedEvent> themeChangedEvents = new Dictionary<int, Wpf.Ui.Appearance.ThemeChangedEvent>();
+        static Dictionary<Action, Wpf.Ui.Appearance.ThemeChangedEvent> themeChangedEvents = new Dictionary<Action, Wpf.Ui.Appearance.ThemeChangedEvent>();
+        static Dictionary<Action, int> themeChangedCounts = new Dictionary<Action, int>();
 
         static Wpf.Ui.Appearance.ThemeChangedEvent? GetEvent(Action OnThemeChanged)
         {
-            if (themeChangedEvents.TryGetValue(OnThemeChanged.GetHashCode(), out var @event))
+            if (themeChangedEvents.TryGetValue(OnThemeChanged, out var @event))
                 return @event;
             return null;
         }
@@ -328,7 +336,7 @@ namespace ELRIBEX.Components
         /// </summary>
         static Wpf.Ui.Appearance.ThemeChangedEvent CreateEvent(Action OnThemeChanged)
         {
-            if(themeChangedEvents.TryGetValue(OnThemeChanged.GetHashCode(), out var @event))
+            if(themeChangedEvents.TryGetValue(OnThemeChanged, out var @event))
                 return @event;
             
             var newEvent = new Wpf.Ui.Appearance.ThemeChangedEvent((s, e) =>
@@ -336,7 +344,7 @@ namespace ELRIBEX.Components
                 OnThemeChanged.Invoke();
             });
 
-            themeChangedEvents[OnThemeChanged.GetHashCode()] = newEvent;
+            themeChangedEvents[OnThemeChanged] = newEvent;
 
             return newEvent;
         }
@@ -346,6 +354,7 @@ namespace ELRIBEX.Components
             CheckInit();
             
             Wpf.Ui.Appearance.ApplicationThemeManager.Changed += CreateEvent(OnThemeChanged);
+            themeChangedCounts[OnThemeChanged] = themeChangedCounts.GetValueOrDefault(OnThemeChanged) + 1;
             // Runs once right away so the caller starts with the current theme's colours.
             OnThemeChanged?.Invoke();
         }
@@ -356,7 +365,14 @@ namespace ELRIBEX.Components
 
             // Nothing happens for an action never attached.
             if (thm is not null)
+            {
                 Wpf.Ui.Appearance.ApplicationThemeManager.Changed -= thm;
+                if (--themeChangedCounts[OnThemeChanged] <= 0)
+                {
+                    themeChangedEvents.Remove(OnThemeChanged);
+                    themeChangedCounts.Remove(OnThemeChanged);
+                }
+            }
         }
     }
 }
