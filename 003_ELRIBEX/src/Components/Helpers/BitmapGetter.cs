@@ -51,9 +51,9 @@ public static class BitmapGetter
         if (string.IsNullOrWhiteSpace(path))
             return Task.FromResult<BitmapImage?>(null);
 
-        // The key is the path alone, so a later call with a different decodeWidth gets the bitmap
-        // decoded at the first caller's width.
-        return Cacher.Cached(ImageKey(path), () => LoadCoreAsync(path, decodeWidth), ImagePolicy);
+        // The key includes a positive decodeWidth, so each decode width is cached separately.
+        var key = decodeWidth > 0 ? ImageKey(path) + "@" + decodeWidth : ImageKey(path);
+        return Cacher.Cached(key, () => LoadCoreAsync(path, decodeWidth), ImagePolicy);
     }
 
     private static Task<BitmapImage?> LoadCoreAsync(string path, int decodeWidth)
@@ -94,9 +94,7 @@ public static class BitmapGetter
         }
         catch (NotSupportedException)
         {
-            // A file the decoder cannot read is deleted from disk, so the next load returns null
-            // at the File.Exists check instead of failing again.
-            TryDeleteFile(path);
+            // A file the decoder cannot read yields null and stays on disk.
             return null;
         }
     }
@@ -104,7 +102,7 @@ public static class BitmapGetter
     private static async Task<BitmapImage?> LoadFromHttpAsync(string url, int decodeWidth = 0)
     {
         // Network errors and non-success status codes are not caught here; they fault the task,
-        // and FromFile's continuation then throws on t.Result.
+        // and FromFile's continuation then passes null to its callback.
         var response = await _http.GetAsync(url).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         var data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
@@ -175,7 +173,7 @@ public static class BitmapGetter
             t =>
                 App.RunOnUIAction(() =>
                 {
-                    onLoaded(t.Result);
+                    onLoaded(t.Exception == null && !t.IsCanceled ? t.Result : null);
                 }),
             TaskContinuationOptions.ExecuteSynchronously
         );
