@@ -153,10 +153,10 @@ namespace ELRIBEX.Components.Helpers
                     boxes = await Application.Current.Dispatcher.InvokeAsync(
                         () =>
                         {
-                            // Once the app is gone or is shutting down explicitly, the chunk
+                            // Once the app is gone or its dispatcher is shutting down, the chunk
                             // yields nothing instead of creating controls.
                             if (Application.Current == null ||
-                                Application.Current.ShutdownMode == ShutdownMode.OnExplicitShutdown)
+                                Application.Current.Dispatcher.HasShutdownStarted)
                             {
                                 return new List<IMusicBox>();
                             }
