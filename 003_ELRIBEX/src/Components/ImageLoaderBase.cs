@@ -65,6 +65,7 @@ namespace ELRIBEX.Components {
             if (IsLoadingImage) return;
             if (IsImageLoaded && !_isShowingDefault) return;
             IsLoadingImage = true;
+            IsImageLoaded = false;
 
             LoadImage();
         }
