@@ -27,7 +27,7 @@ namespace ELRIBEX.Components.MRA_Backend.Types
             {
                 if (!string.IsNullOrEmpty(Origin) && !string.IsNullOrEmpty(BornOrFormed))
                     return $"{Origin} · {BornOrFormed}";
-                return Origin ?? BornOrFormed ?? "";
+                return !string.IsNullOrEmpty(Origin) ? Origin : BornOrFormed ?? "";
             }
         }
     }
@@ -99,6 +99,10 @@ namespace ELRIBEX.Components.MRA_Backend.Types
 
         private IUpdateColors updateColorsObject;
         private readonly bool overridePreferMonotoneValue;
+        // Held weakly behind one static theme handler, so the static event does not keep every
+        // instance alive.
+        private static readonly List<System.WeakReference<ResolvedMusicColors>> liveInstances = new List<System.WeakReference<ResolvedMusicColors>>();
+        private static bool themeHandlerAttached;
 
         public IUpdateColors UpdateColorsObject
         {
@@ -108,13 +112,30 @@ namespace ELRIBEX.Components.MRA_Backend.Types
 
         public ResolvedMusicColors(bool overridePreferMonotoneValue = false)
         {
-            ApplicationThemeManager.Changed += ApplicationThemeManager_Changed;
+            lock (liveInstances)
+            {
+                liveInstances.RemoveAll(r => !r.TryGetTarget(out _));
+                liveInstances.Add(new System.WeakReference<ResolvedMusicColors>(this));
+                if (!themeHandlerAttached)
+                {
+                    ApplicationThemeManager.Changed += OnApplicationThemeChanged;
+                    themeHandlerAttached = true;
+                }
+            }
             this.overridePreferMonotoneValue = overridePreferMonotoneValue;
         }
 
-        ~ResolvedMusicColors()
+        private static void OnApplicationThemeChanged(ApplicationTheme currentApplicationTheme, System.Windows.Media.Color systemAccent)
         {
-            ApplicationThemeManager.Changed -= ApplicationThemeManager_Changed;
+            var targets = new List<ResolvedMusicColors>();
+            lock (liveInstances)
+            {
+                liveInstances.RemoveAll(r => !r.TryGetTarget(out _));
+                foreach (var r in liveInstances)
+                    if (r.TryGetTarget(out var t)) targets.Add(t);
+            }
+            foreach (var t in targets)
+                t.ApplicationThemeManager_Changed(currentApplicationTheme, systemAccent);
         }
 
         private void ApplicationThemeManager_Changed(ApplicationTheme currentApplicationTheme, System.Windows.Media.Color systemAccent)
