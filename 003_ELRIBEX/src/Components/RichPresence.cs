@@ -311,6 +311,8 @@ namespace ELRIBEX.Components
             if (status == null) return;
 
             SetPresence(status.GetRichPresence());
+            last_details = status.Details;
+            last_state = status.State;
         }
 
 
