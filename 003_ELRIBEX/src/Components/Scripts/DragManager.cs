@@ -415,9 +415,9 @@ namespace ELRIBEX.Components.Scripts
             if (!dragElements.ContainsKey(root))
                 return;
 
-            // Only the config of the winning pair is used here. The overlay is still recorded
-            // under the sender, while leave and drop close the overlay under the winning element.
-            var config = GetHighestPriorityPair(dragElements[root]).Item2;
+            // The winning pair supplies the config, and the overlay is recorded under the winning
+            // element, which is where leave and drop close it.
+            (var winner, var config) = GetHighestPriorityPair(dragElements[root]);
 
             currentDragElement = root;
 
@@ -459,7 +459,7 @@ namespace ELRIBEX.Components.Scripts
 
                                 if (overlay != null)
                                 {
-                                    currentOverlays[root] = overlay;
+                                    currentOverlays[winner] = overlay;
 
                                     if (overlay is DragOverlay dragOv)
                                     {
