@@ -49,13 +49,20 @@ public static class MusicDataDownloader
 
             // GetOrAdd can call the factory more than once under a race; only one task is stored,
             // but another started task still runs, and its finally removes the key.
-            return await _inFlightDownloads.GetOrAdd(key, _ =>
+            var task = _inFlightDownloads.GetOrAdd(key, _ =>
                 ExecuteDownload(
                     music,
                     size,
                     client,
                     progress,
                     cancellationToken));
+
+            // A download that completed synchronously ran its finally before being stored, so
+            // its entry is cleared here.
+            if (task.IsCompleted)
+                _inFlightDownloads.TryRemove(new KeyValuePair<string, Task<string>>(key, task));
+
+            return await task;
         }
         catch
         {
