@@ -17,7 +17,7 @@ public static class UIElementExtensions
         {
             if (parent == null || child == null)
                 return;
-            if (Application.Current == null || Application.Current.ShutdownMode == ShutdownMode.OnExplicitShutdown)
+            if (Application.Current == null || Application.Current.Dispatcher.HasShutdownStarted)
                 return;
             if (VisualTreeHelper.GetParent(child) != null)
                 return; // Already mounted
@@ -148,6 +148,16 @@ public static class UIElementExtensions
                 }
                 break;
 
+            case Panel hostPanel when hostPanel.IsItemsHost:
+                if (ItemsControl.GetItemsOwner(hostPanel) is ItemsControl itemsOwner && itemsOwner.ItemsSource == null && itemsOwner.Items.Contains(child))
+                {
+                    index = itemsOwner.Items.IndexOf(child);
+                    itemsOwner.Items.Remove(child);
+                    parent = itemsOwner;
+                    return true;
+                }
+                break;
+
             case Panel panel:
                 if (panel.Children.Contains(child))
                 {
@@ -166,6 +176,12 @@ public static class UIElementExtensions
                 break;
 
             case ContentPresenter presenter:
+                if (presenter.TemplatedParent is ContentControl contentOwner && contentOwner.Content == child)
+                {
+                    contentOwner.Content = null;
+                    parent = contentOwner;
+                    return true;
+                }
                 if (presenter.Content == child)
                 {
                     presenter.Content = null;
