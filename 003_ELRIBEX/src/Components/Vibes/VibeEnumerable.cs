@@ -41,10 +41,14 @@ namespace ELRIBEX.Components.Vibes
             {
                 // Picking and removing a random index gives shuffled order, and BaseList keeps
                 // growing as related songs are appended.
-                var rndNum = rnd.Next(BaseList.Count);
+                VibeM item;
+                lock (BaseList)
+                {
+                    var rndNum = rnd.Next(BaseList.Count);
 
-                var item = BaseList[rndNum];
-                BaseList.RemoveAt(rndNum);
+                    item = BaseList[rndNum];
+                    BaseList.RemoveAt(rndNum);
+                }
 
                 if (item == null) continue;
 
@@ -121,7 +125,10 @@ namespace ELRIBEX.Components.Vibes
                     // the seeds.
                     if (StartArray.FirstOrDefault(x => x.MatchesId(musicItem)) is not null) continue;
                     // Depth counts how many related-song hops separate this track from a seed.
-                    BaseList.Add(VibeM.Create(musicItem, item.Depth + 1));
+                    lock (BaseList)
+                    {
+                        BaseList.Add(VibeM.Create(musicItem, item.Depth + 1));
+                    }
                 }
             }
         }
