@@ -71,6 +71,11 @@ public class VibePlayer : MP3Player, INotifyPropertyChanged
                 Debugg.WriteLine("Error stopping vibe player: " + e.Message);
             }
             StopRequested = false;
+            // The torn-down stream is disposed, so it leaves the cache and asking for this URL
+            // again loads it afresh.
+            if (currentUrl != null)
+                LoadedStreams.TryRemove(currentUrl, out _);
+            currentUrl = null;
             _isSettingNewVibe = false;
             return false;
         }
