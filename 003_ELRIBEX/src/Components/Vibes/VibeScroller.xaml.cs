@@ -130,6 +130,8 @@ public partial class VibeScroller : Page, INavigationAware, INotifyPropertyChang
         _isVibeScrollFocused = true;
         VibePlayState.Instance.PropertyChanged -= OnVibePlayStateChanged;
         VibePlayState.Instance.PropertyChanged += OnVibePlayStateChanged;
+        // Picks up a volume changed while the page was left and the handler was detached.
+        controller.Volume = (float)VibePlayState.Instance.Volume;
         MainWindow.Instance.KeyDown -= Page_KeyDown;
         MainWindow.Instance.KeyDown += Page_KeyDown;
         MainWindow.Instance.SizeChanged += Instance_SizeChanged;
