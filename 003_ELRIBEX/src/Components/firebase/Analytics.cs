@@ -16,12 +16,22 @@ public static class Analytics
 {
     private static string ClientId()
     {
-        // GetHashCode on strings is randomized per process, so this client id differs on every run
-        // even for the same user.
+        // A deterministic hash is used so this client id stays the same across runs for the same user.
         var guid = MRA.Data.IdentifierGuid;
         var userId = UserId();
 
-        return string.Join(".", guid.GetHashCode(), userId.GetHashCode());
+        return string.Join(".", StableHash(guid.ToString()), StableHash(userId));
+    }
+
+    private static int StableHash(string value)
+    {
+        unchecked
+        {
+            int hash = (int)2166136261;
+            foreach (var c in value)
+                hash = (hash ^ c) * 16777619;
+            return hash;
+        }
     }
 
     private static string UserId()
