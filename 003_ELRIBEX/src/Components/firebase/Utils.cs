@@ -117,9 +117,12 @@ namespace ELRIBEX.Components.firebase
             if (FillInformation)
                 music.FillInformation(true);
 
-            // Unlike the async version this always keys by ShazamId, which fails if that id is
-            // null.
-            Pairs[music.ShazamId] = music;
+            // Keyed like the async version: Shazam id, then Apple id, then the lookup id.
+            var caching_id = !string.IsNullOrEmpty(music.ShazamId) ? music.ShazamId : music.AppleId;
+            if (string.IsNullOrEmpty(caching_id))
+                caching_id = id;
+
+            Pairs[caching_id] = music;
 
             return music;
         }
