@@ -83,8 +83,8 @@ public class MraPlaylistControl
     }
 
     /// <summary>
-    /// Uploads first, then writes the cache. Any exception is swallowed and _hasChanges is cleared
-    /// anyway, so a failed flush is not retried until the next change.
+    /// Uploads first, then writes the cache. On an exception _hasChanges stays set, so the next
+    /// flush sends the changes again.
     /// </summary>
     async Task FlushChangesAsync()
     {
@@ -94,8 +94,10 @@ public class MraPlaylistControl
             await UploadToCloudAsync();
             SaveToLocalCache();
         }
-        catch
+        catch (Exception ex)
         {
+            Debugg.WriteLine($"Flush failed: {ex.Message}");
+            return;
         }
         _hasChanges = false;
     }
@@ -206,6 +208,7 @@ public class MraPlaylistControl
         }
         catch (FirebaseStorageException ex) when (ex.InnerException is HttpRequestException httpEx)
         {
+            _fetchFailed = true;
             Debugg.WriteLine($"Cloud sync failed: {httpEx.StatusCode}");
         }
         catch (Exception ex)
