@@ -47,12 +47,21 @@ namespace TaskQueue
             isRunning = true;
             isRunCompleted = false;
 
-            while (queue.Count > 0)
+            try
             {
-                var task = queue.Dequeue();
-                // An exception escapes here, leaving IsRunning true and the completion source
-                // unset, so anyone awaiting it waits forever.
-                await task();
+                while (queue.Count > 0)
+                {
+                    var task = queue.Dequeue();
+                    // An exception escapes here and is also handed to anyone awaiting the
+                    // completion source.
+                    await task();
+                }
+            }
+            catch (Exception ex)
+            {
+                isRunning = false;
+                Proccess.TrySetException(ex);
+                throw;
             }
 
             isRunning = false;
