@@ -12,7 +12,13 @@ namespace ELRIBEX.Views.CustomControls
         public CreatePlaylist_PItem()
         {
             InitializeComponent();
-            ApplicationThemeManager.Changed += Theme_Changed;
+            Loaded += (s, e) =>
+            {
+                ApplicationThemeManager.Changed -= Theme_Changed;
+                ApplicationThemeManager.Changed += Theme_Changed;
+                ChangeBorderBackgroundColor(false);
+            };
+            Unloaded += (s, e) => ApplicationThemeManager.Changed -= Theme_Changed;
             // Sets the resting shade so the tile is not blank before any theme change or hover.
             ChangeBorderBackgroundColor(false);
         }
