@@ -16,6 +16,14 @@ public partial class SupporterBadge : UserControl
         this.InitializeComponent();
         // Starts hidden, and only a supporter info change with a permitted tier fades it in.
         this.BadgeBorder.Visibility = Visibility.Collapsed;
+        // Listens only while loaded, so the static event does not keep a discarded badge alive.
+        // Subscribing sends the current info, so a badge loaded again catches up at once.
+        this.Loaded += (s, e) =>
+        {
+            SupporterSystem.OnUserSupporterInfoChanged -= this.SupporterSystem_OnUserSupporterInfoChanged;
+            SupporterSystem.OnUserSupporterInfoChanged += this.SupporterSystem_OnUserSupporterInfoChanged;
+        };
+        this.Unloaded += (s, e) => SupporterSystem.OnUserSupporterInfoChanged -= this.SupporterSystem_OnUserSupporterInfoChanged;
     }
 
     ~SupporterBadge()
