@@ -20,16 +20,17 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
     {
         #region Static Fields and Dictionaries
         /// <summary>
-        /// Every controller that finishes construction outside design mode is added here and
-        /// removed on Unloaded; volume changes are pushed to the others through this list.
+        /// Every controller that finishes construction outside design mode is added here, removed
+        /// on Unloaded and added again on Loaded; volume changes are pushed to the others through
+        /// this list.
         /// </summary>
         static readonly List<MusicPlayerController> _musicPlayerControllers = [];
         
         /// <summary>
-        /// Keyed by IsPlaying, so each state has exactly one shared icon instance used by every
-        /// controller.
+        /// Keyed by IsPlaying, so each state has exactly one icon instance per controller, since an
+        /// element can have only one parent.
         /// </summary>
-        static readonly Dictionary<bool, Wpf.Ui.Controls.IconElement> _playPauseIcons = 
+        readonly Dictionary<bool, Wpf.Ui.Controls.IconElement> _playPauseIcons = 
         new() {
             { false, new HugeIcon(HugeIconSymbol.AudioLinesIcon, 14, false) },
             { true, new HugeIcon(HugeIconSymbol.PauseIcon, 14, false) }
@@ -37,9 +38,9 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
         
         /// <summary>
         /// Only these four symbols are produced by UpdateVolumeIcon, so every lookup in it finds a
-        /// key.
+        /// key. Each controller holds its own instances, since an element can have only one parent.
         /// </summary>
-        static readonly Dictionary<Wpf.Ui.Controls.SymbolRegular, Wpf.Ui.Controls.IconElement> _volumeIcons = new() {
+        readonly Dictionary<Wpf.Ui.Controls.SymbolRegular, Wpf.Ui.Controls.IconElement> _volumeIcons = new() {
             { Wpf.Ui.Controls.SymbolRegular.SpeakerOff24, new HugeIcon(HugeIconSymbol.VolumeOffIcon, 14, false) },
             { Wpf.Ui.Controls.SymbolRegular.SpeakerMute24, new HugeIcon(HugeIconSymbol.VolumeMute01Icon, 14, false) },
             { Wpf.Ui.Controls.SymbolRegular.Speaker124, new HugeIcon(HugeIconSymbol.VolumeLowIcon, 14, false) },
@@ -137,7 +138,7 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
             // MusicPlayer re-invokes the function, so the player is read once more and checked
             // again before use.
             var player = MusicPlayer;
-            if (player is null)
+            if (player is null || _userIsInteractingWithSlider)
                 return;
             UpdateUI(player.GetCurrentTime().TotalSeconds);
         }
@@ -164,6 +165,7 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
 
             ApplicationThemeManager.Changed += Theme_Changed;
 
+            Loaded += OnLoaded;
             Unloaded += OnUnloaded;
 
             // handledEventsToo is true, so thumb drags are seen even after the slider marks the
@@ -224,6 +226,18 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
         void SliderThumb_DragStarted(object sender, DragStartedEventArgs e)
         {
             _userIsInteractingWithSlider = true;
+        }
+
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (_fadeTimer is null)
+                InitializeTimers();
+
+            if (!_musicPlayerControllers.Contains(this))
+                _musicPlayerControllers.Add(this);
+
+            ApplicationThemeManager.Changed -= Theme_Changed;
+            ApplicationThemeManager.Changed += Theme_Changed;
         }
 
         /// <summary>
@@ -405,6 +419,9 @@ namespace ELRIBEX.Views.CustomControls.SyncedLyric
 
         void MusicPlayerController_MouseLeave(object sender, MouseEventArgs e)
         {
+            // Leaving a child onto the grid itself keeps the pointer inside the controls.
+            if (fadeGrid.IsMouseOver)
+                return;
             _isMouseOver = false;
             // Each leave restarts the wait, so the controls hide only after 3500 ms with no
             // re-entry.
