@@ -24,6 +24,8 @@ public class ArtistPage : LoadablePage
         // Loading runs off the UI thread; UpdateUI marshals back.
         Task.Run(async () =>
         {
+            try
+            {
             using var api = new API();
             var artist = await api.GetArtistAsync(music, music.Artists?.FirstOrDefault(x => x.Id == artistId)
                 ?? music.Artists?.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.Id) && x.Id == artistId));
@@ -45,6 +47,11 @@ public class ArtistPage : LoadablePage
                     music.Artists = music.Artists.GetIdentifiers(Identifier.Create(artist.Id, artist.Name));
             }
             UpdateUI(artist);
+            }
+            catch (Exception)
+            {
+                UpdateUI(null);
+            }
         });
     }
 
