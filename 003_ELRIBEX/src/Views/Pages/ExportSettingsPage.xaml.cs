@@ -174,8 +174,16 @@ public partial class ExportSettingsPage : Page, INotifyPropertyChanged
         if (dlg.ShowDialog() != true) return;
 
         // Formatting the whole list can be slow, so it runs off the UI thread.
-        var content = await Task.Run(() => formatter.Format(_music, GetSelectedFieldIds()));
-        await File.WriteAllTextAsync(dlg.FileName, content, System.Text.Encoding.UTF8);
+        try
+        {
+            var content = await Task.Run(() => formatter.Format(_music, GetSelectedFieldIds()));
+            await File.WriteAllTextAsync(dlg.FileName, content, System.Text.Encoding.UTF8);
+        }
+        catch (Exception ex)
+        {
+            await Components.Dialog.MessageBox.ShowOkAsync(ex.Message, Translator.String("general.error"));
+            return;
+        }
 
         // Only reached after a write; cancelling the dialog leaves the page open.
         MainWindowNew.Instance?.NavigateBack();
