@@ -55,6 +55,11 @@ namespace ELRIBEX.Views.Pages.MusicListPage
 		internal void Set(T page, INewPlaylist playlist)
 		{
 			this.page = page;
+			if (this.playlist != playlist)
+			{
+				_image = null;
+				imageGetTask = null;
+			}
 			this.playlist = playlist;
 			OnSetPage?.Invoke();
 			NotifyPropertyChanged();
@@ -116,7 +121,7 @@ namespace ELRIBEX.Views.Pages.MusicListPage
 		}
 		/// <summary>
 		/// May run off the UI thread; NotifyPropertyChanged marshals the notification. Once _image
-		/// is set, the getter never starts another load.
+		/// is set, the getter starts no other load until Set changes the playlist.
 		/// </summary>
 		private void OnImageGet(ImageSource source)
 		{
