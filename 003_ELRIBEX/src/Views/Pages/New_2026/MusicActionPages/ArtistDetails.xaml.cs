@@ -112,14 +112,14 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
 	}
 
     // loadArtistData loads the artist data from the API (cached)
-    // and hands errors over to HandleArtistData
+    // and hands every fetched response, failed or not, over to HandleArtistData
     private async Task loadArtistData(NewMusic music)
     {
         MRAAPIResponse<Artist> fetchedResponse = null;
         // The factory returns null for any failed or error response. fetchedResponse is assigned
-        // only inside the factory, so that is how the failed response reaches HandleArtistData
-        // when artistData is null. The cache key is the track id plus the selected artist id, or
-        // "" when none is selected.
+        // only inside the factory, so it is set exactly when this call fetched; a cache hit leaves
+        // it null. The cache key is the track id plus the selected artist id, or "" when none is
+        // selected.
         var artistData = await Cacher.CachedAsync(async () =>
         {
             fetchedResponse = await MRA_API.Artist.GetArtistData(music, _selectedArtistId);
@@ -127,26 +127,20 @@ public partial class ArtistDetails : System.Windows.Controls.Page, IMusicActionP
                 ? fetchedResponse.Data : null;
         }, CachePolicy.Fixed(TimeSpan.FromMilliseconds(CacheTtlMs)), music.Id, _selectedArtistId ?? "");
 
-        if (artistData != null)
+        if (fetchedResponse != null)
+            await HandleArtistData(fetchedResponse);
+        else if (artistData != null)
             await HandleCachedArtistData(artistData);
-        else
-            await HandleArtistData(fetchedResponse!);
     }
 
     private async Task loadArtistData(string artistName, string artistId)
     {
         var response = await MRA_API.Artist.GetArtistData(artistName, artistId);
-        var artistData = (response.IsSuccess && response.Data != null && !response.Data.IsError())
-            ? response.Data : null;
-
-        if (artistData != null)
-            await HandleCachedArtistData(artistData);
-        else
-            await HandleArtistData(response);
+        await HandleArtistData(response);
     }
 
     /// <summary>
-    /// Both callers pass only successful, non-error data here. Unlike HandleArtistData, this path
+    /// Used only for cache hits, which pass successful, non-error data here. Unlike HandleArtistData, this path
     /// skips the id backfill, the mismatch checks and the iTunes album fallback.
     /// </summary>
     private Task HandleCachedArtistData(Artist artistData)
