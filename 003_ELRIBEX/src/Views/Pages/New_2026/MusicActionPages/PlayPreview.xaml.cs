@@ -100,6 +100,8 @@ public partial class PlayPreview : Page, IMusicActionPage, INavigationAware
 
         try
         {
+            _musicPlayer?.Pause();
+            _musicPlayer?.Dispose();
             _musicPlayer = new MP3Player();
             var result = _musicPlayer.Init(filePath, ELRIBEX.Components.Data.Settings.Instance.PreviewVolume);
             if (result)
