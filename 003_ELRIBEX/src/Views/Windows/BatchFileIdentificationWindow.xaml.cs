@@ -165,7 +165,12 @@ namespace ELRIBEX.Views.Windows {
                 var audioExtensions = new[] { ".mp3", ".wav", ".m4a", ".flac", ".aac", ".ogg", ".wma" };
                 // The search is recursive, so a large folder tree is enumerated all at once on the
                 // UI thread.
-                var filesInFolder = Directory.GetFiles(folderBrowserDialog.FolderName, "*.*", SearchOption.AllDirectories)
+                var filesInFolder = Directory.GetFiles(folderBrowserDialog.FolderName, "*.*", new EnumerationOptions {
+                        RecurseSubdirectories = true,
+                        IgnoreInaccessible = true,
+                        AttributesToSkip = default,
+                        MatchType = MatchType.Win32
+                    })
                     .Where(f => audioExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
                     .ToArray();
 
