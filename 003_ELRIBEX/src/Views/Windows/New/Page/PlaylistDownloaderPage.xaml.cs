@@ -153,12 +153,13 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
 
     /// <summary>
     /// Downloads one track and keeps its row updated on the UI thread. The token is registered
-    /// under the track id, or an empty string when the id is null, so OnClosing can cancel it.
+    /// under the row index, so OnClosing can cancel it.
     /// </summary>
     private async Task DownloadMusicItem(DownloadItemViewModel item, NewMusic music)
     {
         var cts = new CancellationTokenSource();
-        cancellationTokens[music.Id ?? ""] = cts;
+        lock (cancellationTokens)
+            cancellationTokens[item.Index.ToString()] = cts;
 
         await Dispatcher.InvokeAsync(() =>
         {
@@ -261,7 +262,8 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
         {
             // The token is removed whatever the outcome, so a later cancel only reaches downloads
             // still running.
-            cancellationTokens.Remove(music.Id ?? "");
+            lock (cancellationTokens)
+                cancellationTokens.Remove(item.Index.ToString());
         }
     }
 
@@ -318,7 +320,10 @@ public partial class PlaylistDownloaderPage : System.Windows.Controls.Page
             () =>
             {
                 Cancelled = true;
-                foreach (var item in cancellationTokens.Values)
+                List<CancellationTokenSource> tokens;
+                lock (cancellationTokens)
+                    tokens = cancellationTokens.Values.ToList();
+                foreach (var item in tokens)
                 {
                     item.Cancel();
                 }
