@@ -102,7 +102,6 @@ public partial class PreviewPage : System.Windows.Controls.Page, INotifyProperty
         if (string.IsNullOrEmpty(filePath))
         {
             _previewLoadFailed = true;
-            return;
         }
 
         if (((object)this) is null)
