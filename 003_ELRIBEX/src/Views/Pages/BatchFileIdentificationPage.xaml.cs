@@ -220,7 +220,12 @@ namespace ELRIBEX.Views.Pages
                 var audioExtensions = ListenerNew.supportedExtensions;
                 // Folders are searched recursively, and each file is filtered by its extension
                 // before being passed on; AddFiles filters again and removes duplicates.
-                var filesInFolder = Directory.GetFiles(dialog.FolderName, "*.*", SearchOption.AllDirectories)
+                var filesInFolder = Directory.GetFiles(dialog.FolderName, "*.*", new EnumerationOptions {
+                        RecurseSubdirectories = true,
+                        IgnoreInaccessible = true,
+                        AttributesToSkip = default,
+                        MatchType = MatchType.Win32
+                    })
                     .Where(f => audioExtensions.Contains(Path.GetExtension(f).TrimStart('.').ToLowerInvariant()))
                     .ToArray();
 
