@@ -162,15 +162,13 @@ public static class RelativeTimeMath
         if (diff.TotalMinutes < 60)
         {
             // Example: a diff of 5m20s gives dateTime + 6m, which is now + 40s.
-            var next = dateTime.AddMinutes(diff.Minutes + 1);
-            return next;
+            return dateTime.AddMinutes(diff.Minutes + 1);
         }
 
         // < 1d: Update by the hour
         if (diff.TotalHours < 24)
         {
-            var next = dateTime.AddHours(diff.Hours + 1);
-            return next;
+            return dateTime.AddHours(diff.Hours + 1);
         }
 
         // < 1w: Update at next day
@@ -178,28 +176,24 @@ public static class RelativeTimeMath
         {
             // Steps from the source time. Example: a 2.5-day diff gives the source time + 3
             // days.
-            var next = dateTime;
-            return next.AddDays(diff.Days + 1);
+            return dateTime.AddDays(diff.Days + 1);
         }
 
         if (diff.TotalDays < 30)
         {
-            var next = dateTime;
             // Whole weeks from the source time. Example: a 10-day diff gives the source time + 14
             // days.
-            return next.AddDays((((int) (diff.TotalDays / 7)) + 1) * 7);
+            return dateTime.AddDays((((int) (diff.TotalDays / 7)) + 1) * 7);
         }
 
         if (diff.TotalDays < 365)
         {
-            var next = dateTime;
             // Months are counted as 30 days, and the years below as 365 days.
-            return next.AddDays((((int) (diff.TotalDays / 30)) + 1) * 30);
+            return dateTime.AddDays((((int) (diff.TotalDays / 30)) + 1) * 30);
         }
         
         {
-            var next = dateTime;
-            return next.AddDays((((int) (diff.TotalDays / 365)) + 1) * 365);
+            return dateTime.AddDays((((int) (diff.TotalDays / 365)) + 1) * 365);
         }
     }
 }
