@@ -244,12 +244,6 @@ public static class BitmapGetter
         encoder.Save(stream);
     }
 
-    private static void TryDeleteFile(string path)
-    {
-        if (string.IsNullOrEmpty(path)) return;
-        try { File.Delete(path); }
-        catch { }
-    }
     #endregion
 
     #region Backward-compatible aliases
