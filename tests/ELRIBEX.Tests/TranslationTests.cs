@@ -18,7 +18,7 @@ public class TranslationTests
         var keys = new HashSet<string>();
         var prefixes = new HashSet<string>();
         var call = new Regex(@"Translator\.(?:String|Prepare)\(\s*""([^""]+)""\s*(\+)?|Translator\.PluralFormat\(\s*""([^""]+)""\s*,\s*""([^""]+)""|""([^""]+)""\.String\(\)");
-        foreach (string file in Directory.EnumerateFiles(Path.Combine(root, "003_ELRIBEX", "src"), "*.cs", SearchOption.AllDirectories))
+        foreach (string file in Directory.EnumerateFiles(Path.Combine(root, "ELRIBEX", "src"), "*.cs", SearchOption.AllDirectories))
         {
             foreach (Match m in call.Matches(File.ReadAllText(file)))
             {
@@ -44,5 +44,5 @@ public class TranslationTests
     }
 
     private static Dictionary<string, string> Load(string root, string lang)
-        => YamlLocalizationBuilderExtensions.Parse(File.ReadAllText(Path.Combine(root, "003_ELRIBEX", "lang", lang + ".yaml")));
+        => YamlLocalizationBuilderExtensions.Parse(File.ReadAllText(Path.Combine(root, "ELRIBEX", "lang", lang + ".yaml")));
 }
