@@ -50,7 +50,7 @@ namespace GarmeTo
         }
 
         #region Send
-        internal static DorrolixHttpResponseMessage Send(HttpClient _httpClient, HttpRequestMessage requestMessage)
+        internal static DorrolixHttpResponseMessage Send(HttpClient _httpClient, HttpRequestMessage requestMessage, CancellationToken cancellationToken = default)
         {
             // Only a null request throws; every other failure is captured in the returned
             // response.
@@ -64,7 +64,7 @@ namespace GarmeTo
             try
             {
                 // Execute request
-                responseMessage = new DorrolixHttpResponseMessage(_httpClient.Send(requestMessage));
+                responseMessage = new DorrolixHttpResponseMessage(_httpClient.Send(requestMessage, cancellationToken));
             }
             catch (HttpRequestException ex)
             {
@@ -80,7 +80,7 @@ namespace GarmeTo
             return responseMessage;
         }
 
-        internal static async Task<DorrolixHttpResponseMessage> SendAsync(HttpClient _httpClient, HttpRequestMessage requestMessage)
+        internal static async Task<DorrolixHttpResponseMessage> SendAsync(HttpClient _httpClient, HttpRequestMessage requestMessage, CancellationToken cancellationToken = default)
         {
             if (requestMessage == null) throw new ArgumentNullException(nameof(requestMessage));
 
@@ -90,7 +90,7 @@ namespace GarmeTo
             try
             {
                 // Execute request asynchronously
-                HttpResponseMessage resp = await _httpClient.SendAsync(requestMessage);
+                HttpResponseMessage resp = await _httpClient.SendAsync(requestMessage, cancellationToken);
                 // Wrapping happens after the await, so failures before any response leave the
                 // empty status 0 response.
                 responseMessage = new DorrolixHttpResponseMessage(resp);

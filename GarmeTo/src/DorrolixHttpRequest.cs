@@ -228,7 +228,7 @@ namespace GarmeTo
         /// </summary>
         private DorrolixHttpClient? _parent;
         /// <summary>
-        /// Stays null unless WithTimeout is called; no timeout is applied to the client then.
+        /// Stays null unless WithTimeout is called; only the client's own timeout applies then.
         /// </summary>
         private TimeSpan? _timeout;
         private DorrolixHttpRequestMessage() : base() { }
@@ -294,7 +294,7 @@ namespace GarmeTo
 
         public DorrolixHttpRequestMessage WithTimeout(int milliseconds)
         {
-            // Stored only; it is applied to the parent client at send time.
+            // Stored only; it is applied to this request at send time.
             this._timeout = TimeSpan.FromMilliseconds(milliseconds);
             return this;
         }
@@ -398,8 +398,8 @@ namespace GarmeTo
         /// </summary>
         public DorrolixHttpResponseMessage? LastResponse { get; private set; }
         /// <summary>
-        /// All requests without a parent share one static client, so any timeout set here affects
-        /// later requests on it.
+        /// All requests without a parent share one static client; a timeout set here applies to
+        /// this request alone.
         /// </summary>
         public DorrolixHttpResponseMessage Send()
         {
@@ -408,15 +408,16 @@ namespace GarmeTo
                 this._parent = DorrolixHttp.GetClient();
             }
 
+            using var timeoutSource = new CancellationTokenSource();
             if (_timeout.HasValue)
             {
-                // Sets Timeout on the whole parent HttpClient; HttpClient throws if Timeout
-                // changes after its first request.
-                this._parent.SetTimeout(this._timeout.Value);
+                // Cancels this request only; the parent HttpClient's Timeout cannot change after
+                // its first request.
+                timeoutSource.CancelAfter(this._timeout.Value);
             }
             // Send never throws for transport failures; check IsSuccessStatusCode or exception on
             // the result.
-            LastResponse = this._parent.Send(this);
+            LastResponse = this._parent.Send(this, timeoutSource.Token);
             return LastResponse;
         }
 
@@ -427,11 +428,12 @@ namespace GarmeTo
                 this._parent = DorrolixHttp.GetClient();
             }
 
+            using var timeoutSource = new CancellationTokenSource();
             if (_timeout.HasValue)
             {
-                this._parent.SetTimeout(this._timeout.Value);
+                timeoutSource.CancelAfter(this._timeout.Value);
             }
-            LastResponse = await this._parent.SendAsync(this);
+            LastResponse = await this._parent.SendAsync(this, timeoutSource.Token);
             return LastResponse;
         }
 
@@ -526,14 +528,14 @@ namespace GarmeTo
         }
 
         #region Send
-        internal DorrolixHttpResponseMessage Send(DorrolixHttpRequestMessage dorrolixHttpRequestMessage)
+        internal DorrolixHttpResponseMessage Send(DorrolixHttpRequestMessage dorrolixHttpRequestMessage, CancellationToken cancellationToken = default)
         {
-            return DorrolixHttp.Send(_httpClient, dorrolixHttpRequestMessage);
+            return DorrolixHttp.Send(_httpClient, dorrolixHttpRequestMessage, cancellationToken);
         }
         
-        internal Task<DorrolixHttpResponseMessage> SendAsync(DorrolixHttpRequestMessage dorrolixHttpRequestMessage)
+        internal Task<DorrolixHttpResponseMessage> SendAsync(DorrolixHttpRequestMessage dorrolixHttpRequestMessage, CancellationToken cancellationToken = default)
         {
-            return DorrolixHttp.SendAsync(_httpClient, dorrolixHttpRequestMessage);
+            return DorrolixHttp.SendAsync(_httpClient, dorrolixHttpRequestMessage, cancellationToken);
         }
         #endregion
         #region Send And Read

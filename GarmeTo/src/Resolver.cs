@@ -26,9 +26,9 @@ namespace GarmeTo
         #region Resolver Async
         public static void Resolve(Task<bool> action, float interval, string taskName)
         {
-            // The same task is returned on every retry, so a task that finished false stays false
-            // and the loop never ends.
-            ResolveBG(() => action, interval, taskName);
+            // A task runs once and cannot be retried, so the loop ends as soon as it has finished,
+            // whatever its result.
+            ResolveBG(action, interval, taskName);
         }
 
         public static Task ResolveBG(Task<bool> action, float interval, string taskName = "")
@@ -36,7 +36,7 @@ namespace GarmeTo
             // dispatch to new thread
             return Task.Run(() =>
             {
-                return ResolveAsync(() => action, interval, taskName);
+                return ResolveAsync(() => action.ContinueWith(_ => true), interval, taskName);
             });
         }
 
@@ -65,9 +65,6 @@ namespace GarmeTo
                     // which may keep running.
                     succeed = await action().WaitAsync(TimeSpan.FromSeconds(30));
                     if(succeed) break;
-                    // Skipped after an exception or timeout, so those failures retry at once with
-                    // no delay. Example: 2.5f gives 2500 ms.
-                    await Task.Delay((int)(intervalSeconds * 1000));
                 }
                 catch(TimeoutException)
                 {
@@ -77,6 +74,9 @@ namespace GarmeTo
                 {
                     
                 }
+                // Also waited after an exception or timeout, so no failure retries at once.
+                // Example: 2.5f gives 2500 ms.
+                await Task.Delay((int)(intervalSeconds * 1000));
             }
         }
         #endregion

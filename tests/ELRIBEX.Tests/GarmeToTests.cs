@@ -54,6 +54,12 @@ public class GarmeToTests
 
         var unknownHost = await client.GET("http://no-such-host.invalid/").SendAsync();
         Assert.True(unknownHost.IsInternetError);
+
+        // A timeout holds for its own request, also on a client that has already sent one.
+        using var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var timedOut = await client.GET($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/").WithTimeout(300).SendAsync();
+        Assert.IsAssignableFrom<OperationCanceledException>(timedOut.exception);
     }
 
     [Fact]
@@ -62,6 +68,15 @@ public class GarmeToTests
         int calls = 0;
         await Resolver.ResolveAsync(() => Task.FromResult(++calls == 3), 0.01f, "test");
         Assert.Equal(3, calls);
+
+        // A throwing action also waits the interval before the next try.
+        calls = 0;
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        await Resolver.ResolveAsync(() => ++calls == 3 ? Task.FromResult(true) : throw new HttpRequestException(), 0.1f, "test");
+        Assert.True(watch.ElapsedMilliseconds >= 150);
+
+        // A task handed in runs once, so the resolver ends when it has finished, even with false.
+        await Resolver.ResolveBG(Task.FromResult(false), 0.01f).WaitAsync(TimeSpan.FromSeconds(5));
     }
 
     [Fact]
