@@ -94,40 +94,40 @@ namespace ELRIBEX.Components
             };
 
 
-        // Task<bool> versions (return bool from Task)
-        public static DialogButton Yes(Task<bool>? onClick)
+        // Func<Task<bool>> versions (return bool from Task; the task starts at each click)
+        public static DialogButton Yes(Func<Task<bool>>? onClick)
             => new DialogButton()
             {
                 ButtonText = Translator.String("general.yes"),
-                OnButtonClick = () => onClick ?? Task.FromResult(true)
+                OnButtonClick = () => onClick?.Invoke() ?? Task.FromResult(true)
             };
 
-        public static DialogButton No(Task<bool>? onClick)
+        public static DialogButton No(Func<Task<bool>>? onClick)
             => new DialogButton()
             {
                 ButtonText = Translator.String("general.no"),
-                OnButtonClick = () => onClick ?? Task.FromResult(true)
+                OnButtonClick = () => onClick?.Invoke() ?? Task.FromResult(true)
             };
 
-        public static DialogButton Cancel(Task<bool>? onClick)
+        public static DialogButton Cancel(Func<Task<bool>>? onClick)
             => new DialogButton()
             {
                 ButtonText = Translator.String("general.cancel"),
-                OnButtonClick = () => onClick ?? Task.FromResult(true)
+                OnButtonClick = () => onClick?.Invoke() ?? Task.FromResult(true)
             };
 
-        public static DialogButton Ok(Task<bool>? onClick)
+        public static DialogButton Ok(Func<Task<bool>>? onClick)
             => new DialogButton()
             {
                 ButtonText = Translator.String("general.ok"),
-                OnButtonClick = () => onClick ?? Task.FromResult(true)
+                OnButtonClick = () => onClick?.Invoke() ?? Task.FromResult(true)
             };
 
-        public static DialogButton String(string text, Task<bool>? onClick)
+        public static DialogButton String(string text, Func<Task<bool>>? onClick)
             => new DialogButton()
             {
                 ButtonText = text,
-                OnButtonClick = () => onClick ?? Task.FromResult(true)
+                OnButtonClick = () => onClick?.Invoke() ?? Task.FromResult(true)
             };
     }
 
@@ -141,14 +141,14 @@ namespace ELRIBEX.Components
         public static DialogParameters CreateYesNo(object content, Func<bool> OnYesClicked, Func<bool> OnNoClicked, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => new DialogParameters(content, title, DialogButton.Yes(OnYesClicked), DialogButton.No(OnNoClicked), IsLeftPrimary, owner);
         public static DialogParameters CreateCancel(object content, string AcceptText, Func<bool> OnAccepted, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => new DialogParameters(content, title, DialogButton.String(AcceptText, OnAccepted), DialogButton.Cancel(), IsLeftPrimary, owner);
 
-        public static DialogParameters Create(object content, string LeftButtonText, Task<bool> OnLeftButtonClick, String RightButtonText, Task<bool> OnRightButtonClick, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
+        public static DialogParameters Create(object content, string LeftButtonText, Func<Task<bool>> OnLeftButtonClick, String RightButtonText, Func<Task<bool>> OnRightButtonClick, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
             => new DialogParameters(content, title, DialogButton.String(LeftButtonText, OnLeftButtonClick),
                 DialogButton.String(RightButtonText, OnRightButtonClick), IsLeftPrimary, owner);
 
-        public static DialogParameters CreateYesNo(object content, Task<bool> OnYesClicked, Task<bool> OnNoClicked, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
+        public static DialogParameters CreateYesNo(object content, Func<Task<bool>> OnYesClicked, Func<Task<bool>> OnNoClicked, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
             => new DialogParameters(content, title, DialogButton.Yes(OnYesClicked), DialogButton.No(OnNoClicked), IsLeftPrimary, owner);
 
-        public static DialogParameters CreateCancel(object content, string AcceptText, Task<bool> OnAccepted, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
+        public static DialogParameters CreateCancel(object content, string AcceptText, Func<Task<bool>> OnAccepted, string? title = null, bool IsLeftPrimary = true, Window? owner = null)
             => new DialogParameters(content, title, DialogButton.String(AcceptText, OnAccepted), DialogButton.Cancel(), IsLeftPrimary, owner);
 
 
@@ -267,7 +267,7 @@ namespace ELRIBEX.Components
         /// </summary>
         public void ShowYesNo(object content, Action? OnYesClicked = null, Action? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => Show(DialogParameters.CreateYesNo(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner));
         public Task ShowYesNoAsync(object content, Action? OnYesClicked = null, Action? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => ShowAsync(DialogParameters.CreateYesNo(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner));
-        public Task ShowYesNoAsyncTask(object content, Task<bool>? OnYesClicked = null, Task<bool>? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => ShowAsync(DialogParameters.CreateYesNo(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner));
+        public Task ShowYesNoAsyncTask(object content, Func<Task<bool>>? OnYesClicked = null, Func<Task<bool>>? OnNoClicked = null, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => ShowAsync(DialogParameters.CreateYesNo(content, OnYesClicked, OnNoClicked, title, IsLeftPrimary, owner));
         public Task ShowCancelAsync(object content, string AcceptText, Action? OnAccepted, string? title = null, bool IsLeftPrimary = true, Window? owner = null) => ShowAsync(DialogParameters.CreateCancel(content, AcceptText, OnAccepted, title, IsLeftPrimary, owner));
 
         public Task ShowOkAsync(string text) => ShowOkAsync(text, null, null);

@@ -25,7 +25,8 @@ namespace ELRIBEX.Components.Animations
 
         /// <summary>
         /// Starts a fade only when the visibility has to change, and returns null when the element
-        /// is already in the requested state. A fade-out here always ends Collapsed.
+        /// is already in the requested state. A running fade-out counts as hidden, although it has
+        /// made the element Visible. A fade-out here always ends Collapsed.
         /// </summary>
         public static Storyboard Fade(
             this FrameworkElement element,
@@ -34,7 +35,7 @@ namespace ELRIBEX.Components.Animations
             Action? OnCompleted = null,
             IEasingFunction? easingFunction = null)
         {
-            if (isVisible && element.Visibility != Visibility.Visible)
+            if (isVisible && (element.Visibility != Visibility.Visible || element.IsFadingOut()))
                 return element.FadeIn(animationDuration, 1.0f, OnCompleted, easingFunction);
 
             if (!isVisible && element.Visibility != Visibility.Collapsed)
@@ -199,6 +200,10 @@ namespace ELRIBEX.Components.Animations
             var isFired = false;
             fadeOutAnimation.Completed += (s, e) =>
             {
+                // A fade started since then owns the element: a skipped fade-out also completes,
+                // and must not hide it.
+                if (elements.TryGetValue(element, out var tracked) && !tracked.Children.Contains(fadeOutAnimation))
+                    return;
                 // Runs even on a repeated completion, so the element always ends in finish.
                 element.Visibility = finish;
                 if (isFired)

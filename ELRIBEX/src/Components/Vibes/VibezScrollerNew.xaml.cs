@@ -230,6 +230,12 @@ public partial class VibezScrollerNew : Page, INavigationAware, INotifyPropertyC
             if (batch.Count < _batchSize) _reachedEnd = true;
         }
         catch (OperationCanceledException) { }
+        catch (Exception e)
+        {
+            // A failing source (e.g. offline) adds nothing and is not taken as the end; after the
+            // first batch the loading panel still hides.
+            GarmeTo.Debugg.WriteLine("Vibes batch failed: " + e.Message);
+        }
         finally
         {
             _isLoading = false;

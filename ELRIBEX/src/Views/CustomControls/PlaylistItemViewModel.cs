@@ -233,10 +233,12 @@ namespace ELRIBEX.Views.CustomControls
             if (!confirmed)
                 return;
 
-            // Bookmarkable playlists are not deleted through the playlist control; only the
-            // refresh runs for them.
+            // Bookmarkable playlists are not deleted through the playlist control; they delete
+            // themselves. The refresh runs for both.
             if (!IsSaveBookmarkable)
                 await MraPlaylistControl.Instance.DeletePlaylistAsync(this.Id);
+            else if (_playlist.IsDeleteable(out IDeleteable? deleteable))
+                await deleteable!.DeleteAsync();
             await RefreshAsync();
         }
 

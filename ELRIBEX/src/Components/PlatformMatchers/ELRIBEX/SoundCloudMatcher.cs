@@ -65,11 +65,22 @@ namespace ELRIBEX.Components.PlatformMatchers.ELRIBEX
                 return;
             }
             refresshTokenSource = new TaskCompletionSource();
-            // If initialisation throws, the source is never completed or cleared, so later callers
-            // keep awaiting it.
-            await _client.InitializeAsync();
-            refresshTokenSource.TrySetResult();
-            refresshTokenSource = null;
+            // If initialisation throws, the waiting callers get the same error and the field is
+            // cleared, so the next call initialises afresh.
+            try
+            {
+                await _client.InitializeAsync();
+                refresshTokenSource.TrySetResult();
+            }
+            catch (Exception ex)
+            {
+                refresshTokenSource.TrySetException(ex);
+                throw;
+            }
+            finally
+            {
+                refresshTokenSource = null;
+            }
 
         }
         public async Task<Track?> FindBestMatchAsync(string? isrc, string title, ArtistIdentifier artists, int expectedDurationSeconds, string? expectedAlbum = null)

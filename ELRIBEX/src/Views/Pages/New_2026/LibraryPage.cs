@@ -416,10 +416,19 @@ namespace ELRIBEX.Views.Pages.New_2026
                     userPlaylists.IsLoading = true;
                     _userPlaylistsCategory = userPlaylists;
                     // The fetch runs off the UI thread. Its results are added through the
-                    // application dispatcher because Playlists is bound to the UI.
+                    // application dispatcher because Playlists is bound to the UI. A failed fetch
+                    // adds none, but still ends the loading state.
                     _ = System.Threading.Tasks.Task.Run(async () =>
                     {
-                        var loadedPlaylists = await MraPlaylistControl.Instance.GetPlaylistsAsync();
+                        List<MraPlaylist> loadedPlaylists = [];
+                        try
+                        {
+                            loadedPlaylists = await MraPlaylistControl.Instance.GetPlaylistsAsync();
+                        }
+                        catch (Exception e)
+                        {
+                            GarmeTo.Debugg.WriteLine("User playlists failed: " + e.Message);
+                        }
                         var mraList = loadedPlaylists;
 
                         Application.Current.Dispatcher.BeginInvoke((Action)(() =>
